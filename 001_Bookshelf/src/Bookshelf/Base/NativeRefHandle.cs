@@ -1,0 +1,71 @@
+using System;
+using System.Runtime.CompilerServices;
+using System.Runtime.ExceptionServices;
+using vst;
+
+namespace Bookshelf.Base
+{
+    internal partial class NativeRefHandle : IDisposable
+    {
+        private unsafe boost.rf* fPtr;
+
+        public unsafe boost.rf* Release()
+        {
+            boost.rf* result = fPtr;
+            fPtr = null;
+            return result;
+        }
+
+        [HandleProcessCorruptedStateExceptions]
+        protected virtual void Dispose(bool disposing)
+        {
+            nsp();
+        }
+
+        public void Dispose()
+        {
+            Dispose(disposing: true);
+            GC.SuppressFinalize(this);
+        }
+
+        public unsafe NativeRefHandle(boost.rf* ptr)
+        {
+            fPtr = ptr;
+        }
+
+        [SpecialName]
+        public unsafe static boost.rf* op_PointerDereference(NativeRefHandle inst)
+        {
+            return inst.GetRef();
+        }
+
+        public unsafe boost.rf* GetRef()
+        {
+            boost.rf* result = fPtr;
+            if (0 == (long)result)
+            {
+                throw new ObjectDisposedException(string.Empty);
+            }
+            return result;
+        }
+
+        public unsafe void Reset(boost.rf* ptr)
+        {
+            boost.rf* ptr2 = fPtr;
+            if (ptr != ptr2)
+            {
+                fPtr = ptr;
+                if (0L != (long)ptr2)
+                {
+                    Module1.ReleaseRfCount(ptr2);
+                    Module1.delete(ptr2);
+                }
+            }
+        }
+
+        public unsafe void Reset()
+        {
+            Reset(null);
+        }
+    }
+}

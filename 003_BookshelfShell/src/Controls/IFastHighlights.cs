@@ -1,0 +1,9 @@
+namespace Bookshelf.Shell.Controls
+{
+    public interface IFastHighlights
+    {
+        bool IsFastHighlightAllowed();
+        bool IsFastHighlightActive();
+        void SetFastHighlightMode(bool inIsActive);
+    }
+}

@@ -1,0 +1,10 @@
+namespace Bookshelf.Shell.Controls
+{
+    public interface IResizeText
+    {
+        void    IncreaseTextSize();
+        void    DecreaseTextSize();
+        bool    CanIncreaseTextSize();
+        bool    CanDecreaseTextSize();
+    }
+}

@@ -1,0 +1,9 @@
+namespace Bookshelf.Shell.Localization
+{
+
+    public interface ITranslationProvider
+	{
+		void OnLanguageChanged();
+		object Translate(string key, string option);
+    }
+}

@@ -1,0 +1,7 @@
+namespace Bookshelf.Shell.Monitors
+{
+    public interface IMonitor
+    {
+        void Cleanup();
+    }
+}

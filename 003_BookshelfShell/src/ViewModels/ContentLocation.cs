@@ -1,0 +1,23 @@
+using System.Windows;
+using System.Windows.Controls.Primitives;
+using System.Windows.Interop;
+using Bookshelf.Base;
+using Bookshelf.Shell.Controls.OnlineHelp;
+using Bookshelf.Shell.Events;
+using Bookshelf.Shell.Properties;
+using Bookshelf.Shell.Controls;
+using Caliburn.Micro;
+using JalreRio.Controls;
+using JalreRio.Services;
+using Application = System.Windows.Application;
+using USBDetector;
+
+namespace Bookshelf.Shell.ViewModels
+{
+    public enum ContentLocation
+    {
+        MyBooks,
+        SharedBooks,
+        Custom
+    };
+}

@@ -1,0 +1,17 @@
+using System.Windows;
+using Bookshelf.Shell.Presenters;
+using Bookshelf.Shell.ViewModels;
+
+namespace Bookshelf.Shell.Views
+{
+	/// <summary>
+	/// Advanced Search View Interaction Logic
+	/// </summary>
+	public partial class AdvancedSearchView
+	{
+		public AdvancedSearchView()
+		{
+			this.InitializeComponent();
+		}
+	}
+}

@@ -1,0 +1,20 @@
+using System.Windows;
+using System.Windows.Controls;
+using Bookshelf.Base;
+using Bookshelf.Shell.Controls;
+using Bookshelf.Shell.Coordinator;
+
+namespace Bookshelf.Shell.Views
+{
+	public partial class AssetItemInfoView
+	{
+		#region constructor
+
+		public AssetItemInfoView()
+		{
+			InitializeComponent();
+		}
+
+		#endregion
+	}
+}

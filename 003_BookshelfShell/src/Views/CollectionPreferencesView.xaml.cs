@@ -1,0 +1,15 @@
+using System.Windows;
+using System.Windows.Automation.Peers;
+
+namespace Bookshelf.Shell.Views
+{
+    public class CollectionPreferencesViewAutomationPeer : FrameworkElementAutomationPeer
+    {
+        public CollectionPreferencesViewAutomationPeer(CollectionPreferencesView control) : base(control) { }
+
+        protected override string GetClassNameCore() { return "CollectionPreferencesView"; }
+        protected override AutomationControlType GetAutomationControlTypeCore() { return AutomationControlType.Pane; }
+        protected override bool IsContentElementCore() { return false; }
+        protected override bool IsControlElementCore() { return false; }
+    }
+}

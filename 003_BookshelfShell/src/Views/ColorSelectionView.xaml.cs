@@ -1,0 +1,13 @@
+using System.Windows;
+using System.Windows.Controls;
+
+namespace Bookshelf.Shell.Views
+{
+    public partial class ColorSelectionView : Window
+    {
+        public ColorSelectionView()
+        {
+            InitializeComponent();
+        }
+    }
+}
