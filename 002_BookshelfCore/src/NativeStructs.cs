@@ -43,6 +43,11 @@ namespace Bookshelf.Core {
 		public int cyTopHeight;
 		public int cyBottomHeight;
 	}
+	public struct POINT {
+		public int X;
+		public int Y;
+	}
+
 	public struct SIZE {
 		public int Width;
 		public int Height;

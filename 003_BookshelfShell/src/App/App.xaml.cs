@@ -1,0 +1,8 @@
+using System.Windows;
+
+namespace Bookshelf.Shell.App
+{
+    public partial class App : Application
+    {
+    }
+}
