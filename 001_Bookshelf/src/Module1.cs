@@ -340,10 +340,10 @@ internal partial class Module1
 		jxe((std.w*)((byte*)instance + 4));
 	}
 
-	internal unsafe static Bookshelf.Base.BookshelfServices GetBookshelfServicesFromHandle(dorrezo.aoy* holder)
+	internal unsafe static Bookshelf.Base.WBookshelfServices GetBookshelfServicesFromHandle(dorrezo.aoy* holder)
 	{
 		GCHandle handle = GCHandle.FromIntPtr(new IntPtr(*(int*)holder));
-		return (Bookshelf.Base.BookshelfServices)handle.Target;
+		return (Bookshelf.Base.WBookshelfServices)handle.Target;
 	}
 
 	internal unsafe static void* ServicesHandleToPointer(GCHandle handle)

@@ -189,6 +189,14 @@ namespace Bookshelf.Base
       return _retVal;
     }
 
+    public static BookLocation FromElementID(IBook inBook, int inElementID)
+    {
+      var _vb = inBook as WVitalBook;
+      var _retVal = new BookLocation();
+      _retVal.fSectionInfo = _vb != null ? _vb.GetSectionForElementID(inElementID) : fNoLocation.fSectionInfo;
+      return _retVal;
+    }
+
     public static BookLocation FromOutline(IBook inBook, string val)
     {
       SectionInfo _si;

@@ -23,6 +23,10 @@ namespace Bookshelf.Base
         {
             Module1.ShutdownAnalytics(Module1.GetAnalyticsRecorder());
         }
+        public static void RecordSearch(string inISBN, string inSearchText)
+        {
+            Module1.RecordAnalyticsEvent("Search " + inISBN + " " + inSearchText);
+        }
     }
 }
 

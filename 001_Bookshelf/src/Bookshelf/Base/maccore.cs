@@ -193,6 +193,26 @@ namespace Bookshelf.Base
     public class WBigBrother
     {
         private WBigBrother() { }
+
+        public static void ContentOpen(string inISBN)
+        {
+            Module1.RecordAnalyticsEvent("ContentOpen " + inISBN);
+        }
+
+        public static void ContentClose(string inISBN)
+        {
+            Module1.RecordAnalyticsEvent("ContentClose " + inISBN);
+        }
+
+        public static void ContentStats(string inISBN, int inNotesDelta, int inHighlightsDelta)
+        {
+            Module1.RecordAnalyticsEvent(string.Format("ContentStats {0} notes {1} highlights {2}", inISBN, inNotesDelta, inHighlightsDelta));
+        }
+
+        public static void SingleQuery(string inISBN, int inHitCount)
+        {
+            Module1.RecordAnalyticsEvent(string.Format("SingleQuery {0} hits {1}", inISBN, inHitCount));
+        }
     }
 
     internal unsafe partial class NativeRefHolder : IDisposable
@@ -414,6 +434,11 @@ namespace Bookshelf.Base
         public static void Exit()
         {
             Module1.mew();
+        }
+
+        public static void DeleteDB()
+        {
+            Module1.DeleteSearchTermsDatabase();
         }
 
         public static unsafe void HintAssetIDOpened(int inAssetID)

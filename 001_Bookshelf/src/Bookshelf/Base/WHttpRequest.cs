@@ -1,0 +1,6 @@
+namespace Bookshelf.Base
+{
+    public class WHttpRequest
+    {
+    }
+}
