@@ -1,4 +1,3 @@
-using JalreRio.ImageResources;
 
 using System;
 using System.Reflection;

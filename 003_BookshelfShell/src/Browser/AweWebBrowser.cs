@@ -1101,7 +1101,7 @@ namespace Bookshelf.Shell.Browser
 				ver.Append("AppleWebKit/535.19 (KHTML, like Gecko) Chrome/18.0.1003.1 Safari/535.19 Awesomium/1.7.2.2");
 				var config = new WebConfig()
 				{
-					LogLevel = LogLevel.None,
+					LogLevel = Awesomium.Core.LogLevel.None,
 					UserAgent = ver.ToString()
 				};
 
@@ -1114,7 +1114,7 @@ namespace Bookshelf.Shell.Browser
 					config.RemoteDebuggingHost = "127.0.0.1";
 					config.RemoteDebuggingPort = 21337;
 					config.LogPath = WOFileRef.UserDataFolder + @"\webkit.log";
-					config.LogLevel = LogLevel.Verbose;
+					config.LogLevel = Awesomium.Core.LogLevel.Verbose;
 				}
 
 				// ResourceInterceptor allows us to intercept all requests made

@@ -137,7 +137,7 @@ namespace Bookshelf.Shell.Browser
 }
 
 namespace SHDocVw {
-	[ComImport, ComEventInterface(typeof(DWebBrowserEvents2), typeof(DWebBrowserEvents2)), TypeIdentifier("EAB22AC0-30C1-11CF-A7EB-0000C05BAE0B", "SHDocVw.DWebBrowserEvents2_Event")]
+	[ComImport, Guid("34A715A0-6587-11D0-924A-0020AFC7AC4D"), ComEventInterface(typeof(DWebBrowserEvents2), typeof(DWebBrowserEvents2)), TypeIdentifier("EAB22AC0-30C1-11CF-A7EB-0000C05BAE0B", "SHDocVw.DWebBrowserEvents2_Event")]
 	public interface DWebBrowserEvents2_Event
 	{
 		event DWebBrowserEvents2_NewWindow2EventHandler NewWindow2;

@@ -54,7 +54,7 @@ namespace Bookshelf.Shell.Controls
 
             CreateNoise(ref img);            
 
-            fCaptchaImage.Source = Core.ImageConvert.BitmapToBitmapSource(img);
+            fCaptchaImage.Source = JalreRio.Core.ImageConvert.BitmapToBitmapSource(img);
         }
 
         private void CreateNoise(ref Bitmap inImage)

@@ -117,6 +117,10 @@ namespace Bookshelf.Shell.Controls
 
     public abstract IBook Book { get; }
 
+    public abstract IEnumerable<UIElement> Children { get; }
+    public abstract bool HasNextSection { get; }
+    public abstract bool HasPreviousSection { get; }
+
     public abstract BookLocation GetCurrentBookLocation();
 
     public ViewerModeType ViewerMode

@@ -12,7 +12,6 @@ namespace Bookshelf.Shell.ViewModels {
     using Bookshelf.Shell.ClassExtensions;
     using Bookshelf.Shell.Tasks;
 
-    using Campari.Software.Core;
 
     public class BookshelfVersionCheckViewModel : Screen {
         private readonly ILogEx fLog;

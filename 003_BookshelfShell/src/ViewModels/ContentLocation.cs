@@ -8,9 +8,7 @@ using Bookshelf.Shell.Properties;
 using Bookshelf.Shell.Controls;
 using Caliburn.Micro;
 using JalreRio.Controls;
-using JalreRio.Services;
 using Application = System.Windows.Application;
-using USBDetector;
 
 namespace Bookshelf.Shell.ViewModels
 {

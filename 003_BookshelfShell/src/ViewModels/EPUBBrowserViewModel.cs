@@ -29,6 +29,7 @@ namespace Bookshelf.Shell.ViewModels
 	using Bookshelf.Shell.Properties;
 
 	using ContextMenuEventArgs = Bookshelf.Shell.Browser.ContextMenuEventArgs;
+	using ToolTipEventHandler = Bookshelf.Shell.Controls.ToolTipEventHandler;
 	using Image = System.Windows.Controls.Image;
 
 	public class EPUBBrowserViewModel : BrowserViewModel, IBookViewer, IDisposable, ITextToSpeech, IZoom, IResizeText,

@@ -8,7 +8,6 @@ using Bookshelf.Base;
 using Bookshelf.Core.Interfaces;
 using Bookshelf.Shell.Properties;
 using Caliburn.Micro;
-using JalreRio.Controls.ViewModels;
 
 namespace Bookshelf.Shell.ViewModels
 {

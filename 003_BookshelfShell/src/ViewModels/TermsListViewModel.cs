@@ -4,7 +4,6 @@ using System.Windows.Media;
 using Bookshelf.Base;
 using Bookshelf.Shell.Properties;
 using Caliburn.Micro;
-using JalreRio.Controls.ViewModels;
 
 namespace Bookshelf.Shell.ViewModels
 {

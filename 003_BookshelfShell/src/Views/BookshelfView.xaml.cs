@@ -12,8 +12,6 @@ using Bookshelf.Core.Interfaces;
 using System.Windows.Threading;
 using ToggleSwitch;
 using JalreRio.Controls.Data;
-using Newtonsoft.Json;
-using JalreRio.Core.IO;
 using JalreRio.Core;
 
 namespace Bookshelf.Shell.Views
