@@ -23,6 +23,41 @@ namespace Awesomium.Core
     /// <summary>Intercepts the web core's requests; assigned to <see cref="WebCore.ResourceInterceptor"/>.</summary>
     public interface IResourceInterceptor
     {
+        /// <summary>Asked for each resource a view loads; a null answer lets the request go on.</summary>
+        ResourceResponse OnRequest(ResourceRequest request);
+
+        /// <summary>Asked before a view navigates; true stops the navigation.</summary>
+        bool OnFilterNavigation(NavigationRequest request);
+    }
+
+    public class ResourceRequest
+    {
+        public ResourceRequest(Uri url)
+        {
+            Url = url;
+        }
+
+        public Uri Url { get; private set; }
+        public bool IsCanceled { get; private set; }
+
+        public void Cancel()
+        {
+            IsCanceled = true;
+        }
+    }
+
+    public class NavigationRequest
+    {
+        public NavigationRequest(Uri url)
+        {
+            Url = url;
+        }
+
+        public Uri Url { get; private set; }
+    }
+
+    public class ResourceResponse
+    {
     }
 
     public class WebConfig

@@ -10,8 +10,9 @@ namespace Awesomium.Windows.Controls
 {
     /// <summary>
     /// A web view without a renderer: it holds the page address and its history, raises the load events of a page
-    /// (frame loading, document ready, frame loaded) on the dispatcher after each navigation, and reports the right
-    /// button as a context-menu request. Scripts return undefined and printing fails.
+    /// (frame loading, document ready, frame loaded) on the dispatcher after each navigation the web core's resource
+    /// interceptor lets through, and reports the right button as a context-menu request. Scripts return undefined and
+    /// printing fails.
     /// </summary>
     public class WebControl : Control, IDisposable
     {
@@ -53,6 +54,11 @@ namespace Awesomium.Windows.Controls
             get { return fHistoryIndex >= 0 ? fHistory[fHistoryIndex] : null; }
             set
             {
+                IResourceInterceptor interceptor = WebCore.ResourceInterceptor;
+                if (interceptor != null && interceptor.OnFilterNavigation(new NavigationRequest(value)))
+                {
+                    return;   // the interceptor stopped the navigation
+                }
                 fHistory.RemoveRange(fHistoryIndex + 1, fHistory.Count - fHistoryIndex - 1);
                 fHistory.Add(value);
                 fHistoryIndex = fHistory.Count - 1;
@@ -142,7 +148,16 @@ namespace Awesomium.Windows.Controls
         private void Load()
         {
             Uri page = Source;
-            fLoading = page;
+            ResourceRequest request = new ResourceRequest(page);
+            if (WebCore.ResourceInterceptor != null)
+            {
+                WebCore.ResourceInterceptor.OnRequest(request);
+            }
+            fLoading = request.IsCanceled ? null : page;
+            if (fLoading == null)
+            {
+                return;   // the interceptor cancelled the page
+            }
             Dispatcher.BeginInvoke(DispatcherPriority.Background, new Action(() =>
             {
                 if (fDisposed || !ReferenceEquals(fLoading, page))

@@ -15,6 +15,7 @@ using System.Windows.Input;
 using System.Windows.Controls;
 using Caliburn.Micro;
 using System.Windows;
+using MouseEventArgs = Bookshelf.Shell.Browser.ScriptMouseEventArgs;
 
 namespace Bookshelf.Shell.Browser
 {
