@@ -73,7 +73,7 @@ namespace Bookshelf.Shell.Browser
         /// <summary>Finds the page's reader script, gives it the section's page breaks, then calls inOnLoaded.</summary>
         public void LoadScripts(Action inOnLoaded)
         {
-            fScriptsLoaded = fBrowser.EvalScriptWithBoolResult("typeof " + cReader + " == 'object'", fFrameName);
+            fScriptsLoaded = Ask(script => fBrowser.EvalScriptWithBoolResult(script, fFrameName), false, "typeof " + cReader + " == 'object'");
             if (!fScriptsLoaded)
             {
                 fLog.Warn("No reader script in frame '{0}' of {1}", fFrameName, fBrowser.TargetUrl);
@@ -261,32 +261,31 @@ namespace Bookshelf.Shell.Browser
 
         protected void Call(string inFunction, params object[] inArgs)
         {
-            Ask(script => { fBrowser.EvalScript(script, fFrameName); return true; }, false, inFunction, inArgs);
+            if (fScriptsLoaded)
+            {
+                Ask(script => { fBrowser.EvalScript(script, fFrameName); return true; }, false, Script(inFunction, inArgs));
+            }
         }
 
         private string CallForString(string inFunction, params object[] inArgs)
         {
-            return Ask(script => fBrowser.EvalScriptWithStringResult(script, fFrameName) ?? string.Empty, string.Empty, inFunction, inArgs);
+            return fScriptsLoaded ? Ask(script => fBrowser.EvalScriptWithStringResult(script, fFrameName) ?? string.Empty, string.Empty, Script(inFunction, inArgs)) : string.Empty;
         }
 
         private bool CallForBool(string inFunction, params object[] inArgs)
         {
-            return Ask(script => fBrowser.EvalScriptWithBoolResult(script, fFrameName), false, inFunction, inArgs);
+            return fScriptsLoaded && Ask(script => fBrowser.EvalScriptWithBoolResult(script, fFrameName), false, Script(inFunction, inArgs));
         }
 
-        private T Ask<T>(Func<string, T> inEval, T inNone, string inFunction, object[] inArgs)
+        private T Ask<T>(Func<string, T> inEval, T inNone, string inScript)
         {
-            if (!fScriptsLoaded)
-            {
-                return inNone;
-            }
             try
             {
-                return inEval(Script(inFunction, inArgs));
+                return inEval(inScript);
             }
             catch (Exception e)
             {
-                fLog.Warn("Reader script call {0} failed: {1}", inFunction, e.Message);
+                fLog.Warn("Reader script {0} failed: {1}", inScript, e.Message);
                 return inNone;
             }
         }
