@@ -231,6 +231,40 @@ namespace Bookshelf.Base
       return _retVal;
     }
 
+    public static BookLocation FromLink(IBook inBook, WVSTILink inLink)
+    {
+      if (inLink == null) return NoLocation;
+      if (!string.IsNullOrEmpty(inLink.CFI)) return FromCFI(inLink.CFI, null);
+      if (!string.IsNullOrEmpty(inLink.Page)) return FromPage(inBook, inLink.Page);
+      if (inLink.PageID >= 0) return FromPDFLocation(new WPDFLocation(inLink.PageID));
+
+      var _epub = inBook as WEPUBBook;
+      if (_epub != null)
+      {
+        var _cfi = _epub.CFIForLink(inLink);
+        return string.IsNullOrEmpty(_cfi) ? NoLocation : FromCFI(_cfi, null);
+      }
+
+      if (inLink.ElementID != -1) return FromElementID(inBook, inLink.ElementID);
+      if (!string.IsNullOrEmpty(inLink.ID)) return FromID(inBook, inLink.ID);
+      if (!string.IsNullOrEmpty(inLink.Outline)) return FromOutline(inBook, inLink.Outline);
+      return NoLocation;
+    }
+
+    public static BookLocation FromPage(IBook inBook, string inPage)
+    {
+      var _pb = inBook as WVBKPictureBook;
+      if (_pb != null)
+      {
+        var _index = _pb.PageIndexForLabel(inPage);
+        return _index >= 0 ? FromPDFLocation(new WPDFLocation(_index)) : NoLocation;
+      }
+
+      var _epub = inBook as WEPUBBook;
+      var _cfi = _epub != null ? _epub.CFIForPageLabel(inPage) : string.Empty;
+      return string.IsNullOrEmpty(_cfi) ? NoLocation : FromCFI(_cfi, null);
+    }
+
     public static bool operator ==(BookLocation left, BookLocation right)
     {
       if (Object.ReferenceEquals(left, right)) return true;

@@ -265,5 +265,19 @@ namespace Bookshelf.Base
                 fIcons[tag] = icon;
             }
         }
+
+        /// <summary>The icon kept under a tag as an image, or null when none was given.</summary>
+        internal static System.Drawing.Image GetImage(int tag)
+        {
+            byte[] icon;
+            lock (fIcons)
+            {
+                if (!fIcons.TryGetValue(tag, out icon))
+                {
+                    return null;
+                }
+            }
+            return System.Drawing.Image.FromStream(new System.IO.MemoryStream(icon));
+        }
     }
 }

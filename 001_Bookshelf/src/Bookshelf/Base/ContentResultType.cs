@@ -1,0 +1,11 @@
+namespace Bookshelf.Base
+{
+    public enum ContentResultType
+    {
+        BookTitle,
+        Title,
+        Text,
+        TitleMatch,
+        TextMatch
+    }
+}

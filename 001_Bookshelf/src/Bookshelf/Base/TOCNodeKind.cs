@@ -1,0 +1,10 @@
+namespace Bookshelf.Base
+{
+    public enum TOCNodeKind
+    {
+        Root,
+        Section,
+        Text,
+        Image
+    }
+}

@@ -1,0 +1,11 @@
+namespace Bookshelf.Base
+{
+    public enum WPDFOutlineRole
+    {
+        WPDFOutlineRoleChapter,
+        WPDFOutlineRoleChapterNonLinear,
+        WPDFOutlineRoleSection,
+        WPDFOutlineRolePage,
+        WPDFOutlineRoleLink
+    }
+}

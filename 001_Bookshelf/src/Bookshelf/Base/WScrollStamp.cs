@@ -1,0 +1,10 @@
+namespace Bookshelf.Base
+{
+    public enum WScrollStamp
+    {
+        ScrollStampNone,
+        ScrollStampVertical,
+        ScrollStampHorizontal,
+        ScrollStampAll
+    }
+}

@@ -1,0 +1,8 @@
+namespace Bookshelf.Base
+{
+    public enum WTextEndpoint
+    {
+        Start,
+        End
+    }
+}
