@@ -153,7 +153,7 @@ namespace Bookshelf.Shell.Controls
 			bool result = false;
 			while (result = MoveNext())
 			{
-				if ((Current != null) && (Current.Type == AxObjType.kAxObjLinkType))
+				if ((Current != null) && (Current.Type == AxObjType.eAxObjLink))
 				{
 					break;
 				}
@@ -171,7 +171,7 @@ namespace Bookshelf.Shell.Controls
 			bool result = false;
 			while (result = MovePrevious())
 			{
-				if ((Current != null) && (Current.Type == AxObjType.kAxObjLinkType))
+				if ((Current != null) && (Current.Type == AxObjType.eAxObjLink))
 				{
 					break;
 				}
@@ -189,7 +189,7 @@ namespace Bookshelf.Shell.Controls
 			bool result = false;
 			while (result = MoveNext())
 			{
-				if ((Current != null) && (Current.Type == AxObjType.kAxObjGraphicType))
+				if ((Current != null) && (Current.Type == AxObjType.eAxObjGraphic))
 				{
 					break;
 				}
@@ -207,7 +207,7 @@ namespace Bookshelf.Shell.Controls
 			bool result = false;
 			while (result = MovePrevious())
 			{
-				if ((Current != null) && (Current.Type == AxObjType.kAxObjGraphicType))
+				if ((Current != null) && (Current.Type == AxObjType.eAxObjGraphic))
 				{
 					break;
 				}

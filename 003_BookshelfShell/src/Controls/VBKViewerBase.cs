@@ -643,7 +643,7 @@ namespace Bookshelf.Shell.Controls
     {
       get
       {
-        return this.GetAutomationText(this.fCurrentMousePoint, WTextUnit.TextUnitParagraph);
+        return this.GetAutomationText(this.fCurrentMousePoint, WTextUnit.Paragraph);
       }
     }
 

@@ -247,6 +247,16 @@ namespace Bookshelf.Base
             get { return fSpine.Any(s => !s.IsFixedLayout); }
         }
 
+        /// <summary>Whether fixed-layout pages are shown side by side (rendition:spread other than none).</summary>
+        internal bool HasSpreads
+        {
+            get
+            {
+                return HasFixedLayoutContent &&
+                    !fEpub.Schema.Package.Metadata.MetaItems.Any(m => m.Property == "rendition:spread" && m.Content == "none");
+            }
+        }
+
         public bool IsRightToLeft
         {
             get { return fEpub.Schema.Package.Spine.PageProgressionDirection == EpubPageProgressionDirection.RIGHT_TO_LEFT; }
@@ -384,11 +394,27 @@ namespace Bookshelf.Base
             }
             string path = (inLink.Path ?? string.Empty).TrimStart('/');
             WEPUBSpineItem item = path.Length > 0 ? SpineItemForPath(path) : null;
+            if (item == null && inLink.ElementID >= 0)
+            {
+                item = SpineItemAt(inLink.ElementID);
+            }
             if (item == null && !string.IsNullOrEmpty(inLink.ID))
             {
                 item = fSpine.FirstOrDefault(s => s.CFIForID(inLink.ID) != s.CFI);
             }
             return item != null ? item.CFIForID(inLink.ID) : string.Empty;
+        }
+
+        /// <summary>The bytes of an image a document refers to (src relative to the document), or null.</summary>
+        internal byte[] ImageBytes(WEPUBSpineItem inDocument, string inSource)
+        {
+            if (string.IsNullOrEmpty(inSource))
+            {
+                return null;
+            }
+            string path = Uri.UnescapeDataString(new Uri(new Uri("http://book/" + inDocument.Path), inSource).AbsolutePath.TrimStart('/'));
+            EpubLocalByteContentFile image = fEpub.Content.Images.Local.FirstOrDefault(i => i.FilePath == path);
+            return image != null ? image.Content : null;
         }
 
         internal WEPUBSpineItem SpineItemAt(int inIndex)

@@ -19,7 +19,7 @@ namespace Bookshelf.Base
         private List<TextRun> fRuns;
         private Dictionary<string, string> fIds;
         private List<KeyValuePair<string, string>> fPageBreaks;
-        private List<KeyValuePair<string, string>> fImages;
+        private List<Figure> fFigures;
         private List<KeyValuePair<string, string>> fLinks;
 
         /// <summary>A piece of text of the document: its CFI path (after "!") and the offset it starts at.</summary>
@@ -107,9 +107,20 @@ namespace Bookshelf.Base
             get { Parse(); return fPageBreaks; }
         }
 
-        internal List<KeyValuePair<string, string>> Images
+        /// <summary>A picture or table of the document: its caption, CFI and image source.</summary>
+        internal class Figure
         {
-            get { Parse(); return fImages; }
+            public string Title;
+            public string Caption;
+            public string CaptionHTML;
+            public string CFI;
+            public string Source;
+            public bool IsTable;
+        }
+
+        internal List<Figure> Figures
+        {
+            get { Parse(); return fFigures; }
         }
 
         /// <summary>The document's links: their text and target.</summary>
@@ -133,6 +144,12 @@ namespace Bookshelf.Base
         }
 
         #endregion
+
+        /// <summary>The ids of the document's elements, in document order.</summary>
+        internal IEnumerable<string> IDs
+        {
+            get { Parse(); return fIds.Keys; }
+        }
 
         /// <summary>The full CFI of the element with the given id, or of the document when it has none.</summary>
         internal string CFIForID(string inID)
@@ -162,7 +179,7 @@ namespace Bookshelf.Base
             fRuns = new List<TextRun>();
             fIds = new Dictionary<string, string>();
             fPageBreaks = new List<KeyValuePair<string, string>>();
-            fImages = new List<KeyValuePair<string, string>>();
+            fFigures = new List<Figure>();
             fLinks = new List<KeyValuePair<string, string>>();
             XmlDocument doc = Load(fHtml);
             if (doc == null || doc.DocumentElement == null)
@@ -198,10 +215,10 @@ namespace Bookshelf.Base
                         fPageBreaks.Add(new KeyValuePair<string, string>(
                             string.IsNullOrEmpty(label) ? element.InnerText.Trim() : label, CFI + "!" + path));
                     }
-                    if (element.LocalName == "img" || element.LocalName == "image")
+                    if (element.LocalName == "figure" || element.LocalName == "table" ||
+                        (element.LocalName == "img" && element.SelectSingleNode("ancestor::*[local-name()='figure']") == null))
                     {
-                        string alt = element.GetAttribute("alt");
-                        fImages.Add(new KeyValuePair<string, string>(alt, CFI + "!" + path));
+                        AddFigure(element, path);
                     }
                     if (element.LocalName == "a" && element.HasAttribute("href"))
                     {
@@ -226,6 +243,23 @@ namespace Bookshelf.Base
                     textOffset += child.Value.Length;
                 }
             }
+        }
+
+        private void AddFigure(XmlElement inElement, string inPath)
+        {
+            XmlElement caption = inElement.SelectSingleNode("*[local-name()='figcaption' or local-name()='caption']") as XmlElement;
+            XmlElement image = inElement.LocalName == "img" ? inElement : inElement.SelectSingleNode(".//*[local-name()='img']") as XmlElement;
+            string alt = image != null ? image.GetAttribute("alt") : string.Empty;
+            string text = caption != null ? caption.InnerText.Trim() : string.Empty;
+            fFigures.Add(new Figure
+            {
+                Title = text.Length > 0 ? text : alt,
+                Caption = text,
+                CaptionHTML = caption != null ? caption.OuterXml : string.Empty,
+                CFI = CFI + "!" + inPath,
+                Source = image != null ? image.GetAttribute("src") : string.Empty,
+                IsTable = inElement.LocalName == "table"
+            });
         }
 
         private static bool IsPageBreak(XmlElement inElement)

@@ -690,9 +690,9 @@ namespace Bookshelf.Base
                 objects.Add(new WPDFAxObject(AxObjType.eAxObjLink, link.Key, link.Value,
                     target != null ? BookLocation.FromPDFLocation(new WPDFLocation(target.Index)) : here, bounds));
             }
-            foreach (KeyValuePair<string, string> image in page.Images)
+            foreach (WEPUBSpineItem.Figure figure in page.Figures)
             {
-                objects.Add(new WPDFAxObject(AxObjType.eAxObjGraphic, image.Key, string.Empty, here, bounds));
+                objects.Add(new WPDFAxObject(AxObjType.eAxObjGraphic, figure.Title, string.Empty, here, bounds));
             }
             return objects;
         }

@@ -1,0 +1,30 @@
+namespace Bookshelf.Base
+{
+    public enum NavTreeIcon
+    {
+        Undefined,
+        Unspecified,
+        Folder,
+        Folder_Custom,
+        BookshelfGroup,
+        VitalBook,
+        eBook,
+        OpenBook,
+        Chapter,
+        Chapters,
+        Sections,
+        SubSection,
+        Page,
+        Link,
+        Media,
+        AudioAsset,
+        VideoAsset,
+        ImageAsset,
+        InternetItem,
+        BlankCd,
+        BlankDvd,
+        BlankDrive,
+        BlankIPod,
+        BlankNetworkDrive
+    }
+}

@@ -1,0 +1,8 @@
+namespace Bookshelf.Base
+{
+    public enum WBibliographicFormatEnum
+    {
+        APA,
+        MLA
+    }
+}
