@@ -150,5 +150,49 @@ namespace Bookshelf.Tests
             Assert.Equal(1, viewer.GetCurrentLocation().Page);
             Assert.Equal(3, moves);
         }
+
+        [Fact]
+        public void CopyingFromAProtectedBookIsLimitedByItsLicence()
+        {
+            WVBKPictureBook book = new WVBKPictureBook(MakeBook("9780000000004"));
+            WPDFViewer viewer = new WPDFViewer(book);
+            bool exceeded = false;
+            viewer.CopyDRMStateChanged += value => exceeded = value;
+
+            viewer.SelectAll();
+            Assert.True(viewer.HasSelection());
+            Assert.False(viewer.CanCopySelection());
+            Assert.Equal(string.Empty, viewer.GetSelectionText(true, false));
+            Assert.True(exceeded);
+            Assert.Contains("ship came in", viewer.GetSelectionText(false, false));
+
+            book.Pages.SetDRMLimits(1, 0);
+            Assert.Contains("ship came in", viewer.GetSelectionText(true, false));
+            viewer.NextPage();
+            viewer.SelectAll();
+            Assert.False(viewer.CanCopySelection());
+        }
+
+        [Fact]
+        public void LinksAndSearchTextAreTakenApart()
+        {
+            WVSTILink help = new WVSTILink("vbk:?cmd=help&file=help-browse-library.html");
+            Assert.True(help.IsHelpRequest());
+            Assert.Equal("help-browse-library.html", help.GetSearchValue("file"));
+            Assert.Equal(string.Empty, help.ISBN);
+
+            WVSTILink shelf = new WVSTILink("vbk://bookshelf?q=harbour");
+            Assert.True(shelf.IsBookshelfRequest() && shelf.IsSearchRequest());
+
+            WVSTILink page = new WVSTILink(WVSTILink.ConvertUniversalURIToLocal("https://example.org/books/9780000000002#page(iv)"));
+            Assert.Equal("vbk:9780000000002", page.BaseURL);
+            Assert.Equal("iv", page.Page);
+
+            WSearchTerms terms = new WSearchTerms { Smart = "note:beacon title:Harbour \"old lighthouse\"" };
+            Assert.Equal("\"old lighthouse\"", terms.Content);
+            Assert.Equal("beacon", terms.Note);
+            Assert.Equal("Harbour", terms.TitleAuthor);
+            Assert.Contains("old lighthouse", terms.TermsList);
+        }
     }
 }

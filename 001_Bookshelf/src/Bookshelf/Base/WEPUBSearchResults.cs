@@ -20,6 +20,8 @@ namespace Bookshelf.Base
             public string CFI;
             public string EndCFI;
             public string Snippet;
+            public int Start;
+            public int Length;
         }
 
         public WEPUBSearchResults(WEPUBBook inBook, string inTerms)
@@ -46,7 +48,9 @@ namespace Bookshelf.Base
                             Section = section,
                             CFI = section.CFIForRun(run, match.Index),
                             EndCFI = section.CFIForRun(run, match.Index + match.Length),
-                            Snippet = Regex.Replace(text.Substring(from, to - from), @"\s+", " ").Trim()
+                            Snippet = Regex.Replace(text.Substring(from, to - from), @"\s+", " ").Trim(),
+                            Start = at,
+                            Length = match.Length
                         });
                     }
                 }

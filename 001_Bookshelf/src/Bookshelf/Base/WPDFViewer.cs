@@ -49,7 +49,7 @@ namespace Bookshelf.Base
         private WToolTip fToolTip;
         private byte[] fSurface;
         private GCHandle fSurfaceHandle;
-        private int fPrintStart = -1;
+        private bool fPrinting;
 
         public event Action<ScrollInfo> ScrollInfoChanged;
         public event Action<float, float> ScrollPositionChanged;
@@ -398,7 +398,10 @@ namespace Bookshelf.Base
 
         #region drawing
 
-        /// <summary>Paints the viewer's surface (BGRA): grey background, the shown pages as white sheets.</summary>
+        /// <summary>
+        /// Paints the viewer's surface (BGRA): grey background, the shown page as a white sheet, highlights yellow and
+        /// search hits blue in the bands of the page their text falls on, and the caret line while it shows.
+        /// </summary>
         public void Draw(Int32Rect inDirtyRect)
         {
             int size = fViewerWidth * fViewerHeight * 4;
@@ -409,15 +412,38 @@ namespace Bookshelf.Base
             }
             Size page = PageSize(fPage);
             double left = Math.Max(0, (fViewerWidth - page.Width * Step) / 2) - fHScroll;
-            double top = (fContinuous ? PageTop(fPage) : 0) - fVScroll;
+            double top = PageTop();
+            List<KeyValuePair<WTextRange, int>> bands = fHighlights.Where(h => h.Key == fPage)
+                .Select(h => new KeyValuePair<WTextRange, int>(h.Value, 0x00FFFF)).ToList();
+            if (fSearchResults != null)
+            {
+                bands.AddRange(fSearchResults.Results.Hits.Where(h => h.Section.Index == fPage)
+                    .Select(h => new KeyValuePair<WTextRange, int>(new WTextRange(h.Start, h.Start + h.Length), 0xFFC080)));
+            }
+            bool caretOn = (fShowCaret || fAxCaret) && fWindowActive &&
+                (fCaretFlashPeriod <= 0 || (int)(DateTime.Now.TimeOfDay.TotalSeconds / fCaretFlashPeriod) % 2 == 0);
+            if (caretOn)
+            {
+                bands.Add(new KeyValuePair<WTextRange, int>(new WTextRange(fCaret, fCaret), 0x000000));
+            }
             for (int y = Math.Max(0, inDirtyRect.Y); y < Math.Min(fViewerHeight, inDirtyRect.Y + inDirtyRect.Height); y++)
             {
+                int color = y >= top && y < top + page.Height ? 0xFFFFFF : 0x808080;
+                foreach (KeyValuePair<WTextRange, int> band in bands)
+                {
+                    Int32Rect rect = BandForRange(band.Key);
+                    if (color != 0x808080 && y >= rect.Y && y < rect.Y + rect.Height)
+                    {
+                        color = band.Value;
+                    }
+                }
                 for (int x = Math.Max(0, inDirtyRect.X); x < Math.Min(fViewerWidth, inDirtyRect.X + inDirtyRect.Width); x++)
                 {
-                    bool onPage = x >= left && x < left + page.Width * Step && y >= top && y < top + page.Height;
-                    byte shade = onPage ? (byte)255 : (byte)128;
+                    int pixel = x >= left && x < left + page.Width * Step ? color : 0x808080;
                     int at = (y * fViewerWidth + x) * 4;
-                    fSurface[at] = fSurface[at + 1] = fSurface[at + 2] = shade;
+                    fSurface[at] = (byte)(pixel >> 16);
+                    fSurface[at + 1] = (byte)(pixel >> 8);
+                    fSurface[at + 2] = (byte)pixel;
                     fSurface[at + 3] = 255;
                 }
             }
@@ -605,13 +631,27 @@ namespace Bookshelf.Base
 
         #region mouse, menu and tool tips
 
+        /// <summary>Where the shown page starts on the viewer.</summary>
+        private double PageTop()
+        {
+            return (fContinuous ? PageTop(fPage) : 0) - fVScroll;
+        }
+
         /// <summary>The text offset a point on the shown page stands for (the stand-in layout spreads the text over the page's height).</summary>
         private int OffsetForPoint(Point inPoint)
         {
-            double top = (fContinuous ? PageTop(fPage) : 0) - fVScroll;
             double height = PageSize(fPage).Height;
-            double share = height > 0 ? (inPoint.Y - top) / height : 0;
+            double share = height > 0 ? (inPoint.Y - PageTop()) / height : 0;
             return (int)Math.Round(Math.Max(0, Math.Min(1, share)) * PageText.Length);
+        }
+
+        /// <summary>The band of the shown page that a text range falls on in the stand-in layout.</summary>
+        private Int32Rect BandForRange(WTextRange inRange)
+        {
+            Size size = PageSize(fPage);
+            int length = Math.Max(1, PageText.Length);
+            return new Int32Rect(0, (int)(PageTop() + size.Height * Math.Min(inRange.Start, inRange.End) / length), (int)size.Width,
+                Math.Max(1, (int)(size.Height * inRange.Length / length)));
         }
 
         public WCursor MouseIsOverPoint(Point inPoint)
@@ -627,16 +667,28 @@ namespace Bookshelf.Base
 
         public void MouseDown(object sender, MouseButtonEventArgs e)
         {
+            if (fHandTool)
+            {
+                return;
+            }
             MoveCaret(OffsetForPoint(e.GetPosition((IInputElement)sender)), (Keyboard.Modifiers & ModifierKeys.Shift) != 0);
         }
 
         public void MouseDragged(object sender, MouseEventArgs e)
         {
+            if (fHandTool)
+            {
+                return;
+            }
             MoveCaret(OffsetForPoint(e.GetPosition((IInputElement)sender)), true);
         }
 
         public void MouseUp(object sender, MouseButtonEventArgs e)
         {
+            if (fHandTool)
+            {
+                return;
+            }
             MoveCaret(OffsetForPoint(e.GetPosition((IInputElement)sender)), true);
             if (fFastHighlight)
             {
@@ -644,14 +696,17 @@ namespace Bookshelf.Base
             }
         }
 
+        /// <summary>A search hit under the point shows its text as the tool tip.</summary>
         public void GetToolTipForPoint(Point inPoint)
         {
-            WToolTip tip = fSearchResults != null && fSearchResults.CountResults() > 0
-                ? new WToolTip(fBook.GetPageLabel(GetCurrentLocation())) : null;
-            if ((tip == null) != (fToolTip == null))
+            int offset = OffsetForPoint(inPoint);
+            WEPUBSearchResults.Hit hit = fSearchResults == null ? null : fSearchResults.Results.Hits
+                .FirstOrDefault(h => h.Section.Index == fPage && offset >= h.Start && offset <= h.Start + h.Length);
+            string text = hit != null ? hit.Snippet : null;
+            if (text != (fToolTip != null ? fToolTip.GetText() : null))
             {
-                fToolTip = tip;
-                Raise(UpdateToolTip, tip);
+                fToolTip = text != null ? new WToolTip(text) : null;
+                Raise(UpdateToolTip, fToolTip);
             }
         }
 
@@ -682,7 +737,7 @@ namespace Bookshelf.Base
                 return objects;
             }
             Size size = PageSize(fPage);
-            Rect bounds = new Rect(0, (fContinuous ? PageTop(fPage) : 0) - fVScroll, size.Width, size.Height);
+            Rect bounds = new Rect(0, PageTop(), size.Width, size.Height);
             BookLocation here = BookLocation.FromPDFLocation(GetCurrentLocation());
             foreach (KeyValuePair<string, string> link in page.Links)
             {
@@ -701,23 +756,23 @@ namespace Bookshelf.Base
 
         #region printing
 
-        /// <summary>Starts printing pages; refused (0) when the range is more than the licence lets print.</summary>
+        /// <summary>Starts a print job of pages; refused (0) while one runs or when the range is more than the licence lets print.</summary>
         public int StartPrint(IntPtr inHDC, int inLeft, int inTop, int inWidth, int inHeight, int inRangeStart, int inRangeEnd)
         {
             int limit = fBook.PrintDRMLimit;
             int count = inRangeEnd - inRangeStart + 1;
-            if (count <= 0 || (limit != -1 && count > limit))
+            if (fPrinting || count <= 0 || inRangeEnd >= PageCount || (limit != -1 && count > limit))
             {
-                Raise(PrintDRMStateChanged, true);
+                Raise(PrintDRMStateChanged, limit != -1 && count > limit);
                 return 0;
             }
-            fPrintStart = inRangeStart;
+            fPrinting = true;
             return inRangeEnd;
         }
 
         public void EndPrint()
         {
-            fPrintStart = -1;
+            fPrinting = false;
         }
 
         #endregion
@@ -775,14 +830,7 @@ namespace Bookshelf.Base
 
         public List<Int32Rect> AccessibilityGetBoundingRectangles(WTextRange inRange)
         {
-            Size size = PageSize(fPage);
-            int length = Math.Max(1, PageText.Length);
-            int top = (int)((fContinuous ? PageTop(fPage) : 0) - fVScroll);
-            return new List<Int32Rect>
-            {
-                new Int32Rect(0, top + (int)(size.Height * Math.Min(inRange.Start, inRange.End) / length), (int)size.Width,
-                    Math.Max(1, (int)(size.Height * inRange.Length / length)))
-            };
+            return new List<Int32Rect> { BandForRange(inRange) };
         }
 
         public int AccessibilityMove(WTextRange ioRange, WTextUnit inUnit, int inCount)
