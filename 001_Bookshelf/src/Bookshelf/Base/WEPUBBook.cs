@@ -45,7 +45,7 @@ namespace Bookshelf.Base
             fIsProtected = string.Equals(Path.GetExtension(inPath), ".vbk", StringComparison.OrdinalIgnoreCase);
             fISBN = fIsProtected ? Path.GetFileNameWithoutExtension(inPath) : ReadISBN();
             fURL = fIsProtected ? "vbk:" + fISBN : new Uri(Path.GetFullPath(inPath)).AbsoluteUri;
-            fHost = Regex.Replace(fISBN.ToLowerInvariant(), "[^a-z0-9-]", "-");
+            fHost = "book-" + Regex.Replace(fISBN.ToLowerInvariant(), "[^a-z0-9-]", "-");
             ReadSpine();
             fTOCRoot = new WEPUBTOCNode(Title, TOCNodeKind.Section, string.Empty);
             if (fSpine.Count > 0)
