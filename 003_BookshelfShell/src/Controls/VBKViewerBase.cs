@@ -647,7 +647,7 @@ namespace Bookshelf.Shell.Controls
     {
       get
       {
-        return this.GetAutomationText(this.fCurrentMousePoint, WTextUnit.TextUnitParagraph);
+        return this.GetAutomationText(this.fCurrentMousePoint, WTextUnit.Paragraph);
       }
     }
 
