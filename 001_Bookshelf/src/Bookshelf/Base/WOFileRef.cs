@@ -87,6 +87,12 @@ namespace Bookshelf.Base
       get { return System.IO.Path.Combine(System.AppDomain.CurrentDomain.BaseDirectory, "Help"); }
     }
 
+    /// <summary>The folder books are downloaded to: the default content folder preference.</summary>
+    public static string DefaultLibraryFolder
+    {
+      get { return WViewerPrefs.Shared.DefaultContentFolderPath; }
+    }
+
     public static string LicenseFile
     {
       get { return System.IO.Path.Combine(UserDataFolder, "licenses.dat"); }
