@@ -717,7 +717,7 @@ namespace Bookshelf.Shell.ViewModels
 			var fileName = req.DownloadLocation;
 			req.StateChanged -= CoverLoaded;
 
-			if (req.RequestState == WHttpRequestState.Canceled)
+			if (req.RequestState == WHttpRequestState.Cancelled)
 				return;
 
 			if (req.RequestState == WHttpRequestState.Failed)
