@@ -1,0 +1,226 @@
+using System;
+using System.IO;
+using System.Net;
+using System.Net.Sockets;
+using System.Threading;
+using Bookshelf.Base;
+using Bookshelf.Server;
+using Xunit;
+
+namespace Bookshelf.Tests
+{
+    /// <summary>
+    /// The engine's server calls, answered by the book services stand-in on a loopback port. The program executes the
+    /// requests raised through WHttpRequestObserver with HttpRequestMonitor/HttpServiceCall (left out of the build
+    /// for now); here a minimal executor does the same HTTP exchange.
+    /// </summary>
+    [Collection("Engine")]
+    public class ServicesTests : IDisposable
+    {
+        private readonly string fFolder = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"))).FullName;
+        private readonly string fDownloads;
+        private readonly string fContent;
+        private readonly BookServices fServer;
+        private readonly WHttpRequestObserver fObserver = new WHttpRequestObserver();
+        private readonly WViewerPrefs fPrefs;
+        private int fRequests;
+
+        public ServicesTests()
+        {
+            fDownloads = Directory.CreateDirectory(Path.Combine(fFolder, "downloads")).FullName;
+            fContent = Directory.CreateDirectory(Path.Combine(fFolder, "content")).FullName;
+            var probe = new TcpListener(IPAddress.Loopback, 0);
+            probe.Start();
+            int port = ((IPEndPoint)probe.LocalEndpoint).Port;
+            probe.Stop();
+            fServer = new BookServices(port, fDownloads, "7.6.5", string.Empty, null);
+            fServer.Start();
+
+            fPrefs = new WViewerPrefs(Path.Combine(fFolder, "bookshelf.config"));
+            fPrefs.SetValue("ServicesURL", fServer.BaseURL + "services/");
+            fPrefs.SetValue("RedirectorURL", fServer.BaseURL + "redirector/isbn/");
+            fPrefs.DefaultContentFolderPath = fContent;
+            fObserver.ExecRequest += Execute;
+        }
+
+        public void Dispose()
+        {
+            fObserver.Dispose();
+            fServer.Dispose();
+            Directory.Delete(fFolder, true);
+        }
+
+        /// <summary>Runs the raised request on a worker thread and answers into it, as HttpServiceCall does.</summary>
+        private void Execute(object sender, HttpRequestEventArgs e)
+        {
+            WHttpRequest request = e.RequestData;
+            Interlocked.Increment(ref fRequests);
+            ThreadPool.QueueUserWorkItem(state =>
+            {
+                request.RequestState = WHttpRequestState.Running;
+                try
+                {
+                    var web = (HttpWebRequest)WebRequest.Create(request.URL);
+                    web.Proxy = null;
+                    web.Method = request.IsPost ? "POST" : request.IsDelete ? "DELETE" : "GET";
+                    web.Headers.Add(request.Headers);
+                    if (request.IsPost)
+                    {
+                        web.ContentType = request.ContentType.Length > 0 ? request.ContentType : "application/xml";
+                        using (Stream body = web.GetRequestStream())
+                        {
+                            body.Write(request.PostData, 0, request.PostData.Length);
+                        }
+                    }
+                    using (var response = (HttpWebResponse)web.GetResponse())
+                    using (Stream stream = response.GetResponseStream())
+                    {
+                        if (request.ResponseLocation == WHttpResponseLocation.User)
+                        {
+                            using (FileStream file = File.Create(request.DownloadLocation))
+                            {
+                                stream.CopyTo(file);
+                            }
+                            request.SetProgress(response.ContentLength, response.ContentLength);
+                        }
+                        else
+                        {
+                            request.ResponseString = new StreamReader(stream).ReadToEnd();
+                        }
+                    }
+                    request.RequestState = WHttpRequestState.Ended;
+                }
+                catch (WebException ex)
+                {
+                    request.Error = ex.Message;
+                    request.RequestState = WHttpRequestState.HasError;
+                }
+            });
+        }
+
+        private static void Wait(ManualResetEventSlim inDone)
+        {
+            Assert.True(inDone.Wait(TimeSpan.FromSeconds(20)), "no answer");
+            inDone.Reset();
+        }
+
+        [Fact]
+        public void SignInTokenArrivesInTheCompleteEventAndAnEmptyPasswordIsRefused()
+        {
+            var services = new WBookshelfServices(fPrefs);
+            var done = new ManualResetEventSlim();
+            string token = null, code = null, message = null;
+            services.FetchAccessTokenComplete += (t, c, m) => { token = t; code = c; message = m; done.Set(); };
+
+            services.FetchAccessTokenAsync("reader@example.org", "secret");
+            Wait(done);
+            Assert.Equal("0", code);
+            Assert.Equal(string.Empty, message);
+            Assert.NotEqual(Guid.Empty, new Guid(token));
+            Assert.Equal(token, services.GetAccessToken());
+            Assert.True(services.AccessTokenValidated());
+            Assert.True(fRequests > 0);
+
+            services.Logout();
+            services.FetchAccessTokenAsync("reader@example.org", string.Empty);
+            Wait(done);
+            Assert.Equal(string.Empty, token);
+            Assert.Equal("466", code);
+            Assert.NotEmpty(message);
+            Assert.False(services.HasAccessToken());
+        }
+
+        [Fact]
+        public void RefusalsArriveAsCodesWithMessages()
+        {
+            var services = new WBookshelfServices(fPrefs);
+            var done = new ManualResetEventSlim();
+            string code = null, message = null, redirect = null;
+            bool valid = true;
+            services.ValidateAccessTokenComplete += (v, c, m) => { valid = v; code = c; done.Set(); };
+            services.RedirectComplete += (r, c, m) => { redirect = r; code = c; done.Set(); };
+            services.RedeemCodeComplete += (c, m) => { code = c; message = m; done.Set(); };
+            services.FetchLocationsComplete += (l, c, m) => { redirect = l.LicenseUrl; code = c; done.Set(); };
+
+            services.ValidateAccessTokenAsync(Guid.NewGuid().ToString());
+            Wait(done);
+            Assert.False(valid);
+            Assert.False(services.AccessTokenValidated());
+
+            services.RedirectAsync("https://example.org/account");
+            Wait(done);
+            Assert.Equal("401", code);
+            Assert.Equal("https://example.org/account", redirect);
+
+            services.RedeemCodeAsync("GIFT-1234");
+            Wait(done);
+            Assert.Equal("402", code);
+            Assert.Contains("paid", message);
+
+            services.FetchGenericLocationsAsync();
+            Wait(done);
+            Assert.Equal("0", code);
+            Assert.Equal(string.Empty, redirect);
+            Assert.False(services.HasLocations());
+
+            fPrefs.SetValue("ServicesURL", fServer.BaseURL + "nothing-here/");
+            services.FetchLocationsAsync();
+            Wait(done);
+            Assert.Equal("-1", code);
+        }
+
+        [Fact]
+        public void TheLicenceIsRefusedWhileTheBookListJoinsTheLibrary()
+        {
+            File.WriteAllText(Path.Combine(fDownloads, "physics.vbk"), "book");
+            var library = new WAssetManager(fPrefs, Path.Combine(fFolder, "booklist.xml"), new string[0]);
+            var update = new WLicenseUpdate("&mc=ABC&email=reader%40example.org&password=secret", library);
+            var done = new ManualResetEventSlim();
+            string error = null;
+            bool finished = false;
+            update.Error += e => { error = e.Message; done.Set(); };
+            update.Finished += (s, e) => finished = true;
+
+            update.Start(fServer.BaseURL + "services/locations", fServer.BaseURL + "booklist");
+            Wait(done);
+
+            Assert.Equal("The licence server refuses every licence request.", error);
+            Assert.False(finished);
+            Assert.True(library.GetAssetID("/physics.vbk") > 0);
+            Assert.False(library.AssetExists("/physics.vbk"));
+            Assert.Equal(1, update.NewAssetCount);
+            Assert.False(library.HaveLicenseFor("/physics.vbk"));
+        }
+
+        [Fact]
+        public void ADownloadLandsInTheContentFolderAndAMissingOneFails()
+        {
+            File.WriteAllBytes(Path.Combine(fDownloads, "biology.vbk"), new byte[] { 1, 2, 3, 4, 5 });
+            var library = new WAssetManager(fPrefs, Path.Combine(fFolder, "booklist.xml"), new string[0]);
+            var downloads = new WAssetDownload(library);
+            var done = new ManualResetEventSlim();
+            var idle = new ManualResetEventSlim();
+            string failed = null;
+            bool redirectorFailed = false;
+            downloads.BusyChanged += (s, e) => { if (!downloads.Busy) idle.Set(); };
+            downloads.DownloadSucceeded += (s, e) => done.Set();
+            downloads.DownloadFailed += (s, e) => { failed = e.AssetURL; redirectorFailed = e.IsRedirectorCall; done.Set(); };
+
+            downloads.AddDownload("/biology.vbk", false);
+            Assert.True(downloads.IsPendingOrActive("/biology.vbk"));
+            Wait(done);
+            Assert.Null(failed);
+            Assert.Equal(new byte[] { 1, 2, 3, 4, 5 }, File.ReadAllBytes(Path.Combine(fContent, "biology.vbk")));
+            Assert.Equal(new[] { Path.Combine(fContent, "biology.vbk") }, Directory.GetFiles(fContent));
+            Assert.True(library.AssetExists("/biology.vbk"));
+
+            idle.Reset();
+            downloads.AddDownload("/missing.vbk", false);
+            Wait(done);
+            Wait(idle);
+            Assert.Equal("/missing.vbk", failed);
+            Assert.True(redirectorFailed);
+            Assert.Equal(0, downloads.Count);
+        }
+    }
+}
