@@ -2,6 +2,7 @@
 // No native object is ever allocated here, so releases and deletes do nothing, and a function that returns
 // something returns what it was given or what this stand-in holds.
 using System.Collections.Generic;
+using System.Runtime.InteropServices;
 using System.Text;
 
 internal partial class Module1
@@ -28,6 +29,38 @@ internal partial class Module1
 				fAnalyticsEvents.Add(inEvent);
 			}
 		}
+	}
+
+	// note-sharing conflicts: a list is a block of ints (the count, then one slot per conflict); a slot holds the
+	// local and the server highlight, and the winner chosen for a slot goes to the marker database
+	private static System.IntPtr fConflictBlock;
+	private static readonly List<GCHandle> fConflictHandles = new List<GCHandle>();
+	private static System.Action<object, object> fConflictWinner;
+
+	internal static unsafe boost.ConflictList* HoldConflicts(IList<KeyValuePair<object, object>> inConflicts, System.Action<object, object> inSetWinner)
+	{
+		foreach (GCHandle handle in fConflictHandles)
+		{
+			handle.Free();
+		}
+		fConflictHandles.Clear();
+		Marshal.FreeHGlobal(fConflictBlock);
+		fConflictBlock = Marshal.AllocHGlobal(4 * (inConflicts.Count + 1));
+		int* block = (int*)fConflictBlock;
+		block[0] = inConflicts.Count;
+		for (int i = 0; i < inConflicts.Count; i++)
+		{
+			block[i + 1] = i;
+			fConflictHandles.Add(GCHandle.Alloc(inConflicts[i].Key));
+			fConflictHandles.Add(GCHandle.Alloc(inConflicts[i].Value));
+		}
+		fConflictWinner = inSetWinner;
+		return (boost.ConflictList*)block;
+	}
+
+	internal static unsafe object HeldObject(void* inHandle)
+	{
+		return GCHandle.FromIntPtr((System.IntPtr)inHandle).Target;
 	}
 
 	/// <summary>The search-terms worker forgets its database and the asset it had opened.</summary>
@@ -420,26 +453,27 @@ internal partial class Module1
 
 	internal static unsafe int llf(boost.ConflictList* a0)
 	{
-		return 0;
+		return a0 == null ? 0 : *(int*)a0;
 	}
 
 	internal static unsafe void* llg(boost.ConflictList* a0, uint a1)
 	{
-		return (void*)a0;
+		return (int*)a0 + 1 + a1;
 	}
 
 	internal static unsafe void lmx(int a0, void* a1)
 	{
+		fConflictWinner(HeldObject(lmz(a0)), HeldObject(a1));
 	}
 
 	internal static unsafe void* lmy(int a0)
 	{
-		return null;
+		return (void*)GCHandle.ToIntPtr(fConflictHandles[2 * a0 + 1]);
 	}
 
 	internal static unsafe void* lmz(int a0)
 	{
-		return null;
+		return (void*)GCHandle.ToIntPtr(fConflictHandles[2 * a0]);
 	}
 
 	internal static unsafe void lvy(boost.cdi* a0, boost.cdi* a1)

@@ -305,25 +305,25 @@ namespace Bookshelf.Shell.ViewModels
 
     public void SortByLastModified()
     {
-      fItemsMgr.SetNotesOrderBy( NotesSort.Modified );
+      fItemsMgr.SetNotesOrderBy( NotesSort.kLastModified );
       LoadDetailList();
     }
 
     public void SortByBookOrder()
     {
-      fItemsMgr.SetNotesOrderBy( NotesSort.BookOrder );
+      fItemsMgr.SetNotesOrderBy( NotesSort.kBookSequence );
       LoadDetailList();
     }
 
     public void SortByHighlighter()
     {
-      fItemsMgr.SetNotesOrderBy( NotesSort.Highlighter );
+      fItemsMgr.SetNotesOrderBy( NotesSort.kHighlighter );
       LoadDetailList();
     }
 
     public void SortByNote()
     {
-      fItemsMgr.SetNotesOrderBy( NotesSort.Note );
+      fItemsMgr.SetNotesOrderBy( NotesSort.kNote );
       LoadDetailList();
     }
 
@@ -562,25 +562,25 @@ namespace Bookshelf.Shell.ViewModels
         var subItems = new List<MenuItemViewModel>();
         var subItem  = new MenuItemViewModel( Resources.LastModifiedMenu, param => SortByLastModified() )
         { 
-          IsChecked = fItemsMgr.GetNotesOrderBy() == NotesSort.Modified
+          IsChecked = fItemsMgr.GetNotesOrderBy() == NotesSort.kLastModified
         };
         subItems.Add( subItem );
 
         subItem = new MenuItemViewModel( Resources.BookOrderMenu, param => SortByBookOrder() )
         {
-          IsChecked = fItemsMgr.GetNotesOrderBy() == NotesSort.BookOrder
+          IsChecked = fItemsMgr.GetNotesOrderBy() == NotesSort.kBookSequence
         };
         subItems.Add( subItem );
 
         subItem = new MenuItemViewModel( Resources.MarkerMenu, param => SortByHighlighter() )
         {
-          IsChecked = fItemsMgr.GetNotesOrderBy() == NotesSort.Highlighter
+          IsChecked = fItemsMgr.GetNotesOrderBy() == NotesSort.kHighlighter
         };
         subItems.Add( subItem );
 
         subItem = new MenuItemViewModel( Resources.NoteMenu, param => SortByNote() )
         {
-          IsChecked = fItemsMgr.GetNotesOrderBy() == NotesSort.Note
+          IsChecked = fItemsMgr.GetNotesOrderBy() == NotesSort.kNote
         };
         subItems.Add( subItem );
 

@@ -139,10 +139,10 @@ namespace Bookshelf.Shell.Views
             if (vm != null)
             {
                NotesSort notesSort = vm.NotesListViewModel.NotesSortOrder;
-               fBookOrderMI.IsChecked = notesSort == NotesSort.Book;
-               fLastModifiedMI.IsChecked = notesSort == NotesSort.LastModified;
-               fHighlightOrderMI.IsChecked = notesSort == NotesSort.Highlight;
-               fNoteOrderMI.IsChecked = notesSort == NotesSort.Note;
+               fBookOrderMI.IsChecked = notesSort == NotesSort.kBookSequence;
+               fLastModifiedMI.IsChecked = notesSort == NotesSort.kLastModified;
+               fHighlightOrderMI.IsChecked = notesSort == NotesSort.kHighlighter;
+               fNoteOrderMI.IsChecked = notesSort == NotesSort.kNote;
             }
         }
 

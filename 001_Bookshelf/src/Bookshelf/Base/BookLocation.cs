@@ -164,6 +164,22 @@ namespace Bookshelf.Base
       return _loc;
     }
 
+    public static BookLocation FromBookmark(IBook inBook, WUserBookmark inBM)
+    {
+      if (inBM == null) return null;
+      if (inBM.DashBookmark != null) return FromDashBookmark(inBook, inBM.DashBookmark);
+      if (inBM.PDFLocation != null) return FromPDFLocation(inBM.PDFLocation);
+      return FromCFI(inBM.EpubCFI, string.Empty);
+    }
+
+    public static BookLocation FromAnnotation(IBook inBook, WAnnotation inAnnotation)
+    {
+      if (inAnnotation == null) return null;
+      if (inAnnotation.ElementID > 0) return FromElementID(inBook, inAnnotation.ElementID);
+      if (inAnnotation.Page >= 0) return FromPDFLocation(new WPDFLocation(inAnnotation.Page));
+      return FromCFI(inAnnotation.BookmarkCFI, string.Empty);
+    }
+
     public static BookLocation FromSectionInfo(SectionInfo inSectionInfo)
     {
       var _loc = new BookLocation();

@@ -1,0 +1,101 @@
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using Bookshelf.Base;
+using Bookshelf.Core.Interfaces;
+using Xunit;
+
+namespace Bookshelf.Tests
+{
+    public class MarkersTests
+    {
+        private sealed class Book : IBook
+        {
+            public string Title { get { return "A Book"; } }
+            public string Authors { get { return string.Empty; } }
+            public string URL { get { return "vbk:" + ISBN; } }
+            public string ISBN { get { return "9780000000001"; } }
+            public System.Drawing.Image CoverImage { get { return null; } }
+            public bool IsDashBook { get { return false; } }
+            public bool IsPictureBook { get { return false; } }
+            public bool IsEpubBook { get { return true; } }
+            public bool HasPageNumbers { get { return false; } }
+        }
+
+        private static string NewFolder()
+        {
+            string folder = Path.Combine(Path.GetTempPath(), "markers-" + System.Guid.NewGuid());
+            Directory.CreateDirectory(folder);
+            return folder;
+        }
+
+        private static string Order(WMarkerDatabase inDatabase, NotesSort inSort)
+        {
+            return string.Concat(inDatabase.GetAnnotations("9780000000001", inSort).Select(a => a.SelectedText));
+        }
+
+        private static WEPUBHighlight Highlight(WEPUBBookHighlights inBook, string inMarker, string inCFI, string inText, string inNote)
+        {
+            WMarker.GetMarkers().First(m => m.Label == inMarker).MakeActive();
+            WEPUBHighlight highlight = inBook.AddHighlight(inCFI, inText);
+            if (inNote != null)
+            {
+                highlight.ToAnnotation().NoteText = inNote;
+            }
+            return highlight;
+        }
+
+        [Fact]
+        public void HighlightsAndNotesAreSortedInEachOrderSurviveAReloadAndTheirRemovalIsRaised()
+        {
+            string folder = NewFolder();
+            WMarkerDatabase db = new WMarkerDatabase(folder);
+            WEPUBBookHighlights book = new WEPUBBookHighlights(new Book());
+            int changes = 0;
+            book.HighlightsChanged += (s, e) => changes++;
+
+            Highlight(book, "Green", "epubcfi(/6/6!/4/2:0)", "C", "Apple\nsecond line");
+            Highlight(book, "Blue", "epubcfi(/6/10!/4/2:0)", "B", "Zoo");
+            Highlight(book, "Yellow", "epubcfi(/6/4!/4/2:0)", "A", null);
+
+            Assert.Equal("ACB", Order(db, NotesSort.kBookSequence));
+            Assert.Equal("ABC", Order(db, NotesSort.kLastModified));
+            Assert.Equal("BCA", Order(db, NotesSort.kHighlighter));
+            Assert.Equal("CBA", Order(db, NotesSort.kNote));
+            Assert.Equal(5, changes);
+
+            WMarkerDatabase reloaded = new WMarkerDatabase(folder);
+            Assert.Equal("ACB", Order(reloaded, NotesSort.kBookSequence));
+            Assert.Equal("ABC", Order(reloaded, NotesSort.kLastModified));
+            WAnnotation c = reloaded.GetAnnotations("9780000000001", NotesSort.kNote).First();
+            Assert.Equal("Apple\nsecond line", c.NoteText);
+            Assert.Equal("Green", c.Marker.Label);
+
+            MarkersObserver observer = new MarkersObserver();
+            List<string> removed = new List<string>();
+            observer.HighlightRemoved += (s, e) => removed.Add(e.Highlight.SelectedText + e.RowID);
+            c.Delete();
+            Assert.Equal(new[] { "C1" }, removed);
+            Assert.Equal("AB", Order(new WMarkerDatabase(folder), NotesSort.kBookSequence));
+        }
+
+        [Fact]
+        public void RTFOfANoteHoldsItsTextEscaped()
+        {
+            WMarkerDatabase db = new WMarkerDatabase(NewFolder());
+            WAnnotation note = db.AddHighlight("9780000000001", "epubcfi(/6/4!/4/2:0)", -1, 0, "Quoted {text}");
+            note.NoteText = "Caf\u00e9 \\ note";
+
+            using (WAnnotationToRTF rtf = new WAnnotationToRTF())
+            {
+                Assert.True(rtf.Empty());
+                rtf.AddAnnotation(note);
+                Assert.False(rtf.Empty());
+                Assert.StartsWith("{\\rtf1", rtf.RTF);
+                Assert.Contains("Quoted \\{text\\}", rtf.RTF);
+                Assert.Contains("{\\i Caf\\u233? \\\\ note}", rtf.RTF);
+                Assert.Equal(rtf.RTF.Count(ch => ch == '{'), rtf.RTF.Count(ch => ch == '}'));
+            }
+        }
+    }
+}
