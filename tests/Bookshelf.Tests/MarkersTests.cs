@@ -97,5 +97,46 @@ namespace Bookshelf.Tests
                 Assert.Equal(rtf.RTF.Count(ch => ch == '{'), rtf.RTF.Count(ch => ch == '}'));
             }
         }
+        [Fact]
+        public void AHighlightChangedHereAndOnTheServerBecomesAConflictSettledByTheChosenSide()
+        {
+            WMarkerDatabase db = new WMarkerDatabase(NewFolder());
+            WAnnotation highlight = db.AddHighlight("9780000000001", "epubcfi(/6/4!/4/2:0)", -1, 0, "Text");
+            string serverSync = "<sync time='1'/>";
+            List<string> posted = new List<string>();
+            WNoteSharingConflicts conflicts = null;
+            db.WebServiceConflict += (s, e) => conflicts = e;
+            WMarkerDatabase.SharingTransport = (path, post, answer) =>
+            {
+                posted.Add(path + post);
+                answer(path == "sync" ? serverSync : "<" + path + "/>", null);
+            };
+            try
+            {
+                db.RunSharingTasks();
+                Assert.Empty(posted);
+                db.InitSharingTasks();
+                db.RunSharingTasks();
+                Assert.Contains(posted, p => p.StartsWith("sync") && p.Contains(highlight.Data.Guid));
+
+                highlight.NoteText = "Here";
+                serverSync = "<sync time='2'><highlight guid='" + highlight.Data.Guid + "' marker='" + highlight.Marker.ID +
+                    "' modified='7' machine='Other'><text>Text</text><note>There</note></highlight></sync>";
+                db.RunSharingTasks();
+
+                Assert.Equal(1, conflicts.Count);
+                Assert.Equal("Here", conflicts.LocalHighlight().NoteText);
+                Assert.Equal("Other", conflicts.ServerHighlight().MachineName);
+                conflicts.SetWinnerServer();
+                Assert.Equal("There", highlight.NoteText);
+                posted.Clear();
+                db.RunSharingTasks();
+                Assert.DoesNotContain(posted, p => p.Contains(highlight.Data.Guid));
+            }
+            finally
+            {
+                WMarkerDatabase.SharingTransport = null;
+            }
+        }
     }
 }

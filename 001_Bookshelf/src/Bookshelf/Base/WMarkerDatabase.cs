@@ -565,14 +565,6 @@ namespace Bookshelf.Base
             lock (fLock)
             {
                 Dictionary<string, long> sentTimes = inSent.ToDictionary(r => r.Guid, r => r.LastModified);
-                foreach (WAnnotation.Row row in fHighlights)
-                {
-                    long sentTime;
-                    if (sentTimes.TryGetValue(row.Guid, out sentTime) && row.LastModified == sentTime)
-                    {
-                        row.Synced = true;
-                    }
-                }
                 fDeleted.RemoveAll(inDeleted.Contains);
                 foreach (WAnnotation.Row server in inAnswer.Elements("highlight").Select(WAnnotation.FromXml))
                 {
@@ -603,6 +595,15 @@ namespace Bookshelf.Base
                     {
                         fHighlights.Remove(local);
                         changes.Add(new KeyValuePair<MarkersObserver.Change, WAnnotation.Row>(MarkersObserver.Change.Removed, local));
+                    }
+                }
+                foreach (WAnnotation.Row row in fHighlights)
+                {
+                    long sentTime;
+                    if (sentTimes.TryGetValue(row.Guid, out sentTime) && row.LastModified == sentTime &&
+                        !conflicts.Any(c => ((WAnnotation)c.Key).Data == row))
+                    {
+                        row.Synced = true;
                     }
                 }
                 fLastSync = (long?)inAnswer.Attribute("time") ?? fLastSync;
