@@ -344,14 +344,7 @@ namespace Bookshelf.Base
             internal bool IsSubscribe;
         }
 
-        private sealed class Friend
-        {
-            internal string Name;
-            internal string Email;
-            internal bool Valid;
-        }
-
-        private readonly List<Friend> fFriends = new List<Friend>();
+        private readonly List<XElement> fFriends = new List<XElement>();
         private readonly List<string> fDeleted = new List<string>();
         private readonly Queue<SharingRequest> fRequests = new Queue<SharingRequest>();
         private bool fSharing;
@@ -412,27 +405,24 @@ namespace Bookshelf.Base
 
         public void SyncFriends()
         {
-            Queue("friends", new XElement("friends", Friends().Select(f => new XElement("friend",
-                new XAttribute("name", f.Name), new XAttribute("email", f.Email)))), a =>
+            lock (fLock)
             {
-                lock (fLock)
+                Queue("friends", new XElement("friends", fFriends.Select(f => new XElement(f))), a =>
                 {
-                    fFriends.Clear();
-                    fFriends.AddRange(a.Elements("friend").Select(e => new Friend
+                    lock (fLock)
                     {
-                        Name = (string)e.Attribute("name"),
-                        Email = (string)e.Attribute("email"),
-                        Valid = (bool?)e.Attribute("valid") ?? false,
-                    }));
-                }
-            });
+                        fFriends.Clear();
+                        fFriends.AddRange(a.Elements("friend"));
+                    }
+                });
+            }
         }
 
         public void DeleteFriendEmail(string inEmail)
         {
             lock (fLock)
             {
-                fFriends.RemoveAll(f => string.Equals(f.Email, inEmail, StringComparison.OrdinalIgnoreCase));
+                fFriends.RemoveAll(f => string.Equals((string)f.Attribute("email"), inEmail, StringComparison.OrdinalIgnoreCase));
             }
             Save();
         }
@@ -561,7 +551,7 @@ namespace Bookshelf.Base
         private void ApplySync(XElement inAnswer, List<WAnnotation.Row> inSent, List<string> inDeleted)
         {
             List<KeyValuePair<object, object>> conflicts = new List<KeyValuePair<object, object>>();
-            List<KeyValuePair<MarkersObserver.Change, WAnnotation.Row>> changes = new List<KeyValuePair<MarkersObserver.Change, WAnnotation.Row>>();
+            List<Action> changes = new List<Action>();
             lock (fLock)
             {
                 Dictionary<string, long> sentTimes = inSent.ToDictionary(r => r.Guid, r => r.LastModified);
@@ -574,13 +564,13 @@ namespace Bookshelf.Base
                         server.ID = fNextID++;
                         server.Synced = true;
                         fHighlights.Add(server);
-                        changes.Add(new KeyValuePair<MarkersObserver.Change, WAnnotation.Row>(MarkersObserver.Change.Added, server));
+                        changes.Add(() => MarkersObserver.RaiseHighlight(MarkersObserver.Change.Added, new WAnnotation(this, server)));
                     }
                     else if (local.Synced)
                     {
                         CopyContent(server, local);
                         local.Synced = true;
-                        changes.Add(new KeyValuePair<MarkersObserver.Change, WAnnotation.Row>(MarkersObserver.Change.Changed, local));
+                        changes.Add(() => MarkersObserver.RaiseHighlight(MarkersObserver.Change.Changed, new WAnnotation(this, local)));
                     }
                     else if (local.LastModified != server.LastModified)
                     {
@@ -594,7 +584,7 @@ namespace Bookshelf.Base
                     if (local != null)
                     {
                         fHighlights.Remove(local);
-                        changes.Add(new KeyValuePair<MarkersObserver.Change, WAnnotation.Row>(MarkersObserver.Change.Removed, local));
+                        changes.Add(() => MarkersObserver.RaiseHighlight(MarkersObserver.Change.Removed, new WAnnotation(this, local)));
                     }
                 }
                 foreach (WAnnotation.Row row in fHighlights)
@@ -608,10 +598,7 @@ namespace Bookshelf.Base
                 }
                 fLastSync = (long?)inAnswer.Attribute("time") ?? fLastSync;
             }
-            foreach (KeyValuePair<MarkersObserver.Change, WAnnotation.Row> change in changes)
-            {
-                MarkersObserver.RaiseHighlight(change.Key, new WAnnotation(this, change.Value));
-            }
+            changes.ForEach(raise => raise());
             EventHandler<WNoteSharingConflicts> handler = WebServiceConflict;
             if (conflicts.Count > 0 && handler != null)
             {
@@ -699,14 +686,6 @@ namespace Bookshelf.Base
             return marker == null || marker.IsMine;
         }
 
-        private List<Friend> Friends()
-        {
-            lock (fLock)
-            {
-                return new List<Friend>(fFriends);
-            }
-        }
-
         private IEnumerable<XElement> PositionsXml()
         {
             lock (fLock)
@@ -744,20 +723,13 @@ namespace Bookshelf.Base
         private void LoadSharing(XElement inRoot)
         {
             fLastSync = (long?)inRoot.Attribute("synced") ?? 0;
-            fFriends.AddRange(inRoot.Elements("friend").Select(e => new Friend
-            {
-                Name = (string)e.Attribute("name"),
-                Email = (string)e.Attribute("email"),
-                Valid = (bool?)e.Attribute("valid") ?? false,
-            }));
+            fFriends.AddRange(inRoot.Elements("friend"));
             fDeleted.AddRange(inRoot.Elements("deleted").Select(e => (string)e.Attribute("guid")));
         }
 
         private void SaveSharing(XElement inRoot)
         {
-            inRoot.Add(new XAttribute("synced", fLastSync),
-                fFriends.Select(f => new XElement("friend", new XAttribute("name", f.Name), new XAttribute("email", f.Email),
-                    new XAttribute("valid", f.Valid))),
+            inRoot.Add(new XAttribute("synced", fLastSync), fFriends.Select(f => new XElement(f)),
                 fDeleted.Select(g => new XElement("deleted", new XAttribute("guid", g))));
         }
 
@@ -768,11 +740,14 @@ namespace Bookshelf.Base
         /// <summary>Forgets the signed-out user's markers: the file goes, the default highlighters come back.</summary>
         public void DeleteMarkersDatabase()
         {
+            List<WMarker> gone = Markers;
             lock (fLock)
             {
                 Clear();
                 File.Delete(fFile);
             }
+            gone.ForEach(m => MarkersObserver.RaiseMarker(MarkersObserver.Change.Removed, m));
+            Markers.ForEach(m => MarkersObserver.RaiseMarker(MarkersObserver.Change.Added, m));
             RaiseBookmarksChanged();
         }
 
@@ -823,10 +798,7 @@ namespace Bookshelf.Base
                     PositionsXml());
                 SaveSharing(root);
                 Directory.CreateDirectory(Path.GetDirectoryName(fFile));
-                string temp = fFile + ".tmp";
-                root.Save(temp);
-                File.Copy(temp, fFile, true);
-                File.Delete(temp);
+                root.Save(fFile);
             }
         }
 
