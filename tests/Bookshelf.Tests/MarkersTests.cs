@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
@@ -7,6 +8,7 @@ using Xunit;
 
 namespace Bookshelf.Tests
 {
+    [Collection("Engine")]
     public class MarkersTests
     {
         private sealed class Book : IBook
@@ -97,21 +99,32 @@ namespace Bookshelf.Tests
                 Assert.Equal(rtf.RTF.Count(ch => ch == '{'), rtf.RTF.Count(ch => ch == '}'));
             }
         }
+        /// <summary>The note-sharing service of the book services: answers each raised request with what inAnswer gives for its path.</summary>
+        private static WHttpRequestObserver NotesService(string inFolder, List<string> outPosted, Func<string, string> inAnswer)
+        {
+            new WViewerPrefs(Path.Combine(inFolder, "bookshelf.config")).SetValue("ServicesURL", "http://127.0.0.1:1/services/");
+            WHttpRequestObserver service = new WHttpRequestObserver();
+            service.ExecRequest += (s, e) =>
+            {
+                string path = e.RequestData.URL.Substring("http://127.0.0.1:1/services/notes/".Length);
+                outPosted.Add(path + e.RequestData.GetPostData());
+                e.RequestData.ResponseString = "<response><header>" + inAnswer(path) + "</response>";
+                e.RequestData.RequestState = WHttpRequestState.Ended;
+            };
+            return service;
+        }
+
         [Fact]
         public void AHighlightChangedHereAndOnTheServerBecomesAConflictSettledByTheChosenSide()
         {
-            WMarkerDatabase db = new WMarkerDatabase(NewFolder());
+            string folder = NewFolder();
+            WMarkerDatabase db = new WMarkerDatabase(folder);
             WAnnotation highlight = db.AddHighlight("9780000000001", "epubcfi(/6/4!/4/2:0)", -1, 0, "Text");
             string serverSync = "<sync time='1'/>";
             List<string> posted = new List<string>();
             WNoteSharingConflicts conflicts = null;
             db.WebServiceConflict += (s, e) => conflicts = e;
-            WMarkerDatabase.SharingTransport = (path, post, answer) =>
-            {
-                posted.Add(path + post);
-                answer(path == "sync" ? serverSync : "<" + path + "/>", null);
-            };
-            try
+            using (NotesService(folder, posted, path => "<code>0</code></header>" + (path == "sync" ? serverSync : "<" + path + "/>")))
             {
                 db.RunSharingTasks();
                 Assert.Empty(posted);
@@ -133,10 +146,32 @@ namespace Bookshelf.Tests
                 db.RunSharingTasks();
                 Assert.DoesNotContain(posted, p => p.Contains(highlight.Data.Guid));
             }
-            finally
+        }
+
+        [Fact]
+        public void SubscribingBringsTheGuestHighlighterAndItsHighlightsOrReportsTheRefusal()
+        {
+            string folder = NewFolder();
+            WMarkerDatabase db = new WMarkerDatabase(folder);
+            List<string> posted = new List<string>();
+            List<string> reports = new List<string>();
+            db.SubscribeSuccess += (s, e) => reports.Add("subscribed");
+            db.SubscribeFailed += (s, e) => reports.Add(e.Message);
+            db.InitSharingTasks();
+            using (NotesService(folder, posted, path => path != "subscribe" ? "<code>0</code></header><" + path + "/>" :
+                posted.Last().Contains("nobody@") ? "<code>404</code><text>No such reader</text></header>" :
+                "<code>0</code></header><subscription><marker guid='g1' label='Hers' color='-256' owner='Ann'/>" +
+                "<highlight isbn='9780000000001' guid='h1' marker='g1'><text>Shared</text><note>Hi</note></highlight></subscription>"))
             {
-                WMarkerDatabase.SharingTransport = null;
+                db.SubscribeWithEmail("nobody@example.org");
+                db.SubscribeWithEmail("ann@example.org");
+                db.RunSharingTasks();
             }
+
+            Assert.Equal(new[] { "No such reader", "subscribed" }, reports);
+            WAnnotation shared = db.GetAnnotations("9780000000001", NotesSort.kBookSequence).Single();
+            Assert.True(shared.IsSubscribed);
+            Assert.Equal("Ann", shared.Marker.Owner);
         }
     }
 }

@@ -74,6 +74,11 @@ namespace Bookshelf.Base
             get { return Color.FromArgb(fColor); }
         }
 
+        public WColor HighlightColor
+        {
+            get { return new WColor(Color.R, Color.G, Color.B); }
+        }
+
         public bool Active
         {
             get { return fDatabase.ActiveMarker == this; }

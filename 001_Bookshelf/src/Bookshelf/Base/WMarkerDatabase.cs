@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Drawing;
 using System.IO;
 using System.Linq;
+using System.Xml;
 using System.Xml.Linq;
 
 namespace Bookshelf.Base
@@ -330,12 +331,6 @@ namespace Bookshelf.Base
 
         #region note sharing
 
-        /// <summary>
-        /// The way to the note-sharing service: posts XML to a path of the service and calls back with the answer or,
-        /// when the server could not be reached, with an error message. Until it is set, every request fails.
-        /// </summary>
-        internal static Action<string, string, Action<string, string>> SharingTransport;
-
         private sealed class SharingRequest
         {
             internal string Path;
@@ -418,6 +413,25 @@ namespace Bookshelf.Base
             }
         }
 
+        public void AddFriend(WFriend inFriend)
+        {
+            lock (fLock)
+            {
+                fFriends.Add(new XElement("friend", new XAttribute("name", inFriend.Name), new XAttribute("email", inFriend.Email),
+                    new XAttribute("valid", inFriend.HasValidAccount)));
+            }
+            Save();
+        }
+
+        public IEnumerable<WFriend> GetFriends()
+        {
+            lock (fLock)
+            {
+                return fFriends.Select(f => new WFriend((string)f.Attribute("name"), (string)f.Attribute("email"),
+                    (bool?)f.Attribute("valid") ?? false)).ToList();
+            }
+        }
+
         public void DeleteFriendEmail(string inEmail)
         {
             lock (fLock)
@@ -488,31 +502,48 @@ namespace Bookshelf.Base
             return request;
         }
 
+        /// <summary>
+        /// Posts a request to the note-sharing service ("notes/" of the book services, with the user's access token) as a
+        /// WHttpRequest raised through WHttpRequestObserver; its answer is taken when the request has ended.
+        /// </summary>
         private void Send(SharingRequest inRequest)
         {
-            Action<string, string, Action<string, string>> transport = SharingTransport;
-            if (transport == null)
+            string services = WViewerPrefs.Shared.GetStringValue("ServicesURL", string.Empty);
+            if (services.Length == 0)
             {
-                Answered(inRequest, null, "The note-sharing service cannot be reached.");
+                Answered(inRequest, null, "No address for the note-sharing service");
                 return;
             }
-            transport(inRequest.Path, inRequest.Post.ToString(SaveOptions.DisableFormatting),
-                (answer, error) => Answered(inRequest, answer, error));
+            WHttpRequest request = new WHttpRequest(services.TrimEnd('/') + "/notes/" + inRequest.Path);
+            request.SetHeader("X-JalreRio-Access-Token", new WBookshelfServices().GetAccessToken());
+            request.SetPostData(inRequest.Post.ToString(SaveOptions.DisableFormatting));
+            EventHandler changed = null;
+            changed = (sender, e) =>
+            {
+                if (request.IsPendingOrActive() || request.RequestState == WHttpRequestState.Idle)
+                {
+                    return;
+                }
+                request.StateChanged -= changed;
+                XmlDocument answer;
+                string code;
+                string text;
+                WBookshelfServices.ReadAnswer(request, out answer, out code, out text);
+                Answered(inRequest, code == "0" ? answer : null, text);
+            };
+            request.StateChanged += changed;
+            WHttpRequestObserver.Execute(request);
         }
 
-        private void Answered(SharingRequest inRequest, string inAnswer, string inError)
+        private void Answered(SharingRequest inRequest, XmlDocument inAnswer, string inError)
         {
             try
             {
-                XElement answer = inError == null ? XElement.Parse(inAnswer) : null;
-                if (answer != null && answer.Name == "error")
+                if (inAnswer != null)
                 {
-                    inError = (string)answer.Attribute("message");
-                }
-                if (inError == null)
-                {
-                    inRequest.Answer(answer);
+                    inRequest.Answer(XElement.Parse(inAnswer.DocumentElement.OuterXml).Elements().Last());
                     Save();
+                    inError = null;
                 }
             }
             catch (Exception e)
