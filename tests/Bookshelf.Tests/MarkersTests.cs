@@ -9,7 +9,7 @@ using Xunit;
 namespace Bookshelf.Tests
 {
     [Collection("Engine")]
-    public class MarkersTests
+    public class MarkersTests : IDisposable
     {
         private sealed class Book : IBook
         {
@@ -24,11 +24,19 @@ namespace Bookshelf.Tests
             public bool HasPageNumbers { get { return false; } }
         }
 
-        private static string NewFolder()
+        private readonly string fFolder = Path.Combine(Path.GetTempPath(), "markers-" + System.Guid.NewGuid().ToString("N"));
+
+        public void Dispose()
         {
-            string folder = Path.Combine(Path.GetTempPath(), "markers-" + System.Guid.NewGuid());
-            Directory.CreateDirectory(folder);
-            return folder;
+            if (Directory.Exists(fFolder))
+            {
+                Directory.Delete(fFolder, true);
+            }
+        }
+
+        private string NewFolder()
+        {
+            return Directory.CreateDirectory(Path.Combine(fFolder, System.Guid.NewGuid().ToString("N"))).FullName;
         }
 
         private static string Order(WMarkerDatabase inDatabase, NotesSort inSort)

@@ -1,3 +1,4 @@
+using System;
 using System.IO;
 using System.Linq;
 using Bookshelf.Base;
@@ -5,13 +6,23 @@ using Xunit;
 
 namespace Bookshelf.Tests
 {
-    public class PrintingTests
+    public class PrintingTests : IDisposable
     {
         private static readonly string[] fPages = new[] { "i", "ii" }.Concat(Enumerable.Range(1, 18).Select(n => n.ToString())).ToArray();
 
-        private static string NewFolder()
+        private readonly string fFolder = Path.Combine(Path.GetTempPath(), "printing-" + System.Guid.NewGuid().ToString("N"));
+
+        public void Dispose()
         {
-            return Path.Combine(Path.GetTempPath(), "printing-" + System.Guid.NewGuid());
+            if (Directory.Exists(fFolder))
+            {
+                Directory.Delete(fFolder, true);
+            }
+        }
+
+        private string NewFolder()
+        {
+            return Directory.CreateDirectory(Path.Combine(fFolder, System.Guid.NewGuid().ToString("N"))).FullName;
         }
 
         [Fact]
