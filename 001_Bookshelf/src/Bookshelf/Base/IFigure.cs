@@ -12,7 +12,7 @@ namespace Bookshelf.Base
         string URL { get; }
         BookLocation Location { get; }
         Image FullImage { get; }
-        Image Thumbnail { get; }
+        Bitmap Thumbnail { get; }
         bool HasCaption();
         bool HasCaptionHTML();
         bool HasFullImage();

@@ -1,4 +1,5 @@
 using System.Drawing;
+using System.Linq;
 using System.Xml.Linq;
 
 namespace Bookshelf.Base
@@ -139,6 +140,16 @@ namespace Bookshelf.Base
         public string MachineName
         {
             get { return fRow.MachineName; }
+        }
+
+        /// <summary>The highlighter's name, the highlighted text and the note, a line each.</summary>
+        public WToolTip OToolTip
+        {
+            get
+            {
+                string label = MarkerValid ? Marker.Label : string.Empty;
+                return new WToolTip(string.Join("\n", new[] { label, fRow.SelectedText, fRow.NoteText }.Where(t => t.Length > 0)));
+            }
         }
 
         public bool HasWindowRect

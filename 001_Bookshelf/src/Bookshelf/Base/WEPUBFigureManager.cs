@@ -153,7 +153,7 @@ namespace Bookshelf.Base
                 }
             }
 
-            public Image Thumbnail
+            public Bitmap Thumbnail
             {
                 get
                 {

@@ -39,6 +39,29 @@ namespace Bookshelf.Base
             return WMarkerDatabase.Current.Markers;
         }
 
+        /// <summary>The user's own highlighters, then the guest ones, each group a category of highlighter items.</summary>
+        public static WNavTreeItem GetGroupedMarkers()
+        {
+            WNavTreeItem root = new WNavTreeItem(WNavTreeItem.ItemKind.Category, string.Empty, string.Empty, NavTreeIcon.Folder);
+            foreach (bool mine in new[] { true, false })
+            {
+                WNavTreeItem group = new WNavTreeItem(WNavTreeItem.ItemKind.MarkerGroupCategory,
+                    mine ? "My Highlighters" : "Guest Highlighters", string.Empty, NavTreeIcon.Folder);
+                foreach (WMarker marker in GetMarkers())
+                {
+                    if (marker.IsMine == mine)
+                    {
+                        group.Items.Add(new WNavTreeItem(WNavTreeItem.ItemKind.MarkerItem, marker.Label, string.Empty, NavTreeIcon.Unspecified) { Marker = marker });
+                    }
+                }
+                if (group.HasChildren)
+                {
+                    root.Items.Add(group);
+                }
+            }
+            return root;
+        }
+
         public static WMarker GetMarkerForGuid(string inGuid)
         {
             WMarkerDatabase db = WMarkerDatabase.Current;

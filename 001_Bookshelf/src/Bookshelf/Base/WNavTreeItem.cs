@@ -71,6 +71,7 @@ namespace Bookshelf.Base
         public int CategoryID { get; internal set; }
         public WSearchTerms SearchTerms { get; internal set; }
         public WEPUBSearchResults SearchResults { get; internal set; }
+        public WMarker Marker { get; internal set; }
 
         public string BaseURL
         {

@@ -159,6 +159,12 @@ namespace Bookshelf.Base
 
         #region typed preferences
 
+        public WBibliographicFormatEnum BibliographicFormatPref
+        {
+            get { return (WBibliographicFormatEnum)GetIntValue("BibliographicFormat", (int)WBibliographicFormatEnum.MLA); }
+            set { SetValue("BibliographicFormat", (int)value); }
+        }
+
         public bool BookmarkSync
         {
             get { return GetBooleanValue("BookmarkSync", true); }
