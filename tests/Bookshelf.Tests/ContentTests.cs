@@ -28,10 +28,15 @@ namespace Bookshelf.Tests
                 "xmlns:epub=\"http://www.idpf.org/2007/ops\"><head><title>t</title></head><body>" + inBody + "</body></html>";
         }
 
-        /// <summary>Writes an EPUB 3 container (reading order ch1, ch2, ch3; nav with a nested entry) as NAME.vbk.</summary>
         private string MakeBook(string inName)
         {
-            string path = Path.Combine(fFolder, inName + ".vbk");
+            return MakeBook(fFolder, inName, "The Harbour Book");
+        }
+
+        /// <summary>Writes an EPUB 3 container (reading order ch1, ch2, ch3; nav with a nested entry) as NAME.vbk.</summary>
+        internal static string MakeBook(string inFolder, string inName, string inTitle)
+        {
+            string path = Path.Combine(inFolder, inName + ".vbk");
             using (ZipArchive zip = ZipFile.Open(path, ZipArchiveMode.Create))
             {
                 Add(zip, "mimetype", "application/epub+zip");
@@ -40,7 +45,7 @@ namespace Bookshelf.Tests
                     "full-path=\"OEBPS/content.opf\" media-type=\"application/oebps-package+xml\"/></rootfiles></container>");
                 Add(zip, "OEBPS/content.opf", "<?xml version=\"1.0\"?><package xmlns=\"http://www.idpf.org/2007/opf\" " +
                     "version=\"3.0\" unique-identifier=\"id\"><metadata xmlns:dc=\"http://purl.org/dc/elements/1.1/\">" +
-                    "<dc:identifier id=\"id\">urn:isbn:9780000000002</dc:identifier><dc:title>The Harbour Book</dc:title>" +
+                    "<dc:identifier id=\"id\">urn:isbn:9780000000002</dc:identifier><dc:title>" + inTitle + "</dc:title>" +
                     "<dc:creator>Ann Author</dc:creator><dc:creator>Bob Writer</dc:creator><dc:language>en</dc:language>" +
                     "</metadata><manifest><item id=\"nav\" href=\"nav.xhtml\" media-type=\"application/xhtml+xml\" properties=\"nav\"/>" +
                     "<item id=\"ch1\" href=\"ch1.xhtml\" media-type=\"application/xhtml+xml\"/>" +

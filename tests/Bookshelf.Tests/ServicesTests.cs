@@ -222,5 +222,24 @@ namespace Bookshelf.Tests
             Assert.True(redirectorFailed);
             Assert.Equal(0, downloads.Count);
         }
+
+        [Fact]
+        public void ABookDownloadedOverAnOpenOneReleasesIt()
+        {
+            ContentTests.MakeBook(fContent, "9780000000005", "First Edition");
+            ContentTests.MakeBook(fDownloads, "9780000000005", "Second Edition");
+            var downloads = new WAssetDownload(new WAssetManager(fPrefs, Path.Combine(fFolder, "booklist.xml"), new string[0]));
+            var done = new ManualResetEventSlim();
+            downloads.DownloadEnded += (s, e) => done.Set();
+            WEPUBBook open = WEPUBBook.GetBook("vbk:9780000000005");
+            bool released = false;
+            open.BookRefReleasing += (s, e) => released = true;
+
+            downloads.AddDownload("/9780000000005.vbk", false);
+            Wait(done);
+            Assert.True(released);
+            Assert.Equal("First Edition", open.Title);
+            Assert.Equal("Second Edition", WEPUBBook.GetBook("vbk:9780000000005").Title);
+        }
     }
 }

@@ -250,6 +250,7 @@ namespace Bookshelf.Base
     public static BookLocation FromLink(IBook inBook, WVSTILink inLink)
     {
       if (inLink == null) return NoLocation;
+      if (inLink.Annotation != null) return FromAnnotation(inBook, inLink.Annotation);
       if (!string.IsNullOrEmpty(inLink.CFI)) return FromCFI(inLink.CFI, null);
       if (!string.IsNullOrEmpty(inLink.Page)) return FromPage(inBook, inLink.Page);
       if (inLink.PageID >= 0) return FromPDFLocation(new WPDFLocation(inLink.PageID));

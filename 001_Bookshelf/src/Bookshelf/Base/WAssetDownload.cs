@@ -262,6 +262,7 @@ namespace Bookshelf.Base
                 RaiseInstall(AssetWillBeInstalled, inItem.URL, file);
                 if (File.Exists(destination))
                 {
+                    WEPUBBook.OpenBooks(destination).ForEach(b => b.Release());
                     File.Delete(destination);
                 }
                 File.Move(inRequest.DownloadLocation, destination);

@@ -304,10 +304,11 @@ namespace Bookshelf.Base
             return IsVitalBook(inURL) && new WVBKFileInfo(GetVBKPath(inURL), true).IsResourceContainer;
         }
 
-        /// <summary>The full path of the asset's file in the first content folder that has it, or "".</summary>
+        /// <summary>The full path of the asset's file ("/ISBN.vbk" or a vbk:ISBN link) in the first content folder that has it, or "".</summary>
         public string GetVBKPath(string inURL)
         {
-            WOFileRef file = GetFileReference(inURL);
+            string isbn = new WVSTILink(inURL).ISBN;
+            WOFileRef file = GetFileReference(isbn.Length > 0 ? "/" + isbn + ".vbk" : inURL);
             return file == null ? string.Empty : file.FullPath;
         }
 

@@ -18,7 +18,7 @@ namespace Bookshelf.Base
     public class WEPUBBook : IBook
     {
         private const string kScheme = "epub://";
-        private static readonly Dictionary<string, WeakReference> fOpenBooks = new Dictionary<string, WeakReference>();
+        private static readonly List<WeakReference> fOpenBooks = new List<WeakReference>();
 
         private readonly EpubBook fEpub;
         private readonly string fPath;
@@ -55,7 +55,8 @@ namespace Bookshelf.Base
             AddTOCNodes(fTOCRoot, fEpub.Navigation);
             lock (fOpenBooks)
             {
-                fOpenBooks[fHost] = new WeakReference(this);
+                fOpenBooks.RemoveAll(w => !w.IsAlive);
+                fOpenBooks.Add(new WeakReference(this));
             }
         }
 
@@ -71,8 +72,8 @@ namespace Bookshelf.Base
         /// <summary>Opens the book a vbk: URL names, from the library's content folders.</summary>
         public static WEPUBBook GetBook(string inURL)
         {
-            string path = WVSTILink.PathForBookURL(inURL);
-            return path != null ? new WEPUBBook(path) : null;
+            string path = WAssetManager.Shared.GetVBKPath(inURL);
+            return path.Length > 0 ? new WEPUBBook(path) : null;
         }
 
         /// <summary>Sets the copy and print limits the book's licence grants (-1 = no limit).</summary>
@@ -82,12 +83,22 @@ namespace Bookshelf.Base
             fPrintDRMLimit = inPrintLimit;
         }
 
+        /// <summary>The books open from a file (a book viewer's, the bookshelf's, ...).</summary>
+        internal static List<WEPUBBook> OpenBooks(string inPath)
+        {
+            lock (fOpenBooks)
+            {
+                return fOpenBooks.Select(w => w.Target as WEPUBBook)
+                    .Where(b => b != null && string.Equals(Path.GetFullPath(b.fPath), Path.GetFullPath(inPath), StringComparison.OrdinalIgnoreCase)).ToList();
+            }
+        }
+
         /// <summary>Tells the book's users that it is being released (its file is replaced or removed).</summary>
         internal void Release()
         {
             lock (fOpenBooks)
             {
-                fOpenBooks.Remove(fHost);
+                fOpenBooks.RemoveAll(w => w.Target == this);
             }
             EventHandler handler = BookRefReleasing;
             if (handler != null)
@@ -326,15 +337,11 @@ namespace Bookshelf.Base
             {
                 return null;
             }
-            WeakReference reference;
+            string host = new Uri(inURL).Host;
             lock (fOpenBooks)
             {
-                if (!fOpenBooks.TryGetValue(new Uri(inURL).Host, out reference))
-                {
-                    return null;
-                }
+                return fOpenBooks.Select(w => w.Target as WEPUBBook).LastOrDefault(b => b != null && b.fHost == host);
             }
-            return reference.Target as WEPUBBook;
         }
 
         internal string URLForPath(string inPath)

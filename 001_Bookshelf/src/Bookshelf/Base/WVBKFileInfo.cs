@@ -88,6 +88,48 @@ namespace Bookshelf.Base
             get { return Meta("variant"); }
         }
 
+        public WEPUBBook CreateEPUBBook()
+        {
+            CheckReadable();
+            return Open(() => WEPUBBook.GetBook(new WOFileRef(fPath)));
+        }
+
+        public WVBKPictureBook CreateVBKPictureBook()
+        {
+            CheckReadable();
+            return Open(() => new WVBKPictureBook(fPath));
+        }
+
+        /// <summary>A missing file, a broken container or a package of an EPUB version after 3 cannot be opened.</summary>
+        private void CheckReadable()
+        {
+            if (BookIsMissing())
+            {
+                throw new FileNotFoundException(fPath);
+            }
+            if (BookIsCorrupted())
+            {
+                throw new BookCorruptedException(Path.GetFileName(fPath));
+            }
+            Version version;
+            if (Version.TryParse(BookVersion, out version) && version.Major > 3)
+            {
+                throw new BookVersionException(BookVersion);
+            }
+        }
+
+        private T Open<T>(Func<T> inOpen)
+        {
+            try
+            {
+                return inOpen();
+            }
+            catch (Exception ex) when (ex is InvalidDataException || ex is XmlException || ex is VersOne.Epub.EpubReaderException)
+            {
+                throw new BookCorruptedException(ex.Message);
+            }
+        }
+
         internal string Title
         {
             get { return Element("dc:title"); }

@@ -33,8 +33,8 @@ namespace Bookshelf.Base
         /// <summary>Opens the picture book a vbk: URL names, from the library's content folders.</summary>
         public static WVBKPictureBook GetBook(string inURL)
         {
-            string path = WVSTILink.PathForBookURL(inURL);
-            return path != null ? new WVBKPictureBook(path) : null;
+            string path = WAssetManager.Shared.GetVBKPath(inURL);
+            return path.Length > 0 ? new WVBKPictureBook(path) : null;
         }
 
         internal WEPUBBook Pages

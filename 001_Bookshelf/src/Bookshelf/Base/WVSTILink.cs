@@ -80,18 +80,6 @@ namespace Bookshelf.Base
             return match.Success ? "vbk:" + match.Groups[1].Value + match.Groups[2].Value : string.Empty;
         }
 
-        /// <summary>The file of the book a vbk: URL names, looked up in the content folders; null when absent.</summary>
-        internal static string PathForBookURL(string inURL)
-        {
-            string isbn = new WVSTILink(inURL).ISBN;
-            if (isbn.Length == 0)
-            {
-                return null;
-            }
-            return new[] { WOFileRef.UserBooksFolder, WOFileRef.SharedBooksFolder }
-                .Select(folder => System.IO.Path.Combine(folder, isbn + ".vbk")).FirstOrDefault(File.Exists);
-        }
-
         #region parts
 
         public string HREF
