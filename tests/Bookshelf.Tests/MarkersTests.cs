@@ -90,6 +90,39 @@ namespace Bookshelf.Tests
         }
 
         [Fact]
+        public void APictureBookHighlightBookmarkAndPositionAreKeptInTheMarkerDatabase()
+        {
+            string folder = NewFolder();
+            new WMarkerDatabase(folder);
+            WVBKPictureBook book = new WVBKPictureBook(ContentTests.MakeBook(folder, "9780000000006", "Pictures"));
+            WPDFViewer viewer = new WPDFViewer(book);
+            WAnnotation edited = null;
+            WAnnotation warned = null;
+            viewer.EditNote += h => edited = h;
+            viewer.ShowNoteDeleteWarning += h => warned = h;
+            viewer.SetViewerSize(600, 800, 1, 1);
+            viewer.NextPage();
+            viewer.SelectAll();
+            viewer.MakeAndEditHighlight();
+            viewer.MakeUserBookmark();
+            viewer.SaveBookmark();
+            viewer.PreviousPage();
+
+            WMarkerDatabase reloaded = new WMarkerDatabase(folder);
+            WAnnotation highlight = reloaded.GetAnnotations("9780000000006", NotesSort.kBookSequence).Single();
+            Assert.Contains("old lighthouse", highlight.SelectedText);
+            Assert.Equal(edited.SelectedText, highlight.SelectedText);
+            Assert.Equal(1, BookLocation.FromLink(book, new WVSTILink("vbk:9780000000006") { Annotation = highlight }).PDFLocation.Page);
+            Assert.Equal("2", reloaded.GetUserBookmarks("9780000000006").Single().PDFLabel);
+            Assert.True(viewer.GoToBookmark());
+            Assert.Equal(1, viewer.GetCurrentLocation().Page);
+
+            highlight.NoteText = "Tall";
+            viewer.GetContextualMenuForPoint(new System.Windows.Point(10, 400)).Children.Single(m => m.Label == "Delete Highlight").Execute();
+            Assert.Equal("Tall", warned.NoteText);
+        }
+
+        [Fact]
         public void RTFOfANoteHoldsItsTextEscaped()
         {
             WMarkerDatabase db = new WMarkerDatabase(NewFolder());

@@ -52,6 +52,19 @@ namespace Bookshelf.Tests
         }
 
         [Fact]
+        public void APageViewerOffersAPrintRangeOnlyWhenItsBookLetsPrintAndCutToTheLimit()
+        {
+            WVBKPictureBook book = new WVBKPictureBook(ContentTests.MakeBook(NewFolder(), "9780000000007", "Pages"));
+            WPDFViewer viewer = new WPDFViewer(book);
+            Assert.Null(viewer.GetPrintRangeChooser());
+
+            book.Pages.SetDRMLimits(0, 2);
+            WPrintRangeChooser chooser = viewer.GetPrintRangeChooser();
+            Assert.Equal(new[] { "1", "2", "3" }, chooser.PageList);
+            Assert.Equal(2, chooser.NumberOfPages);
+        }
+
+        [Fact]
         public void AnEmptyRangeIsRefused()
         {
             string message;

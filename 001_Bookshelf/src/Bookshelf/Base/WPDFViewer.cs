@@ -24,9 +24,8 @@ namespace Bookshelf.Base
 
         private readonly WVBKPictureBook fBook;
         private readonly HashSet<int> fCopiedPages = new HashSet<int>();
-        private readonly List<KeyValuePair<int, WTextRange>> fHighlights = new List<KeyValuePair<int, WTextRange>>();
+        private readonly MarkersObserver fMarkers = new MarkersObserver();
         private int fPage;
-        private int fSavedPage = -1;
         private int fZoom = 100;
         private bool fContinuous;
         private bool fFacing;
@@ -72,6 +71,10 @@ namespace Bookshelf.Base
         public WPDFViewer(WVBKPictureBook inBook)
         {
             fBook = inBook;
+            fMarkers.HighlightAdded += OnHighlightChanged;
+            fMarkers.HighlightChanged += OnHighlightChanged;
+            fMarkers.HighlightRemoved += OnHighlightChanged;
+            fMarkers.MarkerChanged += (sender, e) => LayoutChanged();
         }
 
         #region pages
@@ -184,24 +187,33 @@ namespace Bookshelf.Base
             LayoutChanged();
         }
 
+        /// <summary>Keeps the page as the book's reading position (its automatic bookmark) in the marker database.</summary>
         public void SaveBookmark()
         {
-            fSavedPage = fPage;
+            WEPUBSpineItem page = fBook.Pages.SpineItemAt(fPage);
+            if (page != null)
+            {
+                WMarkerDatabase.Current.SetPosition(fBook.ISBN, page.CFI);
+            }
         }
 
         public bool GoToBookmark()
         {
-            if (fSavedPage < 0)
+            string documentCFI;
+            WEPUBSpineItem page = fBook.Pages.SpineItemForCFI(WMarkerDatabase.Current.GetPosition(fBook.ISBN), out documentCFI);
+            if (page == null)
             {
                 return false;
             }
-            GoToPage(fSavedPage);
+            GoToPage(page.Index);
             return true;
         }
 
         public void MakeUserBookmark()
         {
-            SaveBookmark();
+            WUserBookmark bookmark = new WUserBookmark(WMarkerDatabase.Current, fBook.ISBN);
+            bookmark.SetPDFLocation(GetCurrentLocation(), fBook.GetPageLabel(GetCurrentLocation()));
+            bookmark.Save();
         }
 
         public string GetTitle()
@@ -413,8 +425,8 @@ namespace Bookshelf.Base
             Size page = PageSize(fPage);
             double left = Math.Max(0, (fViewerWidth - page.Width * Step) / 2) - fHScroll;
             double top = PageTop();
-            List<KeyValuePair<WTextRange, int>> bands = fHighlights.Where(h => h.Key == fPage)
-                .Select(h => new KeyValuePair<WTextRange, int>(h.Value, 0x00FFFF)).ToList();
+            List<KeyValuePair<WTextRange, int>> bands = PageHighlights().Where(h => h.Visible).Select(h => new KeyValuePair<WTextRange, int>(
+                RangeOf(h), h.HighlightColor.B << 16 | h.HighlightColor.G << 8 | h.HighlightColor.R)).ToList();
             if (fSearchResults != null)
             {
                 bands.AddRange(fSearchResults.Results.Hits.Where(h => h.Section.Index == fPage)
@@ -603,17 +615,70 @@ namespace Bookshelf.Base
 
         public void MakeHighlight()
         {
-            if (HasSelection())
-            {
-                fHighlights.Add(new KeyValuePair<int, WTextRange>(fPage, Selection));
-                ClearSelection();
-                LayoutChanged();
-            }
+            HighlightSelection();
         }
 
         public void MakeAndEditHighlight()
         {
-            MakeHighlight();
+            WAnnotation highlight = HighlightSelection();
+            if (highlight != null)
+            {
+                Raise(EditNote, highlight);
+            }
+        }
+
+        /// <summary>The selection becomes a highlight of the active highlighter in the marker database, at the page and the CFI of its start.</summary>
+        private WAnnotation HighlightSelection()
+        {
+            if (!HasSelection())
+            {
+                return null;
+            }
+            WTextRange range = Selection;
+            WAnnotation highlight = WMarkerDatabase.Current.AddHighlight(fBook.ISBN, CFIForOffset(range.Start), fPage, 0, AccessibilityTextForRange(range));
+            ClearSelection();
+            return highlight;
+        }
+
+        private List<WAnnotation> PageHighlights()
+        {
+            return WMarkerDatabase.Current.GetAnnotations(fBook.ISBN, NotesSort.kBookSequence).Where(h => h.Page == fPage).ToList();
+        }
+
+        private WAnnotation HighlightAt(int inOffset)
+        {
+            return PageHighlights().LastOrDefault(h =>
+            {
+                WTextRange range = RangeOf(h);
+                return h.Visible && inOffset >= range.Start && inOffset <= range.End;
+            });
+        }
+
+        /// <summary>The text a highlight covers on its page: from the offset its CFI names, as long as its text.</summary>
+        private WTextRange RangeOf(WAnnotation inHighlight)
+        {
+            WEPUBSpineItem page = fBook.Pages.SpineItemAt(inHighlight.Page);
+            Match cfi = Regex.Match(inHighlight.BookmarkCFI, @"!(.*):(\d+)$");
+            int offset = cfi.Success ? int.Parse(cfi.Groups[2].Value) : 0;
+            WEPUBSpineItem.TextRun run = page == null || !cfi.Success ? null :
+                page.Runs.FirstOrDefault(r => r.Path == cfi.Groups[1].Value && offset >= r.Offset && offset <= r.Offset + r.Text.Length);
+            int start = run != null ? run.Start + offset - run.Offset : 0;
+            return new WTextRange(start, start + inHighlight.SelectedText.Length);
+        }
+
+        private string CFIForOffset(int inOffset)
+        {
+            WEPUBSpineItem page = fBook.Pages.SpineItemAt(fPage);
+            WEPUBSpineItem.TextRun run = page.Runs.FirstOrDefault(r => inOffset >= r.Start && inOffset <= r.Start + r.Text.Length);
+            return run != null ? page.CFIForRun(run, inOffset - run.Start) : page.CFI;
+        }
+
+        private void OnHighlightChanged(object sender, HighlightEventArgs e)
+        {
+            if (e.Highlight.ISBN == fBook.ISBN)
+            {
+                LayoutChanged();
+            }
         }
 
         public void SetSearchResults(WPictureBookSearchResults inResults)
@@ -721,6 +786,23 @@ namespace Bookshelf.Base
                 menu.Children.Add(new WMenuItem("Search for \"" + text + "\"", () => Raise(SearchForTerms, text, fBook.URL)));
                 menu.Children.Add(new WMenuItem(null, null));
             }
+            WAnnotation highlight = HighlightAt(OffsetForPoint(inPoint));
+            if (highlight != null)
+            {
+                menu.Children.Add(new WMenuItem("Edit Note", () => Raise(EditNote, highlight)));
+                menu.Children.Add(new WMenuItem("Delete Highlight", () =>
+                {
+                    if (highlight.HasNote)
+                    {
+                        Raise(ShowNoteDeleteWarning, highlight);
+                    }
+                    else
+                    {
+                        highlight.Delete();
+                    }
+                }));
+                menu.Children.Add(new WMenuItem(null, null));
+            }
             menu.Children.Add(new WMenuItem("Select All", SelectAll));
             menu.Children.Add(new WMenuItem("Add Bookmark", MakeUserBookmark));
             menu.Children.Add(new WMenuItem("Fast Highlighting", () => SetFastHighlightMode(!fFastHighlight), fFastHighlight));
@@ -755,6 +837,17 @@ namespace Bookshelf.Base
         #endregion
 
         #region printing
+
+        /// <summary>The chooser of the pages to print, within the book's print limit; null when the book lets print none.</summary>
+        public WPrintRangeChooser GetPrintRangeChooser()
+        {
+            if (fBook.PrintDRMLimit == 0)
+            {
+                return null;
+            }
+            IEnumerable<string> labels = Enumerable.Range(0, PageCount).Select(i => fBook.GetPageLabel(new WPDFLocation(i)));
+            return new WPrintRangeChooser(fBook.ISBN, labels, fBook.PrintDRMLimit, HasSelection(), WOFileRef.UserDataFolder);
+        }
 
         /// <summary>Starts a print job of pages; refused (0) while one runs or when the range is more than the licence lets print.</summary>
         public int StartPrint(IntPtr inHDC, int inLeft, int inTop, int inWidth, int inHeight, int inRangeStart, int inRangeEnd)
