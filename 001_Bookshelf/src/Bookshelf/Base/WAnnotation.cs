@@ -1,5 +1,6 @@
 using System.Drawing;
 using System.Linq;
+using System.Text.RegularExpressions;
 using System.Xml.Linq;
 
 namespace Bookshelf.Base
@@ -175,6 +176,18 @@ namespace Bookshelf.Base
         public void Delete()
         {
             fDatabase.DeleteHighlight(this);
+        }
+
+        /// <summary>Whether the highlight has the words searched for: note words in its note, the others in its text or note.</summary>
+        internal bool Matches(WSearchTerms inTerms)
+        {
+            if (inTerms == null)
+            {
+                return true;
+            }
+            Regex note = WSearchTerms.Pattern(WSearchTerms.Split(inTerms.Note));
+            Regex content = WSearchTerms.Pattern(WSearchTerms.Split(inTerms.Content));
+            return (note == null || note.IsMatch(fRow.NoteText)) && (content == null || content.IsMatch(fRow.SelectedText + "\n" + fRow.NoteText));
         }
 
         public bool Equals(WAnnotation other)
