@@ -1,6 +1,8 @@
 using System;
+using System.Collections;
 using System.IO;
 using System.IO.Compression;
+using System.Linq;
 using System.Text;
 using Bookshelf.Base;
 using Xunit;
@@ -76,6 +78,35 @@ namespace Bookshelf.Tests
             }
             Assert.Equal(string.Empty, library.MachineCode);
             Assert.False(library.IsDemo);
+        }
+
+        [Fact]
+        public void ABookshelfSearchListsTheBooksThatHaveTheWordsAndTheBookShowsWhereTheyAre()
+        {
+            string books = Directory.CreateDirectory(Path.Combine(fFolder, "Books")).FullName;
+            ContentTests.MakeBook(books, "9780000000011", "Harbour");
+            WriteBook(Path.Combine(books, "cells.vbk"), "Cells", "Ada Author", "reflowable");
+            var prefs = new WViewerPrefs(Path.Combine(fFolder, "bookshelf.config")) { DefaultContentFolderPath = books };
+            new WAssetManager(prefs, Path.Combine(fFolder, "booklist.xml"), new string[0]);
+            new WMarkerDatabase(fFolder);
+            var shelf = new WBookListManager { Categories = new ArrayList { WNavTreeItem.HidableSourceItems().Items[0] } };
+
+            shelf.SearchTerms = new WSearchTerms { Smart = "lighthouse" };
+            shelf.BuildResults();
+            WNavTreeItem found = shelf.BookList().Cast<WNavTreeItem>().Single();
+            Assert.Equal("/9780000000011.vbk", found.URL);
+            Assert.Equal(1, found.SearchResults.CountResults());
+            Assert.Empty(shelf.BookList());
+
+            var items = new WBookItemsManager(found.URL);
+            items.SetSearchResults(found.SearchTerms, found.SearchResults);
+            Assert.Equal(1, items.Count);
+            Assert.Equal(BookItemType.HeadingLevel1, items.GetItemType(0));
+            Assert.Equal("The Coast", items.GetItemText(0));
+
+            shelf.SearchTerms = new WSearchTerms { Smart = "author:Ada" };
+            shelf.BuildResults();
+            Assert.Equal(new[] { "Cells" }, shelf.BookList().Cast<WNavTreeItem>().Select(t => t.Title));
         }
     }
 }

@@ -35,17 +35,8 @@ namespace Bookshelf.Base
 
         public WBookItemsManager(string inURL)
         {
-            string isbn = new WVSTILink(inURL).ISBN;
-            fISBN = isbn.Length > 0 ? isbn : System.IO.Path.GetFileNameWithoutExtension(inURL);
-            WVBKFileInfo info = new WVBKFileInfo(inURL);
-            try
-            {
-                fContent = info.IsPictureBook() ? info.CreateVBKPictureBook().Pages : info.IsEPUBBook() ? info.CreateEPUBBook() : null;
-            }
-            catch (Exception ex) when (ex is BookCorruptedException || ex is BookVersionException || ex is System.IO.IOException)
-            {
-                fContent = null;
-            }
+            fISBN = WVBKFileInfo.ISBNForURL(inURL);
+            fContent = new WVBKFileInfo(inURL).ReadContent();
             fObserver.HighlightAdded += OnHighlightAdded;
             fObserver.HighlightChanged += OnHighlightChanged;
             fObserver.HighlightRemoved += OnHighlightRemoved;

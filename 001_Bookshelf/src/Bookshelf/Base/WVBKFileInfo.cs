@@ -100,6 +100,26 @@ namespace Bookshelf.Base
             return Open(() => new WVBKPictureBook(fPath));
         }
 
+        /// <summary>The text of the book: an EPUB's, a picture book's pages; null when the file cannot be read as a book.</summary>
+        internal WEPUBBook ReadContent()
+        {
+            try
+            {
+                return IsPictureBook() ? CreateVBKPictureBook().Pages : IsEPUBBook() ? CreateEPUBBook() : null;
+            }
+            catch (Exception ex) when (ex is BookCorruptedException || ex is BookVersionException || ex is IOException)
+            {
+                return null;
+            }
+        }
+
+        /// <summary>The ISBN a library URL ("/ISBN.vbk") or a vbk:ISBN link names.</summary>
+        internal static string ISBNForURL(string inURL)
+        {
+            string isbn = new WVSTILink(inURL).ISBN;
+            return isbn.Length > 0 ? isbn : Path.GetFileNameWithoutExtension(inURL);
+        }
+
         /// <summary>A missing file, a broken container or a package of an EPUB version after 3 cannot be opened.</summary>
         private void CheckReadable()
         {
