@@ -90,6 +90,21 @@ namespace Bookshelf.Tests
         }
 
         [Fact]
+        public void APageIsGivenTheVisibleHighlightsOfItsDocumentOnly()
+        {
+            new WMarkerDatabase(NewFolder());
+            WEPUBBookHighlights book = new WEPUBBookHighlights(new Book());
+            Highlight(book, "Green", "/6/6[ch2]!/4/2,/1:0,/1:4", "Rock", null);
+            Highlight(book, "Blue", "epubcfi(/6/6!/4/8:3)", "Far", null);
+            Highlight(book, "Yellow", "/6/4[ch1]!/4/2:0", "ship", null);
+            WMarker.GetMarkers().First(m => m.Label == "Blue").Visible = false;
+
+            string page = book.HighlightsForSection("/6/6[ch2]");
+            Assert.Contains("\"cfi\":\"/4/2,/1:0,/1:4\",\"color\":\"#96e678\"", page);
+            Assert.Single(System.Text.RegularExpressions.Regex.Matches(page, "guid").Cast<object>());
+        }
+
+        [Fact]
         public void APictureBookHighlightBookmarkAndPositionAreKeptInTheMarkerDatabase()
         {
             string folder = NewFolder();

@@ -2,6 +2,7 @@ using System;
 using System.Globalization;
 using System.Linq;
 using System.Runtime.InteropServices;
+using System.Text.RegularExpressions;
 using Bookshelf.Base;
 using Bookshelf.Core.Interfaces;
 using Bookshelf.Shell.Events;
@@ -189,11 +190,19 @@ namespace Bookshelf.Shell.Browser
             return CallForString("speechText");
         }
 
-        /// <summary>The page's layout for printing, or null when the page gives none.</summary>
+        /// <summary>
+        /// What the page lays out for printing: its page labels (in the {"label":...} form setPageBreaks gives them), within
+        /// the book's print limit; null when the page gives none.
+        /// </summary>
         public WPrintInfo GetPrintInfo()
         {
             string info = CallForString("printInfo");
-            return string.IsNullOrEmpty(info) ? null : new WPrintInfo(info);
+            if (string.IsNullOrEmpty(info))
+            {
+                return null;
+            }
+            var labels = Regex.Matches(info, @"""label""\s*:\s*""((?:[^""\\]|\\.)*)""").Cast<Match>().Select(m => Regex.Unescape(m.Groups[1].Value));
+            return new WPrintInfo(labels, fViewModel.Book.PrintDRMLimit, HasSelection);
         }
 
         #endregion
