@@ -12,6 +12,9 @@
 //   GET  files/<file>                     the file from the downloads folder
 //   GET  version?appVersion=              240 current, or 250 with the newer version and its address
 //   GET  pages/<name>                     a placeholder page
+//   POST services/notes/<task> (token)    note sharing, kept in memory per user: sync (the user's highlights changed
+//                                         elsewhere since a time), friends, subscribe (a reader's shared highlighters;
+//                                         404 for an unknown reader), subscriptions, positions
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -20,6 +23,8 @@ using System.Security.Cryptography;
 using System.Text;
 using System.Threading;
 using System.Xml;
+using System.Linq;
+using System.Xml.Linq;
 
 namespace Bookshelf.Server
 {
@@ -31,6 +36,18 @@ namespace Bookshelf.Server
         private readonly string fAppURL;
         private readonly string fAssetBuilt;
         private readonly Dictionary<string, string> fTokens = new Dictionary<string, string>();
+        private readonly Dictionary<string, Notes> fNotes = new Dictionary<string, Notes>(StringComparer.OrdinalIgnoreCase);
+        private long fClock;
+
+        /// <summary>What a user posted to the note-sharing service: highlighters, highlights (with the time they came), friends, positions.</summary>
+        private class Notes
+        {
+            public readonly Dictionary<string, XElement> Markers = new Dictionary<string, XElement>();
+            public readonly Dictionary<string, XElement> Highlights = new Dictionary<string, XElement>();
+            public readonly Dictionary<string, long> Deleted = new Dictionary<string, long>();
+            public readonly Dictionary<string, XElement> Positions = new Dictionary<string, XElement>();
+            public XElement Friends = new XElement("friends");
+        }
 
         public BookServices(int inPort, string inDownloads, string inAppVersion, string inAppURL, string inAssetBuilt)
         {
@@ -152,6 +169,23 @@ namespace Bookshelf.Server
             {
                 Reply(inContext, "0", string.Empty, string.Empty);
             }
+            else if (path.StartsWith("services/notes/") && request.HttpMethod == "POST")
+            {
+                string email;
+                lock (fTokens)
+                {
+                    fTokens.TryGetValue(request.Headers["X-JalreRio-Access-Token"] ?? string.Empty, out email);
+                }
+                if (email == null)
+                {
+                    Reply(inContext, "401", "Sign in first.", string.Empty);
+                    return;
+                }
+                lock (fNotes)
+                {
+                    ShareNotes(inContext, last, email, XElement.Parse(body));
+                }
+            }
             else if (path == "booklist")
             {
                 if (string.IsNullOrEmpty(ParseForm(body)["email"]))
@@ -207,6 +241,105 @@ namespace Bookshelf.Server
             }
         }
 
+        private void ShareNotes(HttpListenerContext inContext, string inTask, string inEmail, XElement inPost)
+        {
+            Notes mine = NotesOf(inEmail);
+            XElement answer = new XElement(inTask);
+            if (inTask == "sync")
+            {
+                long time = ++fClock;
+                long since = (long?)inPost.Attribute("since") ?? 0;
+                var posted = new HashSet<string>(inPost.Elements().Select(e => (string)e.Attribute("guid")));
+                foreach (XElement marker in inPost.Elements("marker"))
+                {
+                    mine.Markers[(string)marker.Attribute("guid")] = marker;
+                }
+                foreach (XElement highlight in inPost.Elements("highlight"))
+                {
+                    highlight.SetAttributeValue("stamp", time);
+                    mine.Highlights[(string)highlight.Attribute("guid")] = highlight;
+                    mine.Deleted.Remove((string)highlight.Attribute("guid"));
+                }
+                foreach (string guid in inPost.Elements("deleted").Select(e => (string)e.Attribute("guid")))
+                {
+                    mine.Highlights.Remove(guid);
+                    mine.Deleted[guid] = time;
+                }
+                answer.Add(new XAttribute("time", time),
+                    mine.Highlights.Values.Where(h => (long)h.Attribute("stamp") > since && !posted.Contains((string)h.Attribute("guid"))).Select(Sent),
+                    mine.Deleted.Where(d => d.Value > since && !posted.Contains(d.Key)).Select(d => new XElement("deleted", new XAttribute("guid", d.Key))));
+            }
+            else if (inTask == "friends")
+            {
+                mine.Friends = new XElement("friends", inPost.Elements("friend").Select(f => With(f, "valid", HasAccount((string)f.Attribute("email")))));
+                answer = mine.Friends;
+            }
+            else if (inTask == "subscribe" || inTask == "subscriptions")
+            {
+                var wanted = new HashSet<string>(inPost.Elements("marker").Select(m => (string)m.Attribute("guid")));
+                string owner = (string)inPost.Attribute("email") ?? string.Empty;
+                foreach (KeyValuePair<string, Notes> reader in fNotes.Where(n => !n.Key.Equals(inEmail, StringComparison.OrdinalIgnoreCase) &&
+                    (inTask == "subscriptions" || n.Key.Equals(owner, StringComparison.OrdinalIgnoreCase))))
+                {
+                    bool friend = reader.Value.Friends.Elements("friend").Any(f => string.Equals((string)f.Attribute("email"), inEmail, StringComparison.OrdinalIgnoreCase));
+                    foreach (XElement marker in reader.Value.Markers.Values.Where(m => (bool?)m.Attribute("shared") == true &&
+                        (friend || (bool?)m.Attribute("friendsOnly") != true) && (inTask == "subscribe" || wanted.Contains((string)m.Attribute("guid")))))
+                    {
+                        answer.Add(With(marker, "owner", reader.Key));
+                        answer.Add(reader.Value.Highlights.Values.Where(h => (string)h.Attribute("marker") == (string)marker.Attribute("guid")).Select(Sent));
+                    }
+                }
+                if (inTask == "subscribe" && !answer.HasElements)
+                {
+                    Reply(inContext, "404", "No reader with this e-mail address shares highlights with you.", string.Empty);
+                    return;
+                }
+                answer.Name = inTask == "subscribe" ? "subscription" : inTask;
+            }
+            else if (inTask == "positions")
+            {
+                foreach (XElement position in inPost.Elements("position"))
+                {
+                    XElement kept;
+                    if (!mine.Positions.TryGetValue((string)position.Attribute("isbn"), out kept) ||
+                        ((long?)kept.Attribute("modified") ?? 0) < ((long?)position.Attribute("modified") ?? 0))
+                    {
+                        mine.Positions[(string)position.Attribute("isbn")] = position;
+                    }
+                }
+                answer.Add(mine.Positions.Values);
+            }
+            else
+            {
+                Reply(inContext, "404", "No such note-sharing task.", string.Empty);
+                return;
+            }
+            Reply(inContext, "0", string.Empty, answer.ToString(SaveOptions.DisableFormatting));
+        }
+
+        private Notes NotesOf(string inEmail)
+        {
+            Notes notes;
+            if (!fNotes.TryGetValue(inEmail, out notes))
+            {
+                fNotes[inEmail] = notes = new Notes();
+            }
+            return notes;
+        }
+
+        /// <summary>A kept highlight as it goes out: without the time it came.</summary>
+        private static XElement Sent(XElement inHighlight)
+        {
+            return With(inHighlight, "stamp", null);
+        }
+
+        private static XElement With(XElement inElement, string inAttribute, object inValue)
+        {
+            XElement copy = new XElement(inElement);
+            copy.SetAttributeValue(inAttribute, inValue);
+            return copy;
+        }
+
         /// <summary>The token of an e-mail address: a GUID made from it, the same at each sign-in.</summary>
         private string IssueToken(string inEmail)
         {
@@ -220,6 +353,14 @@ namespace Bookshelf.Server
                     fTokens[token] = inEmail;
                 }
                 return token;
+            }
+        }
+
+        private bool HasAccount(string inEmail)
+        {
+            lock (fTokens)
+            {
+                return fTokens.Values.Any(e => string.Equals(e, inEmail, StringComparison.OrdinalIgnoreCase));
             }
         }
 

@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using System.Threading;
@@ -221,6 +222,44 @@ namespace Bookshelf.Tests
             Assert.Equal("/missing.vbk", failed);
             Assert.True(redirectorFailed);
             Assert.Equal(0, downloads.Count);
+        }
+
+        [Fact]
+        public void AHighlightSharedByOneReaderReachesAReaderWhoSubscribes()
+        {
+            var services = new WBookshelfServices(fPrefs);
+            var signedIn = new ManualResetEventSlim();
+            services.FetchAccessTokenComplete += (t, c, m) => signedIn.Set();
+            services.FetchAccessTokenAsync("ann@example.org", "secret");
+            Wait(signedIn);
+            var ann = new WMarkerDatabase(Directory.CreateDirectory(Path.Combine(fFolder, "ann")).FullName);
+            WMarker.ActiveMarker.Share();
+            ann.AddHighlight("9780000000001", "epubcfi(/6/4!/4/2:0)", -1, 0, "Shared words");
+            var ready = new ManualResetEventSlim();
+            ann.WebServiceReady += (s, e) => ready.Set();
+            ann.InitSharingTasks();
+            ann.RunSharingTasks();
+            Wait(ready);
+
+            services.FetchAccessTokenAsync("bob@example.org", "secret");
+            Wait(signedIn);
+            var bob = new WMarkerDatabase(Directory.CreateDirectory(Path.Combine(fFolder, "bob")).FullName);
+            var outcome = new System.Collections.Generic.List<string>();
+            var done = new ManualResetEventSlim();
+            bob.SubscribeSuccess += (s, e) => { outcome.Add("subscribed"); done.Set(); };
+            bob.SubscribeFailed += (s, e) => { outcome.Add(e.Message); done.Set(); };
+            bob.InitSharingTasks();
+            foreach (string reader in new[] { "nobody@example.org", "ann@example.org" })
+            {
+                bob.SubscribeWithEmail(reader);
+                bob.RunSharingTasks();
+                Wait(done);
+            }
+
+            Assert.Equal(new[] { "No reader with this e-mail address shares highlights with you.", "subscribed" }, outcome);
+            WAnnotation shared = bob.GetAnnotations("9780000000001", NotesSort.kBookSequence).Single();
+            Assert.Equal("Shared words", shared.SelectedText);
+            Assert.Equal("ann@example.org", shared.Marker.Owner);
         }
 
         [Fact]
