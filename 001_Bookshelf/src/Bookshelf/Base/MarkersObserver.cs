@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Threading;
 
 namespace Bookshelf.Base
 {
@@ -7,6 +8,8 @@ namespace Bookshelf.Base
     public class MarkersObserver
     {
         private static readonly List<WeakReference> fObservers = new List<WeakReference>();
+        private readonly SynchronizationContext fContext = SynchronizationContext.Current;
+        private readonly int fThread = Thread.CurrentThread.ManagedThreadId;
 
         public MarkersObserver()
         {
@@ -38,7 +41,7 @@ namespace Bookshelf.Base
                 EventHandler handler = o.MarkerSelected;
                 if (handler != null)
                 {
-                    handler(o, EventArgs.Empty);
+                    o.Deliver(() => handler(o, EventArgs.Empty));
                 }
             }
         }
@@ -51,7 +54,7 @@ namespace Bookshelf.Base
                     inChange == Change.Removed ? o.MarkerRemoved : o.MarkerChanged;
                 if (handler != null)
                 {
-                    handler(o, new MarkerEventArgs(inMarker));
+                    o.Deliver(() => handler(o, new MarkerEventArgs(inMarker)));
                 }
             }
         }
@@ -64,8 +67,21 @@ namespace Bookshelf.Base
                     inChange == Change.Removed ? o.HighlightRemoved : o.HighlightChanged;
                 if (handler != null)
                 {
-                    handler(o, new HighlightEventArgs(inHighlight));
+                    o.Deliver(() => handler(o, new HighlightEventArgs(inHighlight)));
                 }
+            }
+        }
+
+        /// <summary>Calls a handler on the thread the observer was made on (a note-sharing answer comes on a worker thread).</summary>
+        private void Deliver(Action inCall)
+        {
+            if (fContext == null || Thread.CurrentThread.ManagedThreadId == fThread)
+            {
+                inCall();
+            }
+            else
+            {
+                fContext.Post(state => inCall(), null);
             }
         }
 
