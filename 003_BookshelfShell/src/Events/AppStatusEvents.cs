@@ -1,5 +1,4 @@
 using Bookshelf.Base;
-using Bookshelf.Shell.Models;
 
 namespace Bookshelf.Shell.Events
 {
@@ -78,7 +77,8 @@ namespace Bookshelf.Shell.Events
     {
         Added,
         Removed,
-        Changed
+        Changed,
+        Resetting
     }
 
     public enum UpdateLicenseState
@@ -86,6 +86,8 @@ namespace Bookshelf.Shell.Events
         Started,
         Dismissed,
         Finished,
-        Error
+        Error,
+        Updated,
+        Success
     }
 }
