@@ -5,13 +5,12 @@ using JalreRio.Core;
 
 namespace Bookshelf.Shell.ViewModels
 {
-    public class TableOfContentsItemViewModel : TreeItemViewModel
+    public abstract partial class TableOfContentsItemViewModel : TreeItemViewModel
     {
         private bool fShowPage;
 
         public virtual string Page { get { return string.Empty; } }
         public bool HasPage { get { return !string.IsNullOrEmpty(Page); } }
-        public virtual BookLocation Location { get { return BookLocation.NoLocation;} }
 
         public bool ShowPage
         {

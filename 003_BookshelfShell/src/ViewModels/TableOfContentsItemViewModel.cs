@@ -11,7 +11,7 @@ namespace Bookshelf.Shell.ViewModels
     /// <summary>
     /// Abstract ViewModel for TOC items.
     /// </summary>
-    public abstract class TableOfContentsItemViewModel : TreeItemViewModel
+    public abstract partial class TableOfContentsItemViewModel : TreeItemViewModel
     {
         public Color FontColor
         {

@@ -1,0 +1,8 @@
+namespace Bookshelf.Shell
+{
+	public enum IconSize
+	{
+		Small,
+		Large
+	}
+}
