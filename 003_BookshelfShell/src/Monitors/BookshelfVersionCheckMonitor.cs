@@ -48,7 +48,7 @@ namespace Bookshelf.Shell.Monitors
 		{
 			lock (fLock)
 			{
-				if (fIsBusy)
+				if (fIsBusy && (fViewModel == null || fViewModel.IsBusy)) // a background check that failed ends the busy time
 				{
 					return;
 				}
@@ -65,6 +65,7 @@ namespace Bookshelf.Shell.Monitors
 			{
 				if (fViewModel != null && fViewModel.IsBusy)
 				{
+					fIsBusy = false;
 					return;
 				}
 				if (fViewModel != null)

@@ -59,6 +59,25 @@ namespace Bookshelf.Shell.Monitors
 
         #endregion /// Private Delegates
 
+        #region Constructor
+
+        public CrashReportMonitor(ILogEx log, IBrand brand, IEventAggregator eventAggregator, WViewerPrefs prefs)
+        {
+            fLog = log;
+            fBrand = brand;
+            fEventAggregator = eventAggregator;
+            fPrefs = prefs;
+
+            HockeyLogManager.GetLog = GetLogger;
+            HockeyClient.Current.Configure(fBrand.HockeyAppId);
+            fHockeyClient = HockeyClient.Current as IHockeyClientInternal;
+            ((HockeyClient)HockeyClient.Current).OnHockeySDKInternalException += OnUnhandledException;
+
+            fEventAggregator.Subscribe(this);
+        }
+
+        #endregion
+
         #region  Public Methods
 
         public string HandleError(Exception e)

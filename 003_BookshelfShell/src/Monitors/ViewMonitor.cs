@@ -119,6 +119,12 @@ namespace Bookshelf.Shell.Monitors
 					// 'path' is the Content folder
 					ShowUpdate(message.Url, fPrefs.WritableContentFolderPath);
 					break;
+				case ViewKind.TermsQuickLookup:
+					if (string.IsNullOrEmpty(message.Url))
+						ShowWindow<BookshelfViewModel>();
+					else
+						Handle(new ActivateLinkEvent(message.Url, message.Terms));
+					break;
 				default:
 					throw new ArgumentOutOfRangeException();
 			}

@@ -174,7 +174,7 @@ namespace Bookshelf.Shell.ViewModels
 
 			if (!string.IsNullOrEmpty(inLocations.ActivationHelpUrl))
 			{
-				WebAddress.ActivationHelp = inLocations.ActivationHelpUrl + WebUtility.UrlEncode("?brand=native") + WebUtility.UrlEncode("&locale=" + this.fPrefs.PreferredLanguage);
+				WebAddress.ActivationHelp = inLocations.ActivationHelpUrl + "?brand=native&locale=" + WebUtility.UrlEncode(this.fPrefs.PreferredLanguage);
 			}
 			
 			if (!string.IsNullOrEmpty(inLocations.EventsUrl))
@@ -297,7 +297,7 @@ namespace Bookshelf.Shell.ViewModels
 
 			if (!string.IsNullOrEmpty(inLocations.ActivationHelpUrl))
 			{
-				WebAddress.ActivationHelp = inLocations.ActivationHelpUrl + WebUtility.UrlEncode("?brand=native") + WebUtility.UrlEncode("&locale=" + this.fPrefs.PreferredLanguage);
+				WebAddress.ActivationHelp = inLocations.ActivationHelpUrl + "?brand=native&locale=" + WebUtility.UrlEncode(this.fPrefs.PreferredLanguage);
 			}
 			
 			if (!string.IsNullOrEmpty(inLocations.EventsUrl))
