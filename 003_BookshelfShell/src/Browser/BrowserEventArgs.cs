@@ -43,4 +43,18 @@ namespace Bookshelf.Shell.Browser
 		public int Y { get; private set; }
 		public bool Handled { get; set; }
 	}
+
+	/// <summary>A page or resource the browser is about to load; a listener may cancel it or name its book.</summary>
+	public class PageRequestEvent
+	{
+		public PageRequestEvent(string url)
+		{
+			URL = url;
+		}
+
+		public string URL { get; private set; }
+		public bool IsNavigation { get; set; }
+		public bool Cancel { get; set; }
+		public IBook Book { get; set; }
+	}
 }

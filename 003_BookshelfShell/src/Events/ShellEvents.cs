@@ -1,6 +1,5 @@
 using System.Windows;
 using Bookshelf.Base;
-using Bookshelf.Core.Interfaces;
 
 namespace Bookshelf.Shell.Events
 {
@@ -124,20 +123,6 @@ namespace Bookshelf.Shell.Events
 		public bool RequiresRedirect { get; set; }
 		public bool SupportBackButton { get; set; }
 		public string ContentType { get; set; }
-	}
-
-	/// <summary>A page or resource the browser is about to load; a listener may cancel it or name its book.</summary>
-	public class PageRequestEvent
-	{
-		public PageRequestEvent(string url)
-		{
-			URL = url;
-		}
-
-		public string URL { get; private set; }
-		public bool IsNavigation { get; set; }
-		public bool Cancel { get; set; }
-		public IBook Book { get; set; }
 	}
 
 	public class EditFriendsEvent

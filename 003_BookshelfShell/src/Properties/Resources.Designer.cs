@@ -365,6 +365,7 @@ namespace Bookshelf.Shell.Properties
 		public static string OpenURLErrorTitle => Get("OpenURLErrorTitle");
 		public static string OpticalDriveIcon => Get("OpticalDriveIcon");
 		public static string PageSetupMenu => Get("PageSetupMenu");
+		public static string PickListException => Get("PickListException");
 		public static string Preferences => Get("Preferences");
 		public static string PreferencesMenu => Get("PreferencesMenu");
 		public static string PreviousChapter => Get("PreviousChapter");
@@ -385,6 +386,7 @@ namespace Bookshelf.Shell.Properties
 		public static string PublishedBy => Get("PublishedBy");
 		public static string QuestionIcon => Get("QuestionIcon");
 		public static string ReadingView => Get("ReadingView");
+		public static string References => Get("References");
 		public static string Registered => Get("Registered");
 		public static string RegisteredTo => Get("RegisteredTo");
 		public static string RegistrationValidationEmail => Get("RegistrationValidationEmail");
@@ -411,6 +413,7 @@ namespace Bookshelf.Shell.Properties
 		public static string SearchStatus4 => Get("SearchStatus4");
 		public static string Selected => Get("Selected");
 		public static string SendFeedbackMenu => Get("SendFeedbackMenu");
+		public static string Separator => Get("Separator");
 		public static string ServiceError466 => Get("ServiceError466");
 		public static string ServiceError471 => Get("ServiceError471");
 		public static string ServiceError476 => Get("ServiceError476");

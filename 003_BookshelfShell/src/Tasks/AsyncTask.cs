@@ -33,6 +33,9 @@ namespace Bookshelf.Shell.Tasks
 
 		public int MaxRetry { get; set; }
 
+		/// <summary>What the task's owner wants to keep with it.</summary>
+		public object Tag { get; set; }
+
 		public bool Busy
 		{
 			get { return fWorker.IsBusy; }
