@@ -13,8 +13,16 @@ namespace Bookshelf.Core {
 		/// <exception cref="IOException">the disk cannot be asked</exception>
 		public static DISKINFO GetDiskFreeSpace(string folder) {
 			DISKINFO info;
-			if (!GetDiskFreeSpaceEx(folder, out info.ulFreeBytesAvailable, out info.ulTotalNumberOfBytes, out info.ulTotalNumberOfFreeBytes)) {
-				throw new IOException(folder + ": " + new Win32Exception(Marshal.GetLastWin32Error()).Message);
+			try {
+				if (!GetDiskFreeSpaceEx(folder, out info.ulFreeBytesAvailable, out info.ulTotalNumberOfBytes, out info.ulTotalNumberOfFreeBytes)) {
+					throw new IOException(folder + ": " + new Win32Exception(Marshal.GetLastWin32Error()).Message);
+				}
+			} catch (Exception e) when (e is DllNotFoundException || e is EntryPointNotFoundException) {
+				// not on Windows: ask the drive that holds the folder
+				var drive = new DriveInfo(Path.GetPathRoot(Path.GetFullPath(folder)));
+				info.ulFreeBytesAvailable = (ulong)drive.AvailableFreeSpace;
+				info.ulTotalNumberOfBytes = (ulong)drive.TotalSize;
+				info.ulTotalNumberOfFreeBytes = (ulong)drive.TotalFreeSpace;
 			}
 			return info;
 		}
