@@ -764,6 +764,18 @@ namespace Bookshelf.Shell.Views
             e.Handled = true;
         }
 
+        private void ShowOutlineExecute(object sender, ExecutedRoutedEventArgs e)
+        {
+            ((BookViewModel)DataContext).ToggleOutline();
+            e.Handled = true;
+        }
+
+        private void ShowPageNumbersExecute(object sender, ExecutedRoutedEventArgs e)
+        {
+            ((BookViewModel)DataContext).TogglePageNumbers();
+            e.Handled = true;
+        }
+
         private void MakeHighlightCanExecute(object sender, CanExecuteRoutedEventArgs e)
         {
             var vm = DataContext as BookViewModel;

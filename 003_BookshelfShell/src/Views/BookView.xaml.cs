@@ -65,6 +65,42 @@ namespace Bookshelf.Shell.Views
             e.Handled = true;
         }
 
+        private void ViewToolbarExecute(object sender, ExecutedRoutedEventArgs e)
+        {
+            ((BookViewModel)DataContext).ToggleToolbar();
+            e.Handled = true;
+        }
+
+        private void OnToggleNavigationClick(object sender, RoutedEventArgs e)
+        {
+            ((BookViewModel)DataContext).ToggleNavigation();
+        }
+
+        private void OnToggleCoverClick(object sender, RoutedEventArgs e)
+        {
+            ((BookViewModel)DataContext).ToggleCover();
+        }
+
+        private void OnTogglePanModeClick(object sender, RoutedEventArgs e)
+        {
+            ((BookViewModel)DataContext).TogglePanMode();
+        }
+
+        private void OnContinuousViewClick(object sender, RoutedEventArgs e)
+        {
+            ((BookViewModel)DataContext).ContinuousView();
+        }
+
+        private void OnSinglePageViewClick(object sender, RoutedEventArgs e)
+        {
+            ((BookViewModel)DataContext).SinglePageView();
+        }
+
+        private void OnFacingPagesViewClick(object sender, RoutedEventArgs e)
+        {
+            ((BookViewModel)DataContext).FacingPagesView();
+        }
+
         protected void ApplicationCommandsHelp(object sender, ExecutedRoutedEventArgs e)
         {
             IEventAggregator events = IoC.Get<IEventAggregator>();

@@ -1,6 +1,7 @@
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Automation.Peers;
+using Bookshelf.Shell.ViewModels;
 
 namespace Bookshelf.Shell.Views
 {
@@ -9,6 +10,51 @@ namespace Bookshelf.Shell.Views
         public ColorPreferencesView()
         {
             InitializeComponent();
+        }
+
+        private void OnChangePageTextColor(object sender, RoutedEventArgs e)
+        {
+            ((ColorPreferencesViewModel)DataContext).ChangePageTextColor();
+        }
+
+        private void OnChangePageBackgroundColor(object sender, RoutedEventArgs e)
+        {
+            ((ColorPreferencesViewModel)DataContext).ChangePageBackgroundColor();
+        }
+
+        private void OnChangeLinkTextColor(object sender, RoutedEventArgs e)
+        {
+            ((ColorPreferencesViewModel)DataContext).ChangeLinkTextColor();
+        }
+
+        private void OnChangeFigureBackgroundColor(object sender, RoutedEventArgs e)
+        {
+            ((ColorPreferencesViewModel)DataContext).ChangeFigureBackgroundColor();
+        }
+
+        private void OnChangeFigureBorderColor(object sender, RoutedEventArgs e)
+        {
+            ((ColorPreferencesViewModel)DataContext).ChangeFigureBorderColor();
+        }
+
+        private void OnChangeBlockQuoteBackgroundColor(object sender, RoutedEventArgs e)
+        {
+            ((ColorPreferencesViewModel)DataContext).ChangeBlockQuoteBackgroundColor();
+        }
+
+        private void OnChangeBlockQuoteBorderColor(object sender, RoutedEventArgs e)
+        {
+            ((ColorPreferencesViewModel)DataContext).ChangeBlockQuoteBorderColor();
+        }
+
+        private void OnChangeFeatureBoxBackgroundColor(object sender, RoutedEventArgs e)
+        {
+            ((ColorPreferencesViewModel)DataContext).ChangeFeatureBoxBackgroundColor();
+        }
+
+        private void OnChangeFeatureBoxBorderColor(object sender, RoutedEventArgs e)
+        {
+            ((ColorPreferencesViewModel)DataContext).ChangeFeatureBoxBorderColor();
         }
 
         protected override AutomationPeer OnCreateAutomationPeer()

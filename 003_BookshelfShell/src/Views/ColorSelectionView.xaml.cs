@@ -1,5 +1,6 @@
 using System.Windows;
 using System.Windows.Controls;
+using Bookshelf.Shell.ViewModels;
 
 namespace Bookshelf.Shell.Views
 {
@@ -8,6 +9,16 @@ namespace Bookshelf.Shell.Views
         public ColorSelectionView()
         {
             InitializeComponent();
+        }
+
+        private void OnOKClick(object sender, RoutedEventArgs e)
+        {
+            ((ColorSelectionViewModel)DataContext).OKClose();
+        }
+
+        private void OnCancelClick(object sender, RoutedEventArgs e)
+        {
+            ((ColorSelectionViewModel)DataContext).Cancel();
         }
     }
 }

@@ -2,6 +2,7 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
 using System.Windows.Automation;
+using Bookshelf.Shell.ViewModels;
 
 namespace Bookshelf.Shell.Views
 {
@@ -13,6 +14,16 @@ namespace Bookshelf.Shell.Views
         public ConflictResolutionView()
         {
             InitializeComponent();
+        }
+
+        private void OnProcessConflictClick(object sender, RoutedEventArgs e)
+        {
+            ((ConflictResolutionViewModel)DataContext).ProcessConflict();
+        }
+
+        private void OnPreviousClick(object sender, RoutedEventArgs e)
+        {
+            ((ConflictResolutionViewModel)DataContext).Previous();
         }
     }
 }

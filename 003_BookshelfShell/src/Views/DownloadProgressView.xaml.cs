@@ -1,4 +1,5 @@
 using System.Windows;
+using Bookshelf.Shell.ViewModels;
 
 namespace Bookshelf.Shell.Views
 {
@@ -7,6 +8,16 @@ namespace Bookshelf.Shell.Views
         public DownloadProgressView()
         {
             InitializeComponent();
+        }
+
+        private void OnExecuteDownloadClick(object sender, RoutedEventArgs e)
+        {
+            ((DownloadProgressViewModel)DataContext).ExecuteDownload();
+        }
+
+        private void OnCancelClick(object sender, RoutedEventArgs e)
+        {
+            ((DownloadProgressViewModel)DataContext).Cancel();
         }
 
         public void OnVisibilityChanged(object sender, DependencyPropertyChangedEventArgs args)

@@ -64,6 +64,11 @@ namespace Bookshelf.Shell.Views
             fFromPageUD.TextValidation += OnFromPageTextValidation;
         }
 
+        private void OnContinueClick(object sender, RoutedEventArgs e)
+        {
+            ((EPUBPrintChooserViewModel)DataContext).Continue();
+        }
+
         private void OnToPageTextValidation(object sender, TextValidationEventArgs e)
         {
             EPUBPrintChooserViewModel model = this.DataContext as EPUBPrintChooserViewModel;

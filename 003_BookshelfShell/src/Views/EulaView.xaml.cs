@@ -1,5 +1,9 @@
+using System.IO;
+using System.Text;
 using System.Windows;
 using System.Windows.Controls;
+using System.Windows.Documents;
+using Bookshelf.Shell.ViewModels;
 
 namespace Bookshelf.Shell.Views
 {
@@ -17,6 +21,24 @@ namespace Bookshelf.Shell.Views
         private void EulaView_Loaded(object sender, RoutedEventArgs e)
         {
             fRTB.Focus();
+        }
+
+        private void OnDataContextChanged(object sender, DependencyPropertyChangedEventArgs e)
+        {
+            var vm = DataContext as EulaViewModel;
+            if (vm == null || string.IsNullOrEmpty(vm.EulaRtf))
+            {
+                return;
+            }
+            using (var stream = new MemoryStream(Encoding.UTF8.GetBytes(vm.EulaRtf)))
+            {
+                new TextRange(fRTB.Document.ContentStart, fRTB.Document.ContentEnd).Load(stream, DataFormats.Rtf);
+            }
+        }
+
+        private void OnAcceptEulaClick(object sender, RoutedEventArgs e)
+        {
+            ((EulaViewModel)DataContext).AcceptEula();
         }
 
 

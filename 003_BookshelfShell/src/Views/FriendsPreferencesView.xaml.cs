@@ -2,6 +2,7 @@ using System.Windows;
 using System.Windows.Automation.Peers;
 using System.Windows.Controls;
 using Bookshelf.Shell.Controls;
+using Bookshelf.Shell.ViewModels;
 
 namespace Bookshelf.Shell.Views
 {
@@ -16,6 +17,16 @@ namespace Bookshelf.Shell.Views
         {
             InitializeComponent();
             fFriendsListSorter = new FriendsListViewSorter(fFriendsListView);
+        }
+
+        private void OnAddFriendClick(object sender, RoutedEventArgs e)
+        {
+            ((FriendsPreferencesViewModel)DataContext).AddFriend();
+        }
+
+        private void OnRemoveFriendClick(object sender, RoutedEventArgs e)
+        {
+            ((FriendsPreferencesViewModel)DataContext).RemoveFriend();
         }
 
         private void OnSortFriendsList(object sender, RoutedEventArgs e)

@@ -1,6 +1,7 @@
 using System.Windows;
 using System.Windows.Automation.Peers;
 using System.Windows.Controls;
+using Bookshelf.Shell.ViewModels;
 
 namespace Bookshelf.Shell.Views
 {
@@ -12,6 +13,11 @@ namespace Bookshelf.Shell.Views
         public GeneralPreferencesView()
         {
             InitializeComponent();
+        }
+
+        private void OnChangeDownloadLocationClick(object sender, RoutedEventArgs e)
+        {
+            ((GeneralPreferencesViewModel)DataContext).ChangeDownloadLocation();
         }
 
         protected override AutomationPeer OnCreateAutomationPeer()

@@ -1,5 +1,6 @@
 using System.Windows;
 using System.Windows.Controls;
+using Bookshelf.Shell.ViewModels;
 
 namespace Bookshelf.Shell.Views
 {
@@ -11,6 +12,11 @@ namespace Bookshelf.Shell.Views
         public GuestHighlighterView()
         {
             InitializeComponent();
+        }
+
+        private void OnUnsubscribeClick(object sender, RoutedEventArgs e)
+        {
+            ((GuestHighlighterViewModel)DataContext).Unsubscribe();
         }
     }
 }

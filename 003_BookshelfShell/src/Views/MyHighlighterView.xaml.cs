@@ -1,6 +1,7 @@
 using System.Windows;
 using System.Windows.Automation.Peers;
 using System.Windows.Controls;
+using Bookshelf.Shell.ViewModels;
 
 namespace Bookshelf.Shell.Views
 {
@@ -14,6 +15,11 @@ namespace Bookshelf.Shell.Views
         public MyHighlighterView()
         {
             InitializeComponent();
+        }
+
+        private void OnEditFriendsClick( object sender, RoutedEventArgs e )
+        {
+            ( (MyHighlighterViewModel)DataContext ).EditFriends();
         }
 
         protected override AutomationPeer OnCreateAutomationPeer()

@@ -1,6 +1,7 @@
 using System.Windows;
 using System.Windows.Automation.Peers;
 using System.Windows.Controls;
+using Bookshelf.Shell.ViewModels;
 
 namespace Bookshelf.Shell.Views
 {
@@ -14,6 +15,21 @@ namespace Bookshelf.Shell.Views
         public PickListView()
         {
             InitializeComponent();
+        }
+
+        private void OnSubmitPickListClick( object sender, RoutedEventArgs e )
+        {
+            ( (PickListViewModel)DataContext ).SubmitPickList();
+        }
+
+        private void OnCancelPickListClick( object sender, RoutedEventArgs e )
+        {
+            ( (PickListViewModel)DataContext ).CancelPickList();
+        }
+
+        private void OnLoadPickListClick( object sender, RoutedEventArgs e )
+        {
+            ( (PickListViewModel)DataContext ).LoadPickList();
         }
 
         protected override AutomationPeer OnCreateAutomationPeer()

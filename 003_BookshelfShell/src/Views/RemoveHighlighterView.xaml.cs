@@ -16,5 +16,15 @@ namespace Bookshelf.Shell.Views
         {
             InitializeComponent();
         }
+
+        private void OnTransferHighlightsClick(object sender, RoutedEventArgs e)
+        {
+            ((RemoveHighlighterViewModel)DataContext).TransferHighlights();
+        }
+
+        private void OnAcceptClick(object sender, RoutedEventArgs e)
+        {
+            ((RemoveHighlighterViewModel)DataContext).Accept();
+        }
     }
 }

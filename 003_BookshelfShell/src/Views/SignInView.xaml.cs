@@ -2,6 +2,7 @@ using System;
 using System.Windows;
 using System.Windows.Automation.Peers;
 using System.Windows.Controls;
+using Bookshelf.Shell.ViewModels;
 
 namespace Bookshelf.Shell.Views
 {
@@ -13,6 +14,21 @@ namespace Bookshelf.Shell.Views
         public SignInView()
         {
             InitializeComponent();
+        }
+
+        private void OnSignInUserClick( object sender, RoutedEventArgs e )
+        {
+            ( (SignInViewModel)DataContext ).SignInUser();
+        }
+
+        private void OnSignInCancelClick( object sender, RoutedEventArgs e )
+        {
+            ( (SignInViewModel)DataContext ).SignInCancel();
+        }
+
+        private void OnPasswordChanged( object sender, RoutedEventArgs e )
+        {
+            ( (SignInViewModel)DataContext ).Password = fPasswordTextBox.Password;
         }
 
         public void SetFocusedTextbox()

@@ -1,6 +1,7 @@
 using System.Windows;
 using System.Windows.Controls;
 using Bookshelf.Shell.ClassExtensions;
+using Bookshelf.Shell.ViewModels;
 
 namespace Bookshelf.Shell.Views
 {
@@ -12,6 +13,16 @@ namespace Bookshelf.Shell.Views
         public SubscribeView()
         {
             InitializeComponent();
+        }
+
+        private void OnSubscribeClick(object sender, RoutedEventArgs e)
+        {
+            ((SubscribeViewModel)DataContext).Subscribe();
+        }
+
+        private void OnSubscribeCancelClick(object sender, RoutedEventArgs e)
+        {
+            ((SubscribeViewModel)DataContext).SubscribeCancel();
         }
     }
 }
