@@ -1,0 +1,10 @@
+namespace Bookshelf.Shell.Views
+{
+    public partial class AssetView
+    {
+        public AssetView()
+        {
+            InitializeComponent();
+        }
+    }
+}

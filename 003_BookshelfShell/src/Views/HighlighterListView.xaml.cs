@@ -1,0 +1,10 @@
+namespace Bookshelf.Shell.Views
+{
+    public partial class HighlighterListView
+    {
+        public HighlighterListView()
+        {
+            InitializeComponent();
+        }
+    }
+}
