@@ -177,6 +177,16 @@ namespace Bookshelf.Shell.Views
             e.Handled = true;
         }
 
+        void OnToggleAssetTitlesViewClick(Object sender, RoutedEventArgs e)
+        {
+            ((BookshelfViewModel)this.DataContext).ToggleAssetTitlesView();
+        }
+
+        void OnToggleAssetDetailViewClick(Object sender, RoutedEventArgs e)
+        {
+            ((BookshelfViewModel)this.DataContext).ToggleAssetDetailView();
+        }
+
         void AlwaysCanExecute(Object sender, CanExecuteRoutedEventArgs e)
         {
             e.CanExecute = true;

@@ -55,6 +55,11 @@ namespace Bookshelf.Shell.Views
       }
     }
 
+    private void OnAcceptClick(object sender, RoutedEventArgs e)
+    {
+      ((MessageViewModel)this.DataContext).Accept();
+    }
+
     private TextBlock BuildDescription(string originalString, List<Hyperlink> links)
     {
       TextBlock textBlock = new TextBlock();

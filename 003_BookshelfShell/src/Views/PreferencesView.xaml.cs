@@ -18,6 +18,11 @@ namespace Bookshelf.Shell.Views
 			this.InitializeComponent();
 		}
 
+		private void OnSaveClick(object sender, RoutedEventArgs e)
+		{
+			((PreferencesViewModel)this.DataContext).Save();
+		}
+
 		private void OnListItemGotFocus(object sender, KeyboardFocusChangedEventArgs e)
 		{
 			var lbi = (e.OriginalSource as ListBoxItem);

@@ -22,6 +22,11 @@ namespace Bookshelf.Shell.Views
 
 		#region UI Event Handlers
 
+		private void OnContinueClick(object sender, RoutedEventArgs e)
+		{
+			((PrintChooserViewModel)this.DataContext).Continue();
+		}
+
 		private void OnScrollChanged(object sender, ScrollChangedEventArgs args)
 		{
 			// Determine which pages are visible
