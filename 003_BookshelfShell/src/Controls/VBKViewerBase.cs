@@ -9,6 +9,7 @@ using System.Windows.Media.Imaging;
 using System.Windows.Threading;
 using Bookshelf.Base;
 using Bookshelf.Core;
+using JalreRio.Core;
 using Bookshelf.Core.Interfaces;
 using Bookshelf.Shell.ClassExtensions;
 using Bookshelf.Shell.Commands;

@@ -15,7 +15,6 @@ using Bookshelf.Core.Interfaces;
 using Bookshelf.Shell.ClassExtensions;
 using Bookshelf.Shell.Commands;
 using Bookshelf.Shell.Events;
-using Bookshelf.Shell.Interfaces;
 using Bookshelf.Shell.Monitors;
 using Bookshelf.Shell.Tasks;
 using Bookshelf.Shell.ViewModels;

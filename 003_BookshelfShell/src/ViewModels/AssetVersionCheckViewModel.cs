@@ -136,7 +136,7 @@ namespace Bookshelf.Shell.ViewModels {
         }
 
         public void DownloadAsset() {
-            if (!fNetMon.IsOnline(forceCheck: true))
+            if (!fNetMon.IsOnline(true))
                 return;
 
             fAssetDownload.AddDownload(AssetUrl, fUseBuildServer);

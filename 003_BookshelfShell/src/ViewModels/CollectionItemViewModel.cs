@@ -3,6 +3,7 @@ using System.Drawing;
 using Autofac;
 using Bookshelf.Base;
 using Bookshelf.Core;
+using JalreRio.Core;
 using Bookshelf.Core.Interfaces;
 using Bookshelf.Shell.Events;
 using System.Windows.Media.Imaging;

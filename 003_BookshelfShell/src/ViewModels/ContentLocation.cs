@@ -2,7 +2,6 @@ using System.Windows;
 using System.Windows.Controls.Primitives;
 using System.Windows.Interop;
 using Bookshelf.Base;
-using Bookshelf.Shell.Controls.OnlineHelp;
 using Bookshelf.Shell.Events;
 using Bookshelf.Shell.Properties;
 using Bookshelf.Shell.Controls;

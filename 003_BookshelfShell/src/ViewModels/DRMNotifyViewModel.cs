@@ -1,5 +1,3 @@
-using Bookshelf.Base.Page;
-using Bookshelf.Shell.Menus;
 using Bookshelf.Shell.Properties;
 using Caliburn.Micro;
 

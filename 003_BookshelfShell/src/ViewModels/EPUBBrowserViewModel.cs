@@ -19,7 +19,6 @@ namespace Bookshelf.Shell.ViewModels
     using JalreRio.Core;
 	using Caliburn.Micro;
     using Autofac;
-	using Bookshelf.Shell.Constants;
 	using Bookshelf.Core;
 	using Bookshelf.Base;
 	using Bookshelf.Core.Interfaces;
@@ -1858,9 +1857,9 @@ namespace Bookshelf.Shell.ViewModels
 				{
 					MenuItem markerListMenu = new MenuItem();
 					markerListMenu.Header = Resources.ChangeToHighlighter;
-					foreach (WEPUBMarker marker in WEPUBMarker.Markers)
+					foreach (WEPUBMarker other in WEPUBMarker.Markers)
 					{
-						markerListMenu.Items.Add(CreateChangeMarkerMenuItem(hl, marker));
+						markerListMenu.Items.Add(CreateChangeMarkerMenuItem(hl, other));
 					}
 					if (markerListMenu.Items.Count > 0)
 						menu.Items.Add(markerListMenu);

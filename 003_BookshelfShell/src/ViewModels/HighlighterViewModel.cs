@@ -1,5 +1,6 @@
 using Bookshelf.Base;
 using Bookshelf.Core;
+using JalreRio.Core;
 using Caliburn.Micro;
 using System.Windows.Media.Imaging;
 

@@ -5,7 +5,6 @@ using Bookshelf.Base;
 using Bookshelf.Shell.Browser;
 using Bookshelf.Shell.Controls;
 using Bookshelf.Shell.Events;
-using Bookshelf.Shell.Controls.OnlineHelp;
 using Caliburn.Micro;
 using JalreRio.Controls;
 using Stream = System.IO.Stream;

@@ -6,6 +6,7 @@ using System.Linq;
 using System.Windows;
 using Caliburn.Micro;
 using Bookshelf.Core;
+using JalreRio.Core;
 using Bookshelf.Core.Interfaces;
 using Bookshelf.Base;
 using System.Net;

@@ -8,6 +8,7 @@ using System.Windows.Media;
 using System.Windows.Threading;
 using Bookshelf.Base;
 using Bookshelf.Core;
+using JalreRio.Core;
 using Bookshelf.Core.Interfaces;
 using Bookshelf.Shell.Commands;
 using Bookshelf.Shell.Events;

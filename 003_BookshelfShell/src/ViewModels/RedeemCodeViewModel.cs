@@ -3,7 +3,6 @@ using System.Windows.Controls;
 using Bookshelf.Base;
 using Bookshelf.Core.Interfaces;
 using Bookshelf.Shell.Events;
-using Bookshelf.Shell.Helpers;
 using Bookshelf.Shell.Monitors;
 using Caliburn.Micro;
 

@@ -3,6 +3,7 @@ using System.Windows.Media;
 using Bookshelf.Base;
 using Bookshelf.Shell.Materials;
 using JalreRio.Controls;
+using JalreRio.Core;
 using Bookshelf.Shell.Properties;
 using Caliburn.Micro;
 
@@ -27,5 +28,7 @@ namespace Bookshelf.Shell.ViewModels
         }
 
         public abstract BookLocation Location { get; }
+
+        public virtual bool IsSearchResult => false;
     }
 }

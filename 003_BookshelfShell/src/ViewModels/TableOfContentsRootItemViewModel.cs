@@ -2,6 +2,7 @@
   using System.Windows.Media;
   using Bookshelf.Base;
   using Bookshelf.Core;
+  using JalreRio.Core;
   using Bookshelf.Core.Interfaces;
   
   namespace Bookshelf.Shell.ViewModels

@@ -1,5 +1,4 @@
 using System.Windows;
-using Bookshelf.Shell.Presenters;
 using Bookshelf.Shell.ViewModels;
 
 namespace Bookshelf.Shell.Views

@@ -2,7 +2,6 @@ using System.Windows;
 using System.Windows.Controls;
 using Bookshelf.Base;
 using Bookshelf.Shell.Controls;
-using Bookshelf.Shell.Coordinator;
 
 namespace Bookshelf.Shell.Views
 {

@@ -5,7 +5,6 @@ using System.Windows.Automation;
 using Microsoft.Win32;
 using Bookshelf.Base;
 using Bookshelf.Core;
-using Bookshelf.Core.Events;
 using Bookshelf.Shell.Events;
 using Bookshelf.Shell.Forms;
 using Bookshelf.Shell.ViewModels;

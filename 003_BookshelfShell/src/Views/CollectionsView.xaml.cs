@@ -3,7 +3,6 @@ using System.Windows.Controls;
 using System.Windows.Input;
 using Bookshelf.Shell.ClassExtensions;
 using Bookshelf.Shell.Controls;
-using Bookshelf.Shell.Models;
 using Bookshelf.Shell.ViewModels;
 
 namespace Bookshelf.Shell.Views

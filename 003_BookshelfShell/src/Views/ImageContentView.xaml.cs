@@ -10,7 +10,6 @@ namespace Bookshelf.Shell.Views
 
   using Caliburn.Micro;
   using Core.Interfaces;
-  using Core.Models;
   using ViewModels;
 
   /// <summary>

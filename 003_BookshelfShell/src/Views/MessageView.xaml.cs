@@ -7,7 +7,6 @@ namespace Bookshelf.Shell.Views
   using System.Windows.Controls;
   using System.Windows.Documents;
 
-  using Extensions;
   using ViewModels;
 
   /// <summary>

@@ -1,7 +1,6 @@
 using System.Windows;
 using System.Windows.Controls;
 using Bookshelf.Shell.ClassExtensions;
-using Bookshelf.Shell.Models;
 using Bookshelf.Shell.Properties;
 using Bookshelf.Shell.ViewModels;
 
