@@ -16,6 +16,13 @@ namespace HockeyApp
 
     public interface IHockeyClient
     {
+        void Configure(string appId);
+    }
+
+    public static class HockeyLogManager
+    {
+        /// <summary>Gives the client its log for a type; the client writes its own failures there.</summary>
+        public static Func<Type, ILog> GetLog { get; set; }
     }
 
     public interface IFeedbackThread
@@ -41,13 +48,21 @@ namespace HockeyApp
     public class HockeyClient : IHockeyClientInternal
     {
         private static readonly HockeyClient fCurrent = new HockeyClient();
-        private readonly string fFolder;
+        private string fFolder;
 
         private HockeyClient()
         {
-            fFolder = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData),
-                "HockeyApp", AppDomain.CurrentDomain.FriendlyName);
+            Configure(AppDomain.CurrentDomain.FriendlyName);
             AppDomain.CurrentDomain.UnhandledException += (sender, e) => SaveCrash(e.ExceptionObject as Exception);
+        }
+
+        /// <summary>Raised when the client's own work fails (a crash report it could not keep).</summary>
+        public event EventHandler<InternalUnhandledExceptionEventArgs> OnHockeySDKInternalException;
+
+        /// <summary>The reports are kept per application id.</summary>
+        public void Configure(string appId)
+        {
+            fFolder = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "HockeyApp", appId ?? string.Empty);
         }
 
         public static IHockeyClient Current
@@ -89,8 +104,20 @@ namespace HockeyApp
             {
                 return;
             }
-            string file = Path.Combine(Folder("crashes"), DateTime.UtcNow.ToString("yyyyMMdd-HHmmss-fff") + ".log");
-            File.WriteAllText(file, exception.ToString());
+            try
+            {
+                string file = Path.Combine(Folder("crashes"), DateTime.UtcNow.ToString("yyyyMMdd-HHmmss-fff") + ".log");
+                File.WriteAllText(file, exception.ToString());
+            }
+            catch (Exception e) when (e is IOException || e is UnauthorizedAccessException)
+            {
+                Func<Type, ILog> getLog = HockeyLogManager.GetLog;
+                if (getLog != null)
+                {
+                    getLog(typeof(HockeyClient)).Error(e);
+                }
+                OnHockeySDKInternalException?.Invoke(this, new InternalUnhandledExceptionEventArgs(e));
+            }
         }
     }
 

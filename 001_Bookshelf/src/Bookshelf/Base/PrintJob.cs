@@ -131,7 +131,7 @@ namespace Bookshelf.Base
     {
         private readonly int fCurrentPage;
 
-        internal PrintJobEventArgs(int inCurrentPage)
+        public PrintJobEventArgs(int inCurrentPage)
         {
             fCurrentPage = inCurrentPage;
         }
