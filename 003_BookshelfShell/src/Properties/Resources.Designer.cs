@@ -399,6 +399,7 @@ namespace Bookshelf.Shell.Properties
 		public static string RemoveHighlighterWarningLabel2 => Get("RemoveHighlighterWarningLabel2");
 		public static string RemoveHighlighterWarningTitle => Get("RemoveHighlighterWarningTitle");
 		public static string RemoveSelectedHighlights => Get("RemoveSelectedHighlights");
+		public static string RenameCollection => Get("RenameCollection");
 		public static string ReplaceAssetMessage => Get("ReplaceAssetMessage");
 		public static string ReplaceAssetTitle => Get("ReplaceAssetTitle");
 		public static string RestoreNotesMenu => Get("RestoreNotesMenu");

@@ -20,7 +20,7 @@ namespace Bookshelf.Base
         private readonly WViewerPrefs fPrefs;
         private readonly string fBookListFile;
         private readonly string[] fStandardFolders;
-        private readonly List<string> fDrives = new List<string>();
+        private readonly Dictionary<string, DriveType> fDrives = new Dictionary<string, DriveType>(StringComparer.OrdinalIgnoreCase);
         private readonly object fLock = new object();
         private List<Asset> fAssets;
         private bool fMachineValidForLicense;
@@ -82,7 +82,7 @@ namespace Bookshelf.Base
                 List<string> folders = LocalFolders;
                 lock (fLock)
                 {
-                    folders.AddRange(fDrives);
+                    folders.AddRange(fDrives.Keys);
                 }
                 return folders.Select(f => f.TrimEnd('\\', '/')).Distinct(StringComparer.OrdinalIgnoreCase).ToList();
             }
@@ -132,11 +132,11 @@ namespace Bookshelf.Base
         {
             lock (fLock)
             {
-                if (fDrives.Contains(inDrive, StringComparer.OrdinalIgnoreCase))
+                if (fDrives.ContainsKey(inDrive))
                 {
                     return;
                 }
-                fDrives.Add(inDrive);
+                fDrives.Add(inDrive, inType);
             }
             OnFolderChanged(LibraryFolderAdded, inDrive);
         }
@@ -145,12 +145,24 @@ namespace Bookshelf.Base
         {
             lock (fLock)
             {
-                if (fDrives.RemoveAll(d => d.Equals(inDrive, StringComparison.OrdinalIgnoreCase)) == 0)
+                if (!fDrives.Remove(inDrive))
                 {
                     return;
                 }
             }
             OnFolderChanged(LibraryFolderRemoved, inDrive);
+        }
+
+        /// <summary>The drives added (root, type).</summary>
+        internal List<KeyValuePair<string, DriveType>> Drives
+        {
+            get
+            {
+                lock (fLock)
+                {
+                    return fDrives.ToList();
+                }
+            }
         }
 
         private void OnFolderChanged(EventHandler<LibraryFolderEventArgs> inHandler, string inFolder)

@@ -55,7 +55,7 @@ namespace Bookshelf.Base
                 {
                     return;
                 }
-                WNavTreeItem title = Title(url);
+                WNavTreeItem title = WNavTreeItem.ForTitle(url);
                 if (terms.IsEmpty() || Matches(title, terms))
                 {
                     lock (fLock)
@@ -73,6 +73,15 @@ namespace Bookshelf.Base
                 ArrayList list = new ArrayList(fResults.Skip(fHandedOut).ToList());
                 fHandedOut = fResults.Count;
                 return list;
+            }
+        }
+
+        /// <summary>The URLs of all the titles the last BuildResults found (handed out or not).</summary>
+        public List<string> ResultURLs()
+        {
+            lock (fLock)
+            {
+                return fResults.Select(t => t.URL).ToList();
             }
         }
 
@@ -112,17 +121,6 @@ namespace Bookshelf.Base
                 }
             }
             return urls.Distinct(StringComparer.OrdinalIgnoreCase).ToList();
-        }
-
-        private static WNavTreeItem Title(string inURL)
-        {
-            WAssetManager library = WAssetManager.Shared;
-            string path = library.GetVBKPath(inURL);
-            return new WNavTreeItem(WNavTreeItem.ItemKind.Title, library.GetTitle(inURL), inURL, library.IsVitalBook(inURL) ? NavTreeIcon.VitalBook : NavTreeIcon.eBook)
-            {
-                Author = library.GetCreator(inURL),
-                FolderPath = path.Length > 0 ? Path.GetDirectoryName(path) : string.Empty
-            };
         }
 
         /// <summary>

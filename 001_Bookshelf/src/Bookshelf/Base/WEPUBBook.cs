@@ -491,6 +491,48 @@ namespace Bookshelf.Base
             return cfi.Length > 0 ? CreateURLForCFIInBook(cfi) : string.Empty;
         }
 
+        /// <summary>
+        /// The picture of each document from the one a page label falls in to the one another falls in (a picture-book or
+        /// fixed-layout page is one picture), written as files into a folder; a document without a picture gives none,
+        /// and a book its licence lets print nothing gives none at all.
+        /// </summary>
+        public List<string> WritePagePictures(string inFromLabel, string inToLabel, string inFolder)
+        {
+            List<string> files = new List<string>();
+            WEPUBSpineItem from = SpineItemForPageLabel(inFromLabel);
+            WEPUBSpineItem to = SpineItemForPageLabel(inToLabel);
+            if (PrintDRMLimit == 0 || from == null || to == null)
+            {
+                return files;
+            }
+            Directory.CreateDirectory(inFolder);
+            for (int i = from.Index; i <= to.Index; i++)
+            {
+                WEPUBSpineItem.Figure picture = fSpine[i].Figures.FirstOrDefault(f => f.Source.Length > 0);
+                byte[] bytes = picture != null ? ImageBytes(fSpine[i], picture.Source) : null;
+                if (bytes != null)
+                {
+                    string file = Path.Combine(inFolder, i + Path.GetExtension(picture.Source.Split('?', '#')[0]));
+                    File.WriteAllBytes(file, bytes);
+                    files.Add(file);
+                }
+            }
+            return files;
+        }
+
+        /// <summary>The document a page label falls in: its page break's, else the page of that number.</summary>
+        private WEPUBSpineItem SpineItemForPageLabel(string inLabel)
+        {
+            string cfi = CFIForPageLabel(inLabel);
+            string documentCFI;
+            int number;
+            if (cfi.Length > 0)
+            {
+                return SpineItemForCFI(cfi, out documentCFI);
+            }
+            return int.TryParse(inLabel, out number) ? SpineItemAt(number - 1) : null;
+        }
+
         /// <summary>The page breaks of one document as a JSON list of {label, cfi} (cfi inside the document).</summary>
         public string PageBreaksJSONForSpineNode(WEPUBSpineItem inItem)
         {

@@ -17,6 +17,7 @@ namespace Bookshelf.Base
             Title,
             Separator,
             Category,
+            AllTitlesCategory,
             DownloadsCategory,
             LocallyAddedCategory,
             OpticalDriveCategory,
@@ -53,6 +54,18 @@ namespace Bookshelf.Base
             root.fItems.Add(new WNavTreeItem(ItemKind.RemovableDiskCategory, "Removable Disk", string.Empty, NavTreeIcon.BlankDrive));
             root.fItems.Add(new WNavTreeItem(ItemKind.MarkerGroupCategory, "Highlighters", string.Empty, NavTreeIcon.Folder));
             return root;
+        }
+
+        /// <summary>A title of the library (a book's URL, a file's path or a web address), with what the library knows of it.</summary>
+        internal static WNavTreeItem ForTitle(string inURL)
+        {
+            WAssetManager library = WAssetManager.Shared;
+            string path = library.GetVBKPath(inURL);
+            return new WNavTreeItem(ItemKind.Title, library.GetTitle(inURL), inURL, library.IsVitalBook(inURL) ? NavTreeIcon.VitalBook : NavTreeIcon.eBook)
+            {
+                Author = library.GetCreator(inURL),
+                FolderPath = path.Length > 0 ? System.IO.Path.GetDirectoryName(path) : string.Empty
+            };
         }
 
         #region values
@@ -98,6 +111,7 @@ namespace Bookshelf.Base
         #region kinds
 
         public bool IsSeparator { get { return fKind == ItemKind.Separator; } }
+        public bool IsAllTitlesCategory { get { return fKind == ItemKind.AllTitlesCategory; } }
         public bool IsDownloadsCategory { get { return fKind == ItemKind.DownloadsCategory; } }
         public bool IsLocallyAddedCategory { get { return fKind == ItemKind.LocallyAddedCategory; } }
         public bool IsOpticalDriveCategory { get { return fKind == ItemKind.OpticalDriveCategory; } }
@@ -124,6 +138,17 @@ namespace Bookshelf.Base
         public bool ContainsItem(WNavTreeItem inItem)
         {
             return inItem != null && fItems.Any(i => i.URL.Length > 0 ? i.URL == inItem.URL : ReferenceEquals(i, inItem));
+        }
+
+        /// <summary>Adds a title (a book's URL, a file's path or a web address) to a collection the reader manages; false when it has it already or takes none.</summary>
+        public bool AddItem(string inURL)
+        {
+            if (!IsManageableCollection || string.IsNullOrEmpty(inURL) || fItems.Any(i => i.URL == inURL))
+            {
+                return false;
+            }
+            fItems.Add(ForTitle(inURL));
+            return true;
         }
 
         public void RemoveItem(WNavTreeItem inItem)
