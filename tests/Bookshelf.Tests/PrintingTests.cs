@@ -1,6 +1,8 @@
 using System;
 using System.IO;
+using System.IO.Compression;
 using System.Linq;
+using System.Text;
 using Bookshelf.Base;
 using Xunit;
 
@@ -62,6 +64,38 @@ namespace Bookshelf.Tests
             WPrintRangeChooser chooser = viewer.GetPrintRangeChooser();
             Assert.Equal(new[] { "1", "2", "3" }, chooser.PageList);
             Assert.Equal(2, chooser.NumberOfPages);
+        }
+
+        [Fact]
+        public void ThePicturesOfAPrintRangeAreWrittenOnlyForABookItsLicenceLetsPrint()
+        {
+            string path = Path.Combine(NewFolder(), "9780000000008.vbk");
+            using (ZipArchive zip = ZipFile.Open(path, ZipArchiveMode.Create))
+            {
+                Action<string, byte[]> add = (name, bytes) => { using (Stream entry = zip.CreateEntry(name).Open()) entry.Write(bytes, 0, bytes.Length); };
+                add("META-INF/container.xml", Encoding.UTF8.GetBytes("<container version=\"1.0\" xmlns=\"urn:oasis:names:tc:opendocument:xmlns:container\"><rootfiles>" +
+                    "<rootfile full-path=\"OEBPS/content.opf\" media-type=\"application/oebps-package+xml\"/></rootfiles></container>"));
+                string[] pages = { "1", "2", "3" };
+                add("OEBPS/content.opf", Encoding.UTF8.GetBytes("<package xmlns=\"http://www.idpf.org/2007/opf\" version=\"3.0\"><metadata xmlns:dc=\"http://purl.org/dc/elements/1.1/\">" +
+                    "<dc:title>Pictures</dc:title><meta property=\"rendition:layout\">pre-paginated</meta></metadata><manifest>" +
+                    "<item id=\"nav\" href=\"nav.xhtml\" media-type=\"application/xhtml+xml\" properties=\"nav\"/>" +
+                    string.Concat(pages.Select(n => "<item id=\"p" + n + "\" href=\"p" + n + ".xhtml\" media-type=\"application/xhtml+xml\"/><item id=\"i" + n +
+                        "\" href=\"p" + n + ".png\" media-type=\"image/png\"/>")) + "</manifest><spine>" +
+                    string.Concat(pages.Select(n => "<itemref idref=\"p" + n + "\"/>")) + "</spine></package>"));
+                add("OEBPS/nav.xhtml", Encoding.UTF8.GetBytes("<html xmlns=\"http://www.w3.org/1999/xhtml\" xmlns:epub=\"http://www.idpf.org/2007/ops\"><head><title>t</title></head>" +
+                    "<body><nav epub:type=\"toc\"><ol><li><a href=\"p1.xhtml\">1</a></li></ol></nav></body></html>"));
+                foreach (string n in pages)
+                {
+                    add("OEBPS/p" + n + ".xhtml", Encoding.UTF8.GetBytes("<html xmlns=\"http://www.w3.org/1999/xhtml\"><head><title>" + n + "</title></head><body><img src=\"p" + n + ".png\"/></body></html>"));
+                    add("OEBPS/p" + n + ".png", new byte[] { 0x89, (byte)'P', (byte)'N', (byte)'G', (byte)n[0] });
+                }
+            }
+            WEPUBBook book = WEPUBBook.GetBook(new WOFileRef(path));
+            Assert.Empty(book.WritePagePictures("2", "3", NewFolder()));
+
+            book.SetDRMLimits(0, 2);
+            var pictures = book.WritePagePictures("2", "3", NewFolder());
+            Assert.Equal(new[] { (byte)'2', (byte)'3' }, pictures.Select(f => File.ReadAllBytes(f)[4]));
         }
 
         [Fact]
