@@ -22,10 +22,10 @@ namespace Bookshelf.Shell.Forms
 			get { return fPageSetupDlg ?? (fPageSetupDlg = new PageSetupDialog { Document = PrintDoc }); }
 		}
 
-		/// <summary>Whether a printer is installed to print on.</summary>
+		/// <summary>Whether the printer chosen (the default one at first) is installed.</summary>
 		public static bool PrinterValid
 		{
-			get { return PrinterSettings.InstalledPrinters.Count > 0 && PrintDoc.PrinterSettings.IsValid; }
+			get { return PrintDoc.PrinterSettings.IsValid; }
 		}
 	}
 }

@@ -492,8 +492,8 @@ namespace Bookshelf.Base
         }
 
         /// <summary>
-        /// The picture of each document from the one a page label falls in to the one another falls in (a picture-book or
-        /// fixed-layout page is one picture), written as files into a folder; a document without a picture gives none,
+        /// The picture of each fixed-layout document (a picture-book page) from the one a page label falls in to the one
+        /// another falls in, written as files into a folder; a document without a picture, or reflowable, gives none,
         /// and a book its licence lets print nothing gives none at all.
         /// </summary>
         public List<string> WritePagePictures(string inFromLabel, string inToLabel, string inFolder)
@@ -508,7 +508,7 @@ namespace Bookshelf.Base
             Directory.CreateDirectory(inFolder);
             for (int i = from.Index; i <= to.Index; i++)
             {
-                WEPUBSpineItem.Figure picture = fSpine[i].Figures.FirstOrDefault(f => f.Source.Length > 0);
+                WEPUBSpineItem.Figure picture = fSpine[i].IsFixedLayout ? fSpine[i].Figures.FirstOrDefault(f => f.Source.Length > 0) : null;
                 byte[] bytes = picture != null ? ImageBytes(fSpine[i], picture.Source) : null;
                 if (bytes != null)
                 {
