@@ -59,39 +59,39 @@ namespace Bookshelf.Shell.Views
 			if (searchTerms.TitleAuthor.Length > 0)
 			{
 				fTextBlock.Inlines.Add(new Bold(new Run(searchTerms.TitleAuthor)));
-				fTextBlock.Inlines.Add(new Run(Resources.InTitleOrAuthor));
+				fTextBlock.Inlines.Add(new Run(Properties.Resources.InTitleOrAuthor));
 			}
 			else if (searchTerms.Content.Length > 0)
 			{
 				putAnd = false;
 				fTextBlock.Inlines.Add(new Bold(new Run(searchTerms.Content)));
-				fTextBlock.Inlines.Add(new Run(Resources.InsideBooks));
+				fTextBlock.Inlines.Add(new Run(Properties.Resources.InsideBooks));
 			}
 			else
 			{
 				putAnd = false;
 				putAdd = false;
 				fTextBlock.Inlines.Add(new Bold(new Run(searchTerms.Note)));
-				fTextBlock.Inlines.Add(new Run(Resources.InsideNotes));
+				fTextBlock.Inlines.Add(new Run(Properties.Resources.InsideNotes));
 			}
 			if (putAnd && (searchTerms.Content.Length > 0))
 			{
 				fTextBlock.Inlines.Add(new Run(" + "));
 				fTextBlock.Inlines.Add(new Bold(new Run(searchTerms.Content)));
-                fTextBlock.Inlines.Add(new Run(Resources.InsideBooks));
+                fTextBlock.Inlines.Add(new Run(Properties.Resources.InsideBooks));
 			}
 			else if (putAdd && (searchTerms.Note.Length > 0))
 			{
 				putAdd = false;
 				fTextBlock.Inlines.Add(new Run(" + "));
 				fTextBlock.Inlines.Add(new Bold(new Run(searchTerms.Note)));
-				fTextBlock.Inlines.Add(new Run(Resources.InsideNotes));
+				fTextBlock.Inlines.Add(new Run(Properties.Resources.InsideNotes));
 			}
 			if (putAdd && (searchTerms.Note.Length > 0))
 			{
 				fTextBlock.Inlines.Add(new Run(" + "));
 				fTextBlock.Inlines.Add(new Bold(new Run(searchTerms.Note)));
-				fTextBlock.Inlines.Add(new Run(Resources.InsideNotes));
+				fTextBlock.Inlines.Add(new Run(Properties.Resources.InsideNotes));
 			}
 		}
 		#endregion

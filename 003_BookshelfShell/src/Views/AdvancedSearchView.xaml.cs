@@ -13,5 +13,10 @@ namespace Bookshelf.Shell.Views
 		{
 			this.InitializeComponent();
 		}
+
+		private void OnAcceptClick(object sender, RoutedEventArgs e)
+		{
+			((AdvancedSearchViewModel)DataContext).Accept();
+		}
 	}
 }

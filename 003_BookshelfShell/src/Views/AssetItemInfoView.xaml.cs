@@ -1,6 +1,7 @@
 using System.Windows;
 using System.Windows.Controls;
 using Bookshelf.Base;
+using Bookshelf.Shell.ViewModels;
 using Bookshelf.Shell.Controls;
 using Bookshelf.Shell.Coordinator;
 
@@ -16,5 +17,10 @@ namespace Bookshelf.Shell.Views
 		}
 
 		#endregion
+
+		private void OnCopyUrlClick(object sender, RoutedEventArgs e)
+		{
+			((AssetItemInfoViewModel)DataContext).CopyUrl();
+		}
 	}
 }
