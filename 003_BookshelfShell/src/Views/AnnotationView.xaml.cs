@@ -67,5 +67,16 @@ namespace Bookshelf.Shell.Views
 			var rawRect = new Rectangle((int)window.Left, (int)window.Top, (int)ActualWidth, (int)ActualHeight);
 			vm.Annotation.SetNoteWindowRect(rawRect);
 		}
+
+		private void OnCloseClick(object sender, RoutedEventArgs e)
+		{
+			((AnnotationViewModel)DataContext).Cancel();
+		}
+
+		private void OnClosing(object sender, System.ComponentModel.CancelEventArgs e)
+		{
+			// The note box hands its text over when it loses the focus; closing may not take it away.
+			fTextBox.GetBindingExpression(System.Windows.Controls.TextBox.TextProperty).UpdateSource();
+		}
 	}
 }

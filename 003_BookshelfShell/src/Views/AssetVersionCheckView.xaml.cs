@@ -1,4 +1,5 @@
 using System.Windows;
+using Bookshelf.Shell.ViewModels;
 
 namespace Bookshelf.Shell.Views
 {
@@ -12,5 +13,15 @@ namespace Bookshelf.Shell.Views
 		}
 
 		#endregion
+
+		private void OnDownloadAssetClick(object sender, RoutedEventArgs e)
+		{
+			((AssetVersionCheckViewModel)DataContext).DownloadAsset();
+		}
+
+		private void OnCancelCheckClick(object sender, RoutedEventArgs e)
+		{
+			((AssetVersionCheckViewModel)DataContext).CancelCheck();
+		}
 	}
 }

@@ -21,6 +21,18 @@ namespace Bookshelf.Shell.Views
 			fTextBox.Focus();
 		}
 
+		private void OnSubmitClick(object sender, RoutedEventArgs e)
+		{
+			// the code as typed, also when Enter pressed the button
+			fTextBox.GetBindingExpression(TextBox.TextProperty).UpdateSource();
+			((RedeemCodeViewModel)DataContext).Submit();
+		}
+
+		private void OnRedeemCancelClick(object sender, RoutedEventArgs e)
+		{
+			((RedeemCodeViewModel)DataContext).RedeemCancel();
+		}
+
 		protected override AutomationPeer OnCreateAutomationPeer()
 		{
 			return new RedeemCodeViewAutomationPeer(this);
