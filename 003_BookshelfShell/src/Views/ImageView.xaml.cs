@@ -193,6 +193,33 @@ namespace Bookshelf.Shell.Views
     }
     #endregion
 
+    #region Toolbar
+    private void OnZoomInClick(object sender, RoutedEventArgs e)
+    {
+      ((ImageViewModel)this.DataContext).ZoomIn();
+    }
+
+    private void OnZoomOutClick(object sender, RoutedEventArgs e)
+    {
+      ((ImageViewModel)this.DataContext).ZoomOut();
+    }
+
+    private void OnZoomToFitClick(object sender, RoutedEventArgs e)
+    {
+      ((ImageViewModel)this.DataContext).ZoomToFit();
+    }
+
+    private void OnActualSizeClick(object sender, RoutedEventArgs e)
+    {
+      ((ImageViewModel)this.DataContext).ActualSize();
+    }
+
+    private void OnToggleCaptionClick(object sender, RoutedEventArgs e)
+    {
+      ((ImageViewModel)this.DataContext).ToggleCaption();
+    }
+    #endregion
+
     #region TOC Menu (Commands)
     private void ShowQuickLookupExecute(object sender, ExecutedRoutedEventArgs e)
     {
