@@ -75,7 +75,7 @@ namespace Bookshelf.Shell.Views
 
 		private void OnClosing(object sender, System.ComponentModel.CancelEventArgs e)
 		{
-			// The note box hands its text over when it loses the focus; closing may not take it away.
+			// The note box hands its text over when it loses the focus, which closing the window does not always do.
 			fTextBox.GetBindingExpression(System.Windows.Controls.TextBox.TextProperty).UpdateSource();
 		}
 	}
