@@ -1,6 +1,7 @@
 using System.Windows;
 using System.Windows.Controls;
 using Bookshelf.Base;
+using Bookshelf.Shell.ViewModels;
 using Bookshelf.Shell.Controls;
 
 namespace Bookshelf.Shell.Views
@@ -15,5 +16,10 @@ namespace Bookshelf.Shell.Views
 		}
 
 		#endregion
+
+		private void OnCopyUrlClick(object sender, RoutedEventArgs e)
+		{
+			((AssetItemInfoViewModel)DataContext).CopyUrl();
+		}
 	}
 }
