@@ -23,6 +23,12 @@ namespace HockeyApp
         Task PostFeedbackMessageAsync(string message);
     }
 
+    /// <summary>Where the client writes its own log lines; the program sets it.</summary>
+    public static class HockeyLogManager
+    {
+        public static Func<Type, ILog> GetLog;
+    }
+
     public class InternalUnhandledExceptionEventArgs : EventArgs
     {
         public InternalUnhandledExceptionEventArgs(Exception exception)
@@ -41,18 +47,26 @@ namespace HockeyApp
     public class HockeyClient : IHockeyClientInternal
     {
         private static readonly HockeyClient fCurrent = new HockeyClient();
-        private readonly string fFolder;
+        private string fFolder;
+
+        /// <summary>Raised when keeping a crash report fails.</summary>
+        public event EventHandler<InternalUnhandledExceptionEventArgs> OnHockeySDKInternalException;
 
         private HockeyClient()
         {
-            fFolder = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData),
-                "HockeyApp", AppDomain.CurrentDomain.FriendlyName);
+            Configure(AppDomain.CurrentDomain.FriendlyName);
             AppDomain.CurrentDomain.UnhandledException += (sender, e) => SaveCrash(e.ExceptionObject as Exception);
         }
 
         public static IHockeyClient Current
         {
             get { return fCurrent; }
+        }
+
+        /// <summary>Keeps the reports of the application with that id.</summary>
+        internal void Configure(string appId)
+        {
+            fFolder = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "HockeyApp", appId);
         }
 
         internal string Folder(string name)
@@ -89,13 +103,33 @@ namespace HockeyApp
             {
                 return;
             }
-            string file = Path.Combine(Folder("crashes"), DateTime.UtcNow.ToString("yyyyMMdd-HHmmss-fff") + ".log");
-            File.WriteAllText(file, exception.ToString());
+            try
+            {
+                string file = Path.Combine(Folder("crashes"), DateTime.UtcNow.ToString("yyyyMMdd-HHmmss-fff") + ".log");
+                File.WriteAllText(file, exception.ToString());
+                if (HockeyLogManager.GetLog != null)
+                {
+                    HockeyLogManager.GetLog(typeof(HockeyClient)).Info("Crash report kept in {0}", file);
+                }
+            }
+            catch (Exception e)
+            {
+                if (OnHockeySDKInternalException != null)
+                {
+                    OnHockeySDKInternalException(this, new InternalUnhandledExceptionEventArgs(e));
+                }
+            }
         }
     }
 
     public static class HockeyClientWPFExtensions
     {
+        public static IHockeyClient Configure(this IHockeyClient client, string appId)
+        {
+            ((HockeyClient)client).Configure(appId);
+            return client;
+        }
+
         /// <summary>Moves the kept crash reports into the "sent" folder; true when there were any.</summary>
         public static Task<bool> SendCrashesAsync(this IHockeyClient client, bool sendAutomatically = false)
         {
