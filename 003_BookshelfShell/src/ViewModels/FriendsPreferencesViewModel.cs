@@ -18,6 +18,7 @@ using Bookshelf.Shell.Properties;
 
 namespace Bookshelf.Shell.ViewModels
 {
+    using Shell = Bookshelf.Shell;
     public class FriendsPreferencesViewModel : PreferencePageViewModel, IHandle<NoteSharingReadyEvent>
     {
         private readonly ILogEx fLog;

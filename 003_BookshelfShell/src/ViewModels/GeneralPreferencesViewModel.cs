@@ -14,6 +14,7 @@ using System.Windows.Interop;
 
 namespace Bookshelf.Shell.ViewModels
 {
+  using Shell = Bookshelf.Shell;
   public class GeneralPreferencesViewModel : PreferencePageViewModel
   {
     private readonly ImageResource fImageResource;

@@ -12,6 +12,7 @@ using JalreRio.Core;
 
 namespace Bookshelf.Shell.ViewModels
 {
+    using Shell = Bookshelf.Shell;
     public class PrintChooserViewModel : Screen
     {
         readonly ILogEx fLog;
