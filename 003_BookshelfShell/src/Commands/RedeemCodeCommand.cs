@@ -19,6 +19,7 @@ namespace Bookshelf.Shell.Commands {
             fNetMon = networkMonitor;
             fServices = services;
             fPendingSignIn = false;
+            fEventAggregator.Subscribe(this);
         }
 
         public bool CanExecute(object parameter) {
