@@ -61,6 +61,7 @@ namespace Bookshelf.Shell.App
 			fContainer = builder.Build();
 			IoC.GetInstance = (service, key) => fContainer.Resolve(service);
 			ImageLocator.GetImageResource = t => IoC.Get<ImageResource>();
+			Controls.ViewHost.AddViewRules();
 			Execute.InitializeWithDispatcher();
 			WOFileRef.SetAsJalreRioBrand();
 

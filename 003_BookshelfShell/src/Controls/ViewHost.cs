@@ -1,6 +1,8 @@
 using System;
 using System.Windows;
 using System.Windows.Controls;
+using Bookshelf.Shell.ViewModels;
+using Bookshelf.Shell.Views;
 using Caliburn.Micro;
 
 namespace Bookshelf.Shell.Controls
@@ -42,9 +44,9 @@ namespace Bookshelf.Shell.Controls
             Func<Type, Type> locate = WindowManager.LocateViewType;
             WindowManager.LocateViewType = modelType =>
             {
-                if (modelType.FullName == "Bookshelf.Shell.ViewModels.WebViewModel")
+                if (modelType == typeof(WebViewModel))
                 {
-                    return modelType.Assembly.GetType("Bookshelf.Shell.Views.LandingView");
+                    return typeof(LandingView);
                 }
                 Type viewType = null;
                 for (Type type = modelType; viewType == null && type != null && type.Name.EndsWith("ViewModel"); type = type.BaseType)
