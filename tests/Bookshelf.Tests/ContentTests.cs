@@ -8,6 +8,7 @@ using Xunit;
 
 namespace Bookshelf.Tests
 {
+    [Collection("Engine")]
     public class ContentTests : IDisposable
     {
         private readonly string fFolder = Path.Combine(Path.GetTempPath(), "content-" + Guid.NewGuid().ToString("N"));

@@ -8,6 +8,7 @@ using Xunit;
 
 namespace Bookshelf.Tests
 {
+    [Collection("Engine")]
     public class PrintingTests : IDisposable
     {
         private static readonly string[] fPages = new[] { "i", "ii" }.Concat(Enumerable.Range(1, 18).Select(n => n.ToString())).ToArray();

@@ -241,7 +241,6 @@ namespace Bookshelf.Tests
             ann.RunSharingTasks();
             Wait(ready);
 
-            signedIn.Reset();
             services.FetchAccessTokenAsync("bob@example.org", "secret");
             Wait(signedIn);
             var bob = new WMarkerDatabase(Directory.CreateDirectory(Path.Combine(fFolder, "bob")).FullName);
@@ -252,7 +251,6 @@ namespace Bookshelf.Tests
             bob.InitSharingTasks();
             foreach (string reader in new[] { "nobody@example.org", "ann@example.org" })
             {
-                done.Reset();
                 bob.SubscribeWithEmail(reader);
                 bob.RunSharingTasks();
                 Wait(done);

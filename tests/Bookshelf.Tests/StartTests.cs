@@ -16,6 +16,7 @@ using Xunit;
 
 namespace Bookshelf.Tests
 {
+    [Collection("Engine")]
     public class StartTests : IDisposable
     {
         // the classes of the start that need WPF (not there under Mono)
