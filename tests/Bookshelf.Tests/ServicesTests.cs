@@ -5,15 +5,18 @@ using System.Net;
 using System.Net.Sockets;
 using System.Threading;
 using Bookshelf.Base;
+using Bookshelf.Core.Interfaces;
 using Bookshelf.Server;
+using Bookshelf.Shell.App;
+using Bookshelf.Shell.Monitors;
+using Caliburn.Micro;
 using Xunit;
 
 namespace Bookshelf.Tests
 {
     /// <summary>
-    /// The engine's server calls, answered by the book services stand-in on a loopback port. The program executes the
-    /// requests raised through WHttpRequestObserver with HttpRequestMonitor/HttpServiceCall (left out of the build
-    /// for now); here a minimal executor does the same HTTP exchange.
+    /// The engine's server calls, raised through WHttpRequestObserver and executed by HttpRequestMonitor/HttpServiceCall
+    /// as in the program, answered by the book services stand-in on a loopback port.
     /// </summary>
     [Collection("Engine")]
     public class ServicesTests : IDisposable
@@ -24,6 +27,7 @@ namespace Bookshelf.Tests
         private readonly BookServices fServer;
         private readonly WHttpRequestObserver fObserver = new WHttpRequestObserver();
         private readonly WViewerPrefs fPrefs;
+        private readonly HttpRequestMonitor fMonitor;
         private int fRequests;
 
         public ServicesTests()
@@ -41,62 +45,18 @@ namespace Bookshelf.Tests
             fPrefs.SetValue("ServicesURL", fServer.BaseURL + "services/");
             fPrefs.SetValue("RedirectorURL", fServer.BaseURL + "redirector/isbn/");
             fPrefs.DefaultContentFolderPath = fContent;
-            fObserver.ExecRequest += Execute;
+            IoC.GetInstance = (type, key) => type == typeof(WViewerPrefs) ? fPrefs
+                : type == typeof(IBrand) ? new JalreRioBrand()
+                : (object)new LogEx(Path.Combine(fFolder, "test.log"), LogLevel.Off);
+            fMonitor = new HttpRequestMonitor(fObserver);
+            fObserver.ExecRequest += (sender, e) => Interlocked.Increment(ref fRequests);
         }
 
         public void Dispose()
         {
-            fObserver.Dispose();
+            fMonitor.Cleanup();
             fServer.Dispose();
             Directory.Delete(fFolder, true);
-        }
-
-        /// <summary>Runs the raised request on a worker thread and answers into it, as HttpServiceCall does.</summary>
-        private void Execute(object sender, HttpRequestEventArgs e)
-        {
-            WHttpRequest request = e.RequestData;
-            Interlocked.Increment(ref fRequests);
-            ThreadPool.QueueUserWorkItem(state =>
-            {
-                request.RequestState = WHttpRequestState.Running;
-                try
-                {
-                    var web = (HttpWebRequest)WebRequest.Create(request.URL);
-                    web.Proxy = null;
-                    web.Method = request.IsPost ? "POST" : request.IsDelete ? "DELETE" : "GET";
-                    web.Headers.Add(request.Headers);
-                    if (request.IsPost)
-                    {
-                        web.ContentType = request.ContentType.Length > 0 ? request.ContentType : "application/xml";
-                        using (Stream body = web.GetRequestStream())
-                        {
-                            body.Write(request.PostData, 0, request.PostData.Length);
-                        }
-                    }
-                    using (var response = (HttpWebResponse)web.GetResponse())
-                    using (Stream stream = response.GetResponseStream())
-                    {
-                        if (request.ResponseLocation == WHttpResponseLocation.User)
-                        {
-                            using (FileStream file = File.Create(request.DownloadLocation))
-                            {
-                                stream.CopyTo(file);
-                            }
-                            request.SetProgress(response.ContentLength, response.ContentLength);
-                        }
-                        else
-                        {
-                            request.ResponseString = new StreamReader(stream).ReadToEnd();
-                        }
-                    }
-                    request.RequestState = WHttpRequestState.Ended;
-                }
-                catch (WebException ex)
-                {
-                    request.Error = ex.Message;
-                    request.RequestState = WHttpRequestState.HasError;
-                }
-            });
         }
 
         private static void Wait(ManualResetEventSlim inDone)
