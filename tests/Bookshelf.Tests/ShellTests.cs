@@ -185,6 +185,36 @@ namespace Bookshelf.Tests
             Assert.False(search.IsSet);
         }
 
+        [Fact]
+        public void APagesCallsBecomeTheReadersEvents()
+        {
+            var events = new EventAggregator();
+            var heard = new Listener();
+            events.Subscribe(heard);
+            var bridge = new PageBridge(events);
+            int changed = 0, fast = 0;
+            bridge.HasSelectionChanged += (s, e) => changed++;
+            bridge.MakeFastHighlight += (s, e) => fast++;
+
+            bridge.SelectionChanged(true);
+            bridge.SetFastHighlightMode(true);
+            bridge.SelectionChanged(false);
+            bridge.SelectionChanged(true);
+            bridge.LinkClicked("http://example.org/about");
+
+            Assert.Equal(3, changed);
+            Assert.Equal(1, fast);
+            Assert.Equal("http://example.org/about", ((ActivateLinkEvent)heard.Messages.Single()).Link.HREF);
+        }
+
+        /// <summary>The bridge of a page that has no browser (the IE bridge factory needs WPF).</summary>
+        private class PageBridge : Shell.Browser.EPUBScriptBridge
+        {
+            public PageBridge(IEventAggregator inEvents) : base(null, string.Empty, null, new Log(), inEvents)
+            {
+            }
+        }
+
         private class Listener : IHandle<object>
         {
             public readonly List<object> Messages = new List<object>();
