@@ -56,8 +56,17 @@ namespace Awesomium.Core
         public Uri Url { get; private set; }
     }
 
+    /// <summary>The answer of an interceptor to a request: the resource's bytes and media type.</summary>
     public class ResourceResponse
     {
+        public ResourceResponse(byte[] buffer, string mediaType)
+        {
+            Buffer = buffer;
+            MediaType = mediaType;
+        }
+
+        public byte[] Buffer { get; private set; }
+        public string MediaType { get; private set; }
     }
 
     public class WebConfig

@@ -3,6 +3,7 @@ using System.IO;
 using System.IO.Compression;
 using System.Linq;
 using System.Text;
+using System.Text.RegularExpressions;
 using Bookshelf.Base;
 using Xunit;
 
@@ -111,6 +112,27 @@ namespace Bookshelf.Tests
             {
                 Assert.False(BookLocation.FromLink(book, missing).IsValid());
             }
+        }
+
+        [Fact]
+        public void AnOpenBooksDocumentReachesTheBrowserWithTheReaderScriptAndAMissingOneIsNotFound()
+        {
+            string path = MakeBook("9780000000002");
+            WEPUBBook book = WEPUBBook.GetBook(new WOFileRef(path));
+            string url = book.Home.NextItem.Url;
+            string mediaType;
+
+            string served = Encoding.UTF8.GetString(WEPUBHttpAPP.GetDocument(url, out mediaType));
+
+            Assert.Equal("application/xhtml+xml", mediaType);
+            Assert.Contains("var bookshelfReader", Regex.Match(served, "<head>.*</head>", RegexOptions.Singleline).Value);
+            using (ZipArchive zip = ZipFile.OpenRead(path))
+            using (StreamReader chapter = new StreamReader(zip.GetEntry("OEBPS/ch2.xhtml").Open()))
+            {
+                Assert.Equal(chapter.ReadToEnd(), Regex.Replace(served, "<script.*</script>", string.Empty, RegexOptions.Singleline));
+            }
+            Assert.Null(WEPUBHttpAPP.GetDocument(url.Replace("ch2", "ch9"), out mediaType));
+            GC.KeepAlive(book);
         }
 
         [Fact]

@@ -1,4 +1,5 @@
 using Awesomium.Core;
+using Bookshelf.Base;
 using Bookshelf.Core.Interfaces;
 using Bookshelf.Shell.Events;
 using Caliburn.Micro;
@@ -8,7 +9,7 @@ namespace Bookshelf.Shell.Browser
     /// <summary>
     /// Sees every request of the Awesomium web core (one for all its views): each navigation and each resource is
     /// announced as a PageRequestEvent, and the request is cancelled when a listener cancels it (e.g. a web page
-    /// asked from inside a book).
+    /// asked from inside a book); a book's epub:// documents are answered from WEPUBHttpAPP.
     /// </summary>
     public class AweResourceInterceptor : IResourceInterceptor
     {
@@ -26,8 +27,11 @@ namespace Bookshelf.Shell.Browser
             if (IsCancelled(request.Url.AbsoluteUri, false))
             {
                 request.Cancel();
+                return null;
             }
-            return null;
+            string mediaType;
+            byte[] document = WEPUBHttpAPP.GetDocument(request.Url.AbsoluteUri, out mediaType);
+            return document != null ? new ResourceResponse(document, mediaType) : null;
         }
 
         public bool OnFilterNavigation(NavigationRequest request)

@@ -331,7 +331,7 @@ namespace Bookshelf.Base
             return match.Success ? Uri.UnescapeDataString(match.Groups[1].Value) : string.Empty;
         }
 
-        private static WEPUBBook BookForURL(string inURL)
+        internal static WEPUBBook BookForURL(string inURL)
         {
             if (!IsEPUBURL(inURL))
             {
