@@ -9,7 +9,7 @@ using Bookshelf.Core.Interfaces;
 namespace Bookshelf.Shell.Tasks
 {
 	/// <summary>
-	/// Gets the pictures of a book's pages from one page label to another for printing and its preview: each page's
+	/// Gets the pictures of the open book's pages from one page label to another for printing and its preview: each page's
 	/// picture is written into a folder of this task and PageUrls lists them (file: URLs); Completed is raised when
 	/// they are there (not when cancelled or failed).
 	/// </summary>
@@ -70,7 +70,7 @@ namespace Bookshelf.Shell.Tasks
 
 		protected override void ExecuteTask(object sender, DoWorkEventArgs e)
 		{
-			WEPUBBook book = new WVBKFileInfo("vbk:" + fISBN).CreateEPUBBook();
+			WEPUBBook book = WEPUBBook.GetOpenBook(fISBN);
 			List<string> files = book.WritePagePictures(fFromPage, fToPage, fFolder);
 			PageUrls = files.Select(f => new Uri(f).AbsoluteUri).ToList();
 		}

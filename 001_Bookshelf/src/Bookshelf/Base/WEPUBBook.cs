@@ -93,6 +93,15 @@ namespace Bookshelf.Base
             }
         }
 
+        /// <summary>The open book (a viewer's, a picture book's pages) with an ISBN; null when none is open.</summary>
+        public static WEPUBBook GetOpenBook(string inISBN)
+        {
+            lock (fOpenBooks)
+            {
+                return fOpenBooks.Select(w => w.Target as WEPUBBook).LastOrDefault(b => b != null && b.fISBN == inISBN);
+            }
+        }
+
         /// <summary>Tells the book's users that it is being released (its file is replaced or removed).</summary>
         internal void Release()
         {
