@@ -1,5 +1,7 @@
 using System;
 using System.IO;
+using System.Linq;
+using System.Net;
 using System.Xml.Linq;
 using Bookshelf.Core.Interfaces;
 
@@ -33,7 +35,10 @@ namespace Bookshelf.Base
             fRangeChanged = false;
         }
 
-        /// <summary>Writes the print document (XHTML of the chosen pages) where the web view can load it, pages resolved against the book's document; returns its URL.</summary>
+        /// <summary>
+        /// Writes the print document (XHTML of the chosen pages, each headed by the print header that WEPUBHttpAPP holds) where
+        /// the web view can load it, pages resolved against the book's document; returns its URL.
+        /// </summary>
         public string LoadXML(string inXML)
         {
             XDocument doc = XDocument.Parse(inXML);
@@ -41,6 +46,13 @@ namespace Bookshelf.Base
             if (!string.IsNullOrEmpty(fDocUrl))
             {
                 doc.Root.AddFirst(new XElement(xhtml + "head", new XElement(xhtml + "base", new XAttribute("href", fDocUrl))));
+            }
+            if (WEPUBHttpAPP.PrintHeader.Length > 0)
+            {
+                foreach (XElement page in doc.Root.Descendants(xhtml + "div").ToList())
+                {
+                    page.AddFirst(new XElement(xhtml + "p", WebUtility.HtmlDecode(WEPUBHttpAPP.PrintHeader)));
+                }
             }
             string path = Path.Combine(Path.GetTempPath(), "Bookshelf print " + fISBN + ".xhtml");
             doc.Save(path);
