@@ -8,7 +8,8 @@ namespace Bookshelf.Shell
 	/// Sets the service addresses of the server chosen in ServerSelection (kept in the preferences; Debug Options
 	/// changes it). Each choice's server is the preference "ServerAddress.&lt;choice&gt;"; without one it is the book
 	/// services stand-in on this computer, http://127.0.0.1:&lt;ServerPort&gt;/. The engine's own service calls go to
-	/// the "ServicesURL" preference set here. Changing the server signs the user out of the old one.
+	/// the "ServicesURL" preference set here, its downloads to "RedirectorURL". Changing the server signs the user out
+	/// of the old one.
 	/// </summary>
 	public class WebAddressBuilder
 	{
@@ -57,6 +58,7 @@ namespace Bookshelf.Shell
 			WebAddress.PickLists = server + "picklists";
 			WebAddress.BookshelfVersionCheck = server + "version";
 			fPrefs.SetValue("ServicesURL", server + "services/");
+			fPrefs.SetValue("RedirectorURL", server + "redirector/isbn/");
 
 			// the brand's pages until the services send theirs
 			if (string.IsNullOrEmpty(WebAddress.Help))

@@ -7,6 +7,7 @@ using System.Threading;
 using Bookshelf.Base;
 using Bookshelf.Core.Interfaces;
 using Bookshelf.Server;
+using Bookshelf.Shell;
 using Bookshelf.Shell.App;
 using Bookshelf.Shell.Monitors;
 using Caliburn.Micro;
@@ -42,8 +43,8 @@ namespace Bookshelf.Tests
             fServer.Start();
 
             fPrefs = new WViewerPrefs(Path.Combine(fFolder, "bookshelf.config"));
-            fPrefs.SetValue("ServicesURL", fServer.BaseURL + "services/");
-            fPrefs.SetValue("RedirectorURL", fServer.BaseURL + "redirector/isbn/");
+            fPrefs.SetValue("ServerPort", port);
+            new WebAddressBuilder(fPrefs, null, null, new JalreRioBrand(), new WBookshelfServices(fPrefs));
             fPrefs.DefaultContentFolderPath = fContent;
             IoC.GetInstance = (type, key) => type == typeof(WViewerPrefs) ? fPrefs
                 : type == typeof(IBrand) ? new JalreRioBrand()
