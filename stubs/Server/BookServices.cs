@@ -6,7 +6,8 @@
 //   GET  services/redirect?url=           the address itself (signed-in users only)
 //   POST services/redeem                  refused: unpaid (402)
 //   DELETE services/devices/<machine>     device deactivated
-//   POST booklist (credentials)           the .vbk files of the downloads folder as the user's book list
+//   POST booklist (token/credentials)     the .vbk files of the downloads folder as the user's book list (the user
+//                                         of the access token; the form's e-mail only when no token comes)
 //   POST license (credentials)            always refused (403)
 //   GET  redirector/url/<file>            the asset's build date and download address
 //   GET  files/<file>                     the file from the downloads folder
@@ -171,11 +172,7 @@ namespace Bookshelf.Server
             }
             else if (path.StartsWith("services/notes/") && request.HttpMethod == "POST")
             {
-                string email;
-                lock (fTokens)
-                {
-                    fTokens.TryGetValue(request.Headers["X-JalreRio-Access-Token"] ?? string.Empty, out email);
-                }
+                string email = Reader(request);
                 if (email == null)
                 {
                     Reply(inContext, "401", "Sign in first.", string.Empty);
@@ -188,7 +185,12 @@ namespace Bookshelf.Server
             }
             else if (path == "booklist")
             {
-                if (string.IsNullOrEmpty(ParseForm(body)["email"]))
+                if (request.Headers["X-JalreRio-Access-Token"] != null && Reader(request) == null)
+                {
+                    Reply(inContext, "401", "The access token is not valid.", string.Empty);
+                    return;
+                }
+                if (request.Headers["X-JalreRio-Access-Token"] == null && ParseForm(body)["email"].Length == 0)
                 {
                     Reply(inContext, "466", "The e-mail address or password is not valid.", string.Empty);
                     return;
@@ -354,6 +356,17 @@ namespace Bookshelf.Server
                 }
                 return token;
             }
+        }
+
+        /// <summary>The e-mail address of the reader whose access token the request carries; null without a known token.</summary>
+        private string Reader(HttpListenerRequest inRequest)
+        {
+            string email;
+            lock (fTokens)
+            {
+                fTokens.TryGetValue(inRequest.Headers["X-JalreRio-Access-Token"] ?? string.Empty, out email);
+            }
+            return email;
         }
 
         private bool HasAccount(string inEmail)

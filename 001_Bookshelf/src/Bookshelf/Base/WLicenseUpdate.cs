@@ -9,8 +9,9 @@ namespace Bookshelf.Base
     /// <summary>
     /// The licence update: it finds the licence service in the service locations, fetches the user's book list
     /// (its titles join the library) and asks the licence service for the licence, posting the credentials
-    /// ("&amp;mc=..&amp;email=..&amp;password=.."). A licence is installed only when the engine can verify it; this build
-    /// has no verifier for a granted licence, so a refusal and a grant both end in Error and nothing is installed.
+    /// ("&amp;mc=..&amp;email=..&amp;password=..") with the user's access token. A licence is installed only when the
+    /// engine can verify it; this build has no verifier for a granted licence, so a refusal and a grant both end in
+    /// Error and nothing is installed.
     /// </summary>
     public class WLicenseUpdate : IDisposable
     {
@@ -130,6 +131,11 @@ namespace Bookshelf.Base
             if (inPostCredentials)
             {
                 inRequest.SetPostData(fCredentials, "application/x-www-form-urlencoded");
+                string token = fAssets.Prefs.GetStringValue("AccessToken", string.Empty);
+                if (token.Length > 0)
+                {
+                    inRequest.SetHeader("X-JalreRio-Access-Token", token);
+                }
             }
 
             fRequest = inRequest;
