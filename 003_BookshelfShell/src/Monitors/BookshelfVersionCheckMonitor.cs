@@ -75,6 +75,13 @@ namespace Bookshelf.Shell.Monitors
 					fViewModel = null;
 				}
 				fViewModel = IoC.Get<BookshelfVersionCheckViewModel>();
+				if (!fViewModel.CanVersionCheck())
+				{
+					fViewModel.CancelVersionCheck();
+					fViewModel = null;
+					fIsBusy = false;
+					return;
+				}
 				fViewModel.CheckCompleted += OnVersionCheckCompleted;
 			}
 			else // show modal version check dialog (check now)
