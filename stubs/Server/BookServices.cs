@@ -14,7 +14,8 @@
 //   GET  version?appVersion=              240 current, or 250 with the newer version and its address
 //   GET  pages/<name>                     a placeholder page
 //   POST services/notes/<task> (token)    note sharing, kept in memory per user: sync (the user's highlights changed
-//                                         elsewhere since a time), friends, subscribe (a reader's shared highlighters;
+//                                         elsewhere since a time; a posted highlight changed here since then is refused
+//                                         and ours is sent back), friends, subscribe (a reader's shared highlighters;
 //                                         404 for an unknown reader), subscriptions, positions
 using System;
 using System.Collections.Generic;
@@ -258,6 +259,13 @@ namespace Bookshelf.Server
                 }
                 foreach (XElement highlight in inPost.Elements("highlight"))
                 {
+                    // changed here since the poster's last sync: refused, and our copy goes back
+                    XElement kept;
+                    if (mine.Highlights.TryGetValue((string)highlight.Attribute("guid"), out kept) && (long)kept.Attribute("stamp") > since)
+                    {
+                        posted.Remove((string)highlight.Attribute("guid"));
+                        continue;
+                    }
                     highlight.SetAttributeValue("stamp", time);
                     mine.Highlights[(string)highlight.Attribute("guid")] = highlight;
                     mine.Deleted.Remove((string)highlight.Attribute("guid"));

@@ -66,6 +66,16 @@ namespace Bookshelf.Tests
             inDone.Reset();
         }
 
+        /// <summary>Signs a reader in; the token is kept in the preferences, where the note-sharing calls take it.</summary>
+        private void SignIn(string inEmail)
+        {
+            var services = new WBookshelfServices(fPrefs);
+            var signedIn = new ManualResetEventSlim();
+            services.FetchAccessTokenComplete += (t, c, m) => signedIn.Set();
+            services.FetchAccessTokenAsync(inEmail, "secret");
+            Wait(signedIn);
+        }
+
         [Fact]
         public void SignInTokenArrivesInTheCompleteEventAndAnEmptyPasswordIsRefused()
         {
@@ -188,11 +198,7 @@ namespace Bookshelf.Tests
         [Fact]
         public void AHighlightSharedByOneReaderReachesAReaderWhoSubscribes()
         {
-            var services = new WBookshelfServices(fPrefs);
-            var signedIn = new ManualResetEventSlim();
-            services.FetchAccessTokenComplete += (t, c, m) => signedIn.Set();
-            services.FetchAccessTokenAsync("ann@example.org", "secret");
-            Wait(signedIn);
+            SignIn("ann@example.org");
             var ann = new WMarkerDatabase(Directory.CreateDirectory(Path.Combine(fFolder, "ann")).FullName);
             WMarker.ActiveMarker.Share();
             ann.AddHighlight("9780000000001", "epubcfi(/6/4!/4/2:0)", -1, 0, "Shared words");
@@ -202,8 +208,7 @@ namespace Bookshelf.Tests
             ann.RunSharingTasks();
             Wait(ready);
 
-            services.FetchAccessTokenAsync("bob@example.org", "secret");
-            Wait(signedIn);
+            SignIn("bob@example.org");
             var bob = new WMarkerDatabase(Directory.CreateDirectory(Path.Combine(fFolder, "bob")).FullName);
             var outcome = new System.Collections.Generic.List<string>();
             var done = new ManualResetEventSlim();
@@ -221,6 +226,36 @@ namespace Bookshelf.Tests
             WAnnotation shared = bob.GetAnnotations("9780000000001", NotesSort.kBookSequence).Single();
             Assert.Equal("Shared words", shared.SelectedText);
             Assert.Equal("ann@example.org", shared.Marker.Owner);
+        }
+
+        [Fact]
+        public void TwoReadersChangingOneHighlightMeetAConflict()
+        {
+            SignIn("ann@example.org");
+            var ready = new ManualResetEventSlim();
+            var home = new WMarkerDatabase(Directory.CreateDirectory(Path.Combine(fFolder, "home")).FullName);
+            WAnnotation mine = home.AddHighlight("9780000000001", "epubcfi(/6/4!/4/2:0)", -1, 0, "Words");
+            var office = new WMarkerDatabase(Directory.CreateDirectory(Path.Combine(fFolder, "office")).FullName);
+            WNoteSharingConflicts conflicts = null;
+            office.WebServiceConflict += (s, e) => conflicts = e;
+            foreach (WMarkerDatabase reader in new[] { home, office })
+            {
+                reader.WebServiceReady += (s, e) => ready.Set();
+                reader.InitSharingTasks();
+                reader.RunSharingTasks();
+                Wait(ready);
+            }
+
+            mine.NoteText = "From home";
+            home.RunSharingTasks();
+            Wait(ready);
+            office.GetAnnotations("9780000000001", NotesSort.kBookSequence).Single().NoteText = "From the office";
+            office.RunSharingTasks();
+            Wait(ready);
+
+            Assert.Equal(1, conflicts.Count);
+            Assert.Equal("From the office", conflicts.LocalHighlight().NoteText);
+            Assert.Equal("From home", conflicts.ServerHighlight().NoteText);
         }
 
         [Fact]
