@@ -341,7 +341,7 @@ namespace Bookshelf.Base
 
         private readonly List<XElement> fFriends = new List<XElement>();
         private readonly List<string> fDeleted = new List<string>();
-        private readonly Queue<SharingRequest> fRequests = new Queue<SharingRequest>();
+        private readonly List<SharingRequest> fRequests = new List<SharingRequest>();
         private bool fSharing;
         private int fAwaited;
         private long fLastSync;
@@ -386,7 +386,7 @@ namespace Bookshelf.Base
             List<SharingRequest> requests = new List<SharingRequest>();
             lock (fLock)
             {
-                fRequests.Enqueue(SyncRequest());
+                fRequests.Add(SyncRequest());
                 requests.AddRange(fRequests);
                 fRequests.Clear();
                 fAwaited += requests.Count;
@@ -402,6 +402,7 @@ namespace Bookshelf.Base
         {
             lock (fLock)
             {
+                fRequests.RemoveAll(r => r.Path == "friends"); // the newer list replaces a queued older one
                 Queue("friends", new XElement("friends", fFriends.Select(f => new XElement(f))), a =>
                 {
                     lock (fLock)
@@ -496,7 +497,7 @@ namespace Bookshelf.Base
             {
                 lock (fLock)
                 {
-                    fRequests.Enqueue(request);
+                    fRequests.Add(request);
                 }
             }
             return request;
