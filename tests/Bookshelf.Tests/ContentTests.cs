@@ -60,7 +60,9 @@ namespace Bookshelf.Tests
                 Add(zip, "OEBPS/ch1.xhtml", Page("<h1>Arrival</h1><p>The ship came in at dawn.</p>"));
                 Add(zip, "OEBPS/ch2.xhtml", Page("<h1>The Coast</h1><p>Rocks and sand.</p>" +
                     "<p id=\"light\">Far out stood the old lighthouse, white &amp; tall.</p>"));
-                Add(zip, "OEBPS/ch3.xhtml", Page("<h1>Departure</h1><p>They sailed away.</p>"));
+                Add(zip, "OEBPS/ch3.xhtml", Page("<h1>Departure</h1><p>They sailed away.</p><figure><img src=\"chart.png\" alt=\"chart\"/>" +
+                    "<figcaption>The harbour chart</figcaption></figure><section epub:type=\"glossary\"><dl><dt>quay</dt><dd>a landing place</dd>" +
+                    "<dt id=\"beacon\">beacon</dt><dd>a guiding light</dd></dl></section>"));
             }
             return path;
         }
@@ -134,6 +136,21 @@ namespace Bookshelf.Tests
             WEPUBSearchResults missing = new WEPUBSearchResults(book, "volcano");
             Assert.Equal(0, missing.CountResults());
             Assert.Empty(WContentSearchResults.Create(missing).Results);
+        }
+
+        [Fact]
+        public void TheFigureListsReloadRaisesNoUpdateAndListsTheFigure()
+        {
+            WEPUBBook book = WEPUBBook.GetBook(new WOFileRef(MakeBook("9780000000002")));
+            IFigureManager figures = new WEPUBFigureManager(book);
+            int updates = 0;
+            figures.FigureListUpdated += (sender, e) => updates++;
+
+            figures.Filter(string.Empty);
+
+            Assert.Equal(0, updates);
+            Assert.Equal(1, figures.FigureCount);
+            Assert.Equal("The harbour chart", figures.MakeFigure(1).Caption);
         }
 
         [Fact]

@@ -64,11 +64,6 @@ namespace Bookshelf.Base
                 .Where(s => fScopeID == 0 || s.Index == fScopeID - 1)
                 .SelectMany(s => s.Figures.Select(f => new KeyValuePair<WEPUBSpineItem, WEPUBSpineItem.Figure>(s, f)))
                 .Where(f => pattern == null || pattern.IsMatch(f.Value.Title + " " + f.Value.Caption)).ToList();
-            EventHandler handler = FigureListUpdated;
-            if (handler != null)
-            {
-                handler(this, EventArgs.Empty);
-            }
         }
 
         /// <summary>The whole book, then each document that has figures.</summary>
