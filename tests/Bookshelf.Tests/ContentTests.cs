@@ -4,6 +4,7 @@ using System.IO.Compression;
 using System.Linq;
 using System.Text;
 using Bookshelf.Base;
+using Bookshelf.Shell.ViewModels;
 using Xunit;
 
 namespace Bookshelf.Tests
@@ -151,6 +152,21 @@ namespace Bookshelf.Tests
             Assert.Equal(0, updates);
             Assert.Equal(1, figures.FigureCount);
             Assert.Equal("The harbour chart", figures.MakeFigure(1).Caption);
+        }
+
+        [Fact]
+        public void TheKeyTermsOfABookWithAGlossaryAreListedAndATermLeadsToItsPlace()
+        {
+            WEPUBBook book = WEPUBBook.GetBook(new WOFileRef(MakeBook("9780000000002")));
+            WTermsManager terms = new WTermsManager(book);
+            var items = Enumerable.Range(0, terms.TermsCount).Select(i => new TermItemViewModel(terms, i)).ToList();
+
+            Assert.Equal(new[] { "quay \u2014 a landing place", "beacon \u2014 a guiding light" }, items.Select(t => t.ToString()));
+            BookLocation place = BookLocation.FromElementID(book, items[1].GetTermId());
+            Assert.True(place.IsValid());
+            string url = book.CreateURLForCFIInBook(place.CFI);
+            Assert.Equal("Departure", book.GetSection(url.Split('#')[0]).Description);
+            Assert.EndsWith("[beacon]", WEPUBBook.FindCFIPathInURI(url));
         }
 
         [Fact]

@@ -1098,6 +1098,16 @@ namespace Bookshelf.Shell.ViewModels
 			if (fTermsListViewModel == null)
 				{
 				TermsListViewModel termsViewModel = IoC.Get<TermsListViewModel>();
+
+				if (IsPictureBook)
+					{
+					termsViewModel.Init(PictureBook);
+					}
+				else if (IsEPUBBook)
+					{
+					termsViewModel.Init(new WTermsManager(EPUBBook));
+					}
+
 				fTermsListViewModel = termsViewModel;
 				fTermsListViewModel.PropertyChanged += OnBookDataPropertyChanged;
 				}

@@ -207,6 +207,8 @@ namespace Bookshelf.Base
 
     public static BookLocation FromElementID(IBook inBook, int inElementID)
     {
+      var _epub = inBook as WEPUBBook;
+      if (_epub != null) return FromCFI(new WTermsManager(_epub).CFIForTermID(inElementID), null);
       var _vb = inBook as WVitalBook;
       var _retVal = new BookLocation();
       _retVal.fSectionInfo = _vb != null ? _vb.GetSectionForElementID(inElementID) : fNoLocation.fSectionInfo;

@@ -88,6 +88,13 @@ namespace Bookshelf.Base
             return fShown[(int)inIndex].ID;
         }
 
+        /// <summary>Where the term with an ID (GetTermID) is defined: the place an EPUB's element ID leads to.</summary>
+        internal string CFIForTermID(int inID)
+        {
+            Term term = fTerms.FirstOrDefault(t => t.ID == inID);
+            return term != null ? term.CFI : string.Empty;
+        }
+
         public string GetBookURL(uint inIndex)
         {
             return (string)new WVBKLinkConstructor(fBook.URL).CreateCFILink(fShown[(int)inIndex].CFI);
