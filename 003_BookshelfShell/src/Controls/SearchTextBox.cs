@@ -9,9 +9,9 @@ using System.Windows.Media;
 namespace Bookshelf.Shell.Controls
 {
     /// <summary>
-    /// A text box for search terms. Enter raises Search; Escape clears the text and raises Search. While it is empty and
-    /// not focused it shows LabelText. Suggestions are listed under it while it has the focus; choosing one (click, or
-    /// Down then Enter) puts it in the box and raises Search.
+    /// A text box for search terms that searches as they change: a change of its text (typed or set) raises Search, Enter
+    /// raises it again and Escape clears the text. While it is empty and not focused it shows LabelText. Suggestions are
+    /// listed under it while it has the focus; choosing one (click, or Down then Enter) puts it in the box.
     /// </summary>
     public class SearchTextBox : TextBox
     {
@@ -69,7 +69,6 @@ namespace Bookshelf.Shell.Controls
             else if (e.Key == Key.Escape && Text.Length > 0)
             {
                 Text = string.Empty;
-                RaiseEvent(new RoutedEventArgs(SearchEvent, this));
                 e.Handled = true;
             }
             else if (e.Key == Key.Down && fPopup.IsOpen)
@@ -85,6 +84,7 @@ namespace Bookshelf.Shell.Controls
         {
             base.OnTextChanged(e);
             UpdateLabel();
+            RaiseEvent(new RoutedEventArgs(SearchEvent, this));
         }
 
         protected override void OnGotKeyboardFocus(KeyboardFocusChangedEventArgs e)
@@ -163,7 +163,6 @@ namespace Bookshelf.Shell.Controls
             {
                 Text = suggestion;
                 CaretIndex = Text.Length;
-                RaiseEvent(new RoutedEventArgs(SearchEvent, this));
             }
         }
     }

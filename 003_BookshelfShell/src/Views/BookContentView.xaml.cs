@@ -128,6 +128,9 @@ namespace Bookshelf.Shell.Views
             {
                 fLoading = false;
                 GoToInitialLocation();
+                var vm = DataContext as BookViewModel;
+                if ((vm != null) && vm.HasSearch())
+                    OnSearch(this, e);
 
                 var parentWindow = Window.GetWindow(this);
                 if (parentWindow != null)
