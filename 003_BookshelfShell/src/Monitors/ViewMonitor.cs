@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
+using System.Runtime.CompilerServices;
 using System.Text;
 using System.Windows;
 using System.Windows.Input;
@@ -15,7 +16,7 @@ using Caliburn.Micro;
 
 namespace Bookshelf.Shell.Monitors
 {
-	public class ViewMonitor : IMonitor, IHandle<ShowViewEvent>, IHandle<ShowNoteEvent>, IHandle<ShowFigureEvent>, IHandle<ActivateLinkEvent>, IHandle<ActivateAnnotationEvent>, IHandle<ActivateElementEvent>, IHandle<ActivatePointerEvent>, IHandle<EditFriendsEvent>, IHandle<OpenLocalFileEvent>, IHandle<DownloadFileEvent>, IHandle<MalwareDetectedEvent>
+	public class ViewMonitor : IMonitor, IHandle<ShowViewEvent>, IHandle<ShowNoteEvent>, IHandle<ShowFigureEvent>, IHandle<ActivateLinkEvent>, IHandle<ActivateAnnotationEvent>, IHandle<ActivateElementEvent>, IHandle<ActivatePointerEvent>, IHandle<EditFriendsEvent>, IHandle<OpenLocalFileEvent>, IHandle<DownloadFileEvent>, IHandle<MalwareDetectedEvent>, IHandle<FullScreenToggleEvent>
 	{
 		#region Constructors
 		public ViewMonitor(ILogEx log, IBrand brand, IEventAggregator eventAggregator, IWindowManager windowManager, ImageResource imageResource, LicenseService licenseService, NetworkMonitor netMon, WAssetDownload assetDownload, WAssetManager assetManager, WMarkerDatabase markerDatabase, WRecentlyViewed recentlyViewed, WViewerPrefs prefs, IResources res, WBookshelfServices services, MalwareMonitor malwareMonitor)
@@ -1617,6 +1618,26 @@ namespace Bookshelf.Shell.Monitors
 
 		}
 		#endregion
+
+		#region IHandle<FullScreenToggleEvent>
+		public void Handle(FullScreenToggleEvent message)
+		{
+			Window window = message.Window;
+			Tuple<WindowStyle, WindowState> previous;
+			if (fFullScreenWindows.TryGetValue(window, out previous))
+			{
+				fFullScreenWindows.Remove(window);
+				window.WindowStyle = previous.Item1;
+				window.WindowState = previous.Item2;
+				return;
+			}
+
+			fFullScreenWindows.Add(window, Tuple.Create(window.WindowStyle, window.WindowState));
+			window.WindowState = WindowState.Normal; // maximized anew without its frame, it covers the whole screen
+			window.WindowStyle = WindowStyle.None;
+			window.WindowState = WindowState.Maximized;
+		}
+		#endregion
 		#endregion
 
 		#region Properties - AutoQueueContentDownload stuff
@@ -1644,6 +1665,7 @@ namespace Bookshelf.Shell.Monitors
 		private readonly WBookshelfServices fServices;
 		private readonly Dictionary<WVSTILink, WSearchTerms> fDelayedLinks;
 		private Boolean fLockDown;
+		private readonly ConditionalWeakTable<Window, Tuple<WindowStyle, WindowState>> fFullScreenWindows = new ConditionalWeakTable<Window, Tuple<WindowStyle, WindowState>>();
 
 		#endregion
 	}
