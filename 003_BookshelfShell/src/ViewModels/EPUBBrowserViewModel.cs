@@ -32,7 +32,7 @@ namespace Bookshelf.Shell.ViewModels
 	using Image = System.Windows.Controls.Image;
 
 	public class EPUBBrowserViewModel : BrowserViewModel, IBookViewer, IDisposable, ITextToSpeech, IZoom, IResizeText,
-		IOutlineControl, IFastHighlights, IHandle<ScreenReaderStatusEvent>
+		IOutlineControl, IFastHighlights, IHandle<ScreenReaderStatusEvent>, IHandle<PageRequestEvent>
 	{
 		#region Fields
 
@@ -2275,6 +2275,22 @@ namespace Bookshelf.Shell.ViewModels
                     }
 				}
 			}
+		}
+
+		#endregion
+		#region EventHandler<PageRequestEvent>
+
+		// Under Awesomium the browser's requests come as events; the browser hands them to PageRequest.
+		public void Handle(PageRequestEvent message)
+		{
+			var browser = Browser as AweWebBrowser;
+			if (browser == null)
+				return;
+
+			var e = new PageRequestEventArgs(message.URL) { IsNavigation = message.IsNavigation };
+			browser.NotifyPageRequest(e);
+			message.Book = e.Book;
+			message.Cancel = e.Cancel;
 		}
 
 		#endregion
