@@ -39,6 +39,7 @@ namespace Bookshelf.Shell.App
 			builder.Register(c => new WHttpRequestObserver()).As<WHttpRequestObserver>().SingleInstance();
 			builder.Register(c => new WHttpRequestManager()).As<WHttpRequestManager>().SingleInstance();
 			builder.Register(c => new WLocalizeStringRequest()).As<WLocalizeStringRequest>().SingleInstance();
+			builder.Register(c => new WActivityList()).As<WActivityList>().SingleInstance();
 			builder.Register(c => new MarkersObserver()).As<MarkersObserver>().SingleInstance();
 			builder.Register(c => new SSOMessaging(c.Resolve<WBookshelfServices>())).As<SSOMessaging>().SingleInstance();
 			#endregion
