@@ -95,6 +95,7 @@ namespace Bookshelf.Tests
             shelf.BuildResults();
             WNavTreeItem found = shelf.BookList().Cast<WNavTreeItem>().Single();
             Assert.Equal("/9780000000011.vbk", found.URL);
+            Assert.Equal("9780000000011", new WVSTILink(found.BaseURL).ISBN);
             Assert.Equal(1, found.SearchResults.CountResults());
             Assert.Empty(shelf.BookList());
 

@@ -52,8 +52,10 @@ namespace Bookshelf.Base
             }
             else
             {
-                fISBN = string.Empty;
                 fPath = fProtocol.Length == 0 ? fHREF.Split('?', '#')[0] : string.Empty;
+                // the library's own URL of a book: /ISBN.vbk
+                Match library = Regex.Match(fPath, @"^/([^/.]+)\.vbk$", RegexOptions.IgnoreCase);
+                fISBN = library.Success ? library.Groups[1].Value : string.Empty;
             }
             Match place = Regex.Match(fragment, @"^(epubcfi|element|pageid|page|outline|pointer)\((.*)\)$");
             string kind = place.Success ? place.Groups[1].Value : string.Empty;
@@ -115,7 +117,7 @@ namespace Bookshelf.Base
         /// <summary>The book's own URL (vbk:ISBN), or the link without query and place.</summary>
         public string BaseURL
         {
-            get { return fISBN.Length > 0 ? "vbk:" + fISBN : fHREF.Split('?', '#')[0]; }
+            get { return fProtocol == "vbk" && fISBN.Length > 0 ? "vbk:" + fISBN : fHREF.Split('?', '#')[0]; }
         }
 
         public string GetSearchValue(string inName)
