@@ -81,6 +81,21 @@ namespace Bookshelf.Tests
         }
 
         [Fact]
+        public void AnEpubAddedByItsPathIsListedByItsTitleAndCreator()
+        {
+            string books = Directory.CreateDirectory(Path.Combine(fFolder, "Books")).FullName;
+            WriteBook(Path.Combine(books, "cells.vbk"), "Cells", "Ada Author", "reflowable");
+            string epub = Path.Combine(fFolder, "atlas.epub");
+            WriteBook(epub, "Atlas", "Bo Maker", "reflowable");
+            var prefs = new WViewerPrefs(Path.Combine(fFolder, "bookshelf.config")) { DefaultContentFolderPath = books };
+            new WAssetManager(prefs, Path.Combine(fFolder, "booklist.xml"), new string[0]);
+            WNavTreeItem added = WNavTreeItem.HidableSourceItems().Items.Single(i => i.IsLocallyAddedCategory);
+
+            Assert.True(added.AddItem(epub));
+            Assert.Equal(new[] { "Atlas", "Bo Maker" }, new[] { added.Items[0].Title, added.Items[0].Author });
+        }
+
+        [Fact]
         public void ABookshelfSearchListsTheBooksThatHaveTheWordsAndTheBookShowsWhereTheyAre()
         {
             string books = Directory.CreateDirectory(Path.Combine(fFolder, "Books")).FullName;

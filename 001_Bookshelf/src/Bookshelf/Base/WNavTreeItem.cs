@@ -61,9 +61,12 @@ namespace Bookshelf.Base
         {
             WAssetManager library = WAssetManager.Shared;
             string path = library.GetVBKPath(inURL);
-            return new WNavTreeItem(ItemKind.Title, library.GetTitle(inURL), inURL, library.IsVitalBook(inURL) ? NavTreeIcon.VitalBook : NavTreeIcon.eBook)
+            // a file outside the library (an .epub added by its path) names its title and creator as a library book does
+            WVBKFileInfo file = library.GetAssetID(inURL) == 0 ? new WVBKFileInfo(inURL, true) : null;
+            bool named = file != null && file.Title.Length > 0;
+            return new WNavTreeItem(ItemKind.Title, named ? file.Title : library.GetTitle(inURL), inURL, library.IsVitalBook(inURL) ? NavTreeIcon.VitalBook : NavTreeIcon.eBook)
             {
-                Author = library.GetCreator(inURL),
+                Author = named ? file.Creator : library.GetCreator(inURL),
                 FolderPath = path.Length > 0 ? System.IO.Path.GetDirectoryName(path) : string.Empty
             };
         }
