@@ -81,7 +81,7 @@ namespace Bookshelf.Tests
         }
 
         [Fact]
-        public void AnEpubAddedByItsPathIsListedByItsTitleAndCreator()
+        public void AnEpubAddedByItsPathIsListedByItsTitleAndCreatorAndAloneWhenItsNodeIsChosen()
         {
             string books = Directory.CreateDirectory(Path.Combine(fFolder, "Books")).FullName;
             WriteBook(Path.Combine(books, "cells.vbk"), "Cells", "Ada Author", "reflowable");
@@ -92,7 +92,10 @@ namespace Bookshelf.Tests
             WNavTreeItem added = WNavTreeItem.HidableSourceItems().Items.Single(i => i.IsLocallyAddedCategory);
 
             Assert.True(added.AddItem(epub));
-            Assert.Equal(new[] { "Atlas", "Bo Maker" }, new[] { added.Items[0].Title, added.Items[0].Author });
+            var shelf = new WBookListManager { Categories = new ArrayList { added.Items[0] } };
+            shelf.BuildResults();
+            WNavTreeItem title = shelf.BookList().Cast<WNavTreeItem>().Single();
+            Assert.Equal(new[] { "Atlas", "Bo Maker" }, new[] { title.Title, title.Author });
         }
 
         [Fact]

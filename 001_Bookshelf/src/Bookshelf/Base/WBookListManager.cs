@@ -94,7 +94,7 @@ namespace Bookshelf.Base
 
         #region titles
 
-        /// <summary>The library's URLs of the categories' titles: a collection's own, a drive's, a highlighter's books, else the library's.</summary>
+        /// <summary>The library's URLs of the categories' titles: a collection's own, a drive's, a highlighter's books, a title's own, else the library's.</summary>
         private List<string> TitleURLs()
         {
             WAssetManager library = WAssetManager.Shared;
@@ -114,6 +114,10 @@ namespace Bookshelf.Base
                 else if (category.IsOpticalDriveCategory || category.IsRemovableDiskCategory)
                 {
                     urls.AddRange(library.AssetURLs.Where(u => library.AssetExists(u) && !library.AssetInLocalLibrary(u)));
+                }
+                else if (category.URL.Length > 0)
+                {
+                    urls.Add(category.URL);
                 }
                 else
                 {
