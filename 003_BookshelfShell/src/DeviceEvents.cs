@@ -8,14 +8,14 @@ namespace Bookshelf.Shell
 {
 	/// <summary>
 	/// Drives that come and go: a disc put in or taken out, a removable disk plugged in or out, a network drive
-	/// connected. The drives are looked at every two seconds from the first use on.
+	/// connected. The drives are looked at every two seconds from the first use on; those ready at the first look come as new.
 	/// </summary>
 	public static class DeviceEvents
 	{
 		private const int cInterval = 2000;
 
 		private static readonly object fLock = new object();
-		private static Dictionary<string, DriveType> fDrives = ReadyDrives();
+		private static Dictionary<string, DriveType> fDrives = new Dictionary<string, DriveType>(StringComparer.OrdinalIgnoreCase);
 		private static readonly Timer fTimer = new Timer(Poll, null, cInterval, cInterval);
 
 		public static event EventHandler<DeviceEventArgs> MediaInserted;
