@@ -320,9 +320,15 @@ namespace Bookshelf.Shell.ViewModels
 		private void OnLoadState(object sender, EventArgs e)
 		{
 			string title = fPersistState.GetStringValue("SelectedCollection", string.Empty);
+			CollectionItemViewModel before = Selected;
 			if (title.Length > 0)
 			{
 				Select(item => item.Title == title);
+			}
+			// the bookshelf's view hears the selection from its load on: the one made before it (Welcome at the start) is told again
+			if (Selected != null && ReferenceEquals(Selected, before))
+			{
+				fEventAggregator.Publish(new SelectedCollectionChangedEvent(Selected));
 			}
 		}
 
