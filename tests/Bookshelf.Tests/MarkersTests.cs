@@ -4,6 +4,9 @@ using System.IO;
 using System.Linq;
 using Bookshelf.Base;
 using Bookshelf.Core.Interfaces;
+using Bookshelf.Shell.Events;
+using Bookshelf.Shell.Monitors;
+using Caliburn.Micro;
 using Xunit;
 
 namespace Bookshelf.Tests
@@ -87,6 +90,40 @@ namespace Bookshelf.Tests
             c.Delete();
             Assert.Equal(new[] { "C1" }, removed);
             Assert.Equal("AB", Order(new WMarkerDatabase(folder), NotesSort.kBookSequence));
+        }
+
+        [Fact]
+        public void AnOwnHighlighterRemovedLeavesItsHighlightsWithTheChosenOneAndIsAnnounced()
+        {
+            WMarkerDatabase db = new WMarkerDatabase(NewFolder());
+            Highlight(new WEPUBBookHighlights(new Book()), "Green", "epubcfi(/6/6!/4/2:0)", "C", "kept");
+            var events = new EventAggregator();
+            var heard = new Removals();
+            events.Subscribe(heard);
+            var monitor = new HighlighterMonitor(events, new MarkersObserver());
+            WMarker green = WMarker.GetMarkers().First(m => m.Label == "Green");
+
+            // as the remove-highlighter dialog moves them, then as the collections pane removes the highlighter
+            green.MigrateHighlights(WMarker.GetMarkers().First(m => m.Label == "Blue"));
+            green.Remove();
+            monitor.Cleanup();
+
+            Assert.Equal("Blue", db.GetAnnotations("9780000000001", NotesSort.kBookSequence).Single().Marker.Label);
+            Assert.DoesNotContain(green, WMarker.GetMarkers());
+            Assert.Equal(new[] { green }, heard.Highlighters);
+        }
+
+        private class Removals : IHandle<HighlighterEvent>
+        {
+            public readonly List<WMarker> Highlighters = new List<WMarker>();
+
+            public void Handle(HighlighterEvent message)
+            {
+                if (message.Status == HighlighterStatus.Removed)
+                {
+                    Highlighters.Add(message.Highlighter);
+                }
+            }
         }
 
         [Fact]

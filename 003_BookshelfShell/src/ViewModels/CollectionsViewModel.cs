@@ -76,11 +76,7 @@ namespace Bookshelf.Shell.ViewModels
 		/// <summary>The reader's collections and own highlighters take a new name.</summary>
 		public bool CanRenameCollection
 		{
-			get
-			{
-				return Selected != null && (Selected.Data.IsBookshelfCollection ||
-					(Selected.Data.IsMarkerItem && Selected.Data.Marker != null && Selected.Data.Marker.IsMine));
-			}
+			get { return Selected != null && (Selected.Data.IsBookshelfCollection || IsOwnHighlighter(Selected)); }
 		}
 
 		public PersistState PersistState
@@ -182,10 +178,21 @@ namespace Bookshelf.Shell.ViewModels
 			}
 		}
 
-		/// <summary>Removes the selected title from its collection, or the selected collection of the reader, once the reader agrees.</summary>
+		/// <summary>
+		/// Removes the selected title from its collection, or the selected collection of the reader, once the reader agrees;
+		/// an own highlighter once the reader has said in its dialog what becomes of its highlights.
+		/// </summary>
 		public void RemoveCollection()
 		{
 			CollectionItemViewModel item = Selected;
+			if (item != null && IsOwnHighlighter(item))
+			{
+				if (IoC.Get<IWindowManager>().ShowDialog(new RemoveHighlighterViewModel(fLog, fPrefs, item.Data.Marker)) == true)
+				{
+					item.Data.Marker.Remove();
+				}
+				return;
+			}
 			var parent = item != null ? item.Parent as CollectionItemViewModel : null;
 			bool inCollection = parent != null && parent.Data.IsManageableCollection;
 			if (!(inCollection || (item != null && item.Data.IsBookshelfCollection)) || !ConfirmRemove())
@@ -205,6 +212,11 @@ namespace Bookshelf.Shell.ViewModels
 				WCollectionsDatabase.RemoveCollection(item.Data);
 				Reset();
 			}
+		}
+
+		private static bool IsOwnHighlighter(CollectionItemViewModel item)
+		{
+			return item.Data.IsMarkerItem && item.Data.Marker != null && item.Data.Marker.IsMine;
 		}
 
 		public void AddFromClipboard()
@@ -297,7 +309,7 @@ namespace Bookshelf.Shell.ViewModels
 				items.Add(new MenuItemViewModel(Resources.RenameCollection, new JalreRio.Core.RelayCommand(param => RenameCollection())));
 			}
 			var parent = item.Parent as CollectionItemViewModel;
-			if (item.Data.IsBookshelfCollection || (parent != null && parent.Data.IsManageableCollection))
+			if (item.Data.IsBookshelfCollection || IsOwnHighlighter(item) || (parent != null && parent.Data.IsManageableCollection))
 			{
 				items.Add(new MenuItemViewModel(Resources.Delete, new JalreRio.Core.RelayCommand(param => RemoveCollection())));
 			}

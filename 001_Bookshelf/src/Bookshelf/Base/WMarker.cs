@@ -198,6 +198,12 @@ namespace Bookshelf.Base
             fDatabase.RemoveMarker(this);
         }
 
+        /// <summary>Removes an own highlighter with the highlights it still has (those the reader keeps are moved first).</summary>
+        public void Remove()
+        {
+            fDatabase.RemoveMarker(this);
+        }
+
         public Bitmap GetColorBox(int inWidth, int inHeight, int inBorder)
         {
             return GetColorBox(inWidth, inHeight, inBorder, 0);

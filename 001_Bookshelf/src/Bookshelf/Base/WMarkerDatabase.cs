@@ -79,7 +79,7 @@ namespace Bookshelf.Base
             SharedChange(inMarker.IsMine);
         }
 
-        /// <summary>Drops a highlighter and its highlights (an unsubscribed guest highlighter).</summary>
+        /// <summary>Drops a highlighter and its highlights (an unsubscribed guest highlighter, an own one removed).</summary>
         internal void RemoveMarker(WMarker inMarker)
         {
             List<WAnnotation.Row> gone;
