@@ -144,10 +144,18 @@ namespace Bookshelf.Server
                 locations.Append(Element("ForgotUrl", BaseURL + "pages/forgot"));
                 locations.Append(Element("RegistrationUrl", BaseURL + "pages/register?next={url-to-redirect-to}"));
                 locations.Append(Element("CoversUrl", BaseURL + "covers/"));
-                if (request.QueryString["generic"] != "true")
-                {
-                    locations.Append(Element("LicenseUrl", BaseURL + "license"));
-                }
+                locations.Append(Element("LicenseUrl", BaseURL + "license"));
+                locations.Append(Element("LicenseAgreementUrl", BaseURL + "pages/license-agreement"));
+                locations.Append(Element("PrivacyUrl", BaseURL + "pages/privacy"));
+                locations.Append(Element("FeedbackUrl", BaseURL + "pages/feedback"));
+                locations.Append(Element("ActivationHelpUrl", BaseURL + "pages/activation-help"));
+                locations.Append(Element("SupportUrl", BaseURL + "pages/support"));
+                locations.Append(Element("BuyBookUrl", BaseURL + "pages/store/buy/"));
+                locations.Append(Element("OnlineUrl", BaseURL + "pages/online"));
+                locations.Append(Element("NotesUrl", BaseURL + "services/notes/"));
+                locations.Append(Element("CrashUrl", BaseURL + "pages/crash"));
+                locations.Append(Element("EventsUrl", BaseURL + "pages/events"));
+                locations.Append(Element("ScoresUrl", BaseURL + "pages/scores"));
                 Reply(inContext, "0", string.Empty, locations.Append("</locations>").ToString());
             }
             else if (path == "services/redirect")

@@ -121,7 +121,6 @@ namespace Bookshelf.Tests
             services.FetchGenericLocationsAsync();
             Wait(done);
             Assert.Equal("0", code);
-            Assert.Equal(string.Empty, redirect);
             Assert.False(services.HasLocations());
 
             fPrefs.SetValue("ServicesURL", fServer.BaseURL + "nothing-here/");

@@ -71,6 +71,9 @@ namespace Bookshelf.Shell
 			Add<MalwareMonitor>();
 			Add<LicenseCheckMonitor>();
 
+			// the services' locations, asked for before the gates: the terms of use link to them
+			IoC.Get<LocationsViewModel>();
+
 			// the jobs
 			Add<AssetInstallMonitor>();
 			Add<AssetDownloadMonitor>();

@@ -454,6 +454,7 @@ namespace Bookshelf.Shell.Properties
 		public static string SubscribeWarningLine2 => Get("SubscribeWarningLine2");
 		public static string SubscribeWarningTitle => Get("SubscribeWarningTitle");
 		public static string Terms => Get("Terms");
+		public static string TermsOfUseTitle => Get("TermsOfUseTitle");
 		public static string TitleByAuthor => Get("TitleByAuthor");
 		public static string TwoWeeks => Get("TwoWeeks");
 		public static string UnknownPageLabel => Get("UnknownPageLabel");

@@ -13,6 +13,7 @@
         fLog = inLog;
         fEventAggregator = inEventAggregator;
         fAccepted = false;
+        DisplayName = Properties.Resources.TermsOfUseTitle;
       }
 
       //* Interface -------------------------------------------------
