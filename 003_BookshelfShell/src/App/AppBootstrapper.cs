@@ -1,4 +1,6 @@
 using System.IO;
+using System.Windows.Interop;
+using System.Windows.Media;
 using Autofac;
 using Autofac.Features.ResolveAnything;
 using Bookshelf.Base;
@@ -21,7 +23,7 @@ namespace Bookshelf.Shell.App
 		public static void Register(ContainerBuilder builder)
 		{
 			#region Services the shell expects from outside ShellModule
-			builder.Register(c => new LogEx(Path.Combine(WOFileRef.UserDataFolder, "Bookshelf.log"), LogLevel.Light)).As<ILogEx>().SingleInstance();
+			builder.Register(c => new LogEx(Path.Combine(WOFileRef.UserDataFolder, "Bookshelf.log"), c.Resolve<WViewerPrefs>().Logging ? LogLevel.Verbose : LogLevel.Light)).As<ILogEx>().SingleInstance();
 			builder.Register(c => new JalreRioBrand()).As<IBrand>().SingleInstance();
 			builder.Register(c => new EventAggregator()).As<IEventAggregator>().SingleInstance();
 			builder.Register(c => new WindowManager()).As<IWindowManager>().SingleInstance();
@@ -60,6 +62,10 @@ namespace Bookshelf.Shell.App
 			var builder = new ContainerBuilder();
 			Register(builder);
 			fContainer = builder.Build();
+			if (fContainer.Resolve<WViewerPrefs>().SoftwareRendering)
+			{
+				RenderOptions.ProcessRenderMode = RenderMode.SoftwareOnly;
+			}
 			IoC.GetInstance = (service, key) => fContainer.Resolve(service);
 			ImageLocator.GetImageResource = t => IoC.Get<ImageResource>();
 			Controls.ViewHost.AddViewRules();

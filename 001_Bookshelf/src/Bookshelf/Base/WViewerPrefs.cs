@@ -300,6 +300,7 @@ namespace Bookshelf.Base
 
         public bool SoftwareRendering
         {
+            get { return GetBooleanValue("SoftwareRendering", false); }
             set { SetValue("SoftwareRendering", value); }
         }
 
