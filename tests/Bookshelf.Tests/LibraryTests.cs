@@ -81,6 +81,24 @@ namespace Bookshelf.Tests
         }
 
         [Fact]
+        public void AnEpubAddedByItsPathIsListedByItsTitleAndCreatorAndAloneWhenItsNodeIsChosen()
+        {
+            string books = Directory.CreateDirectory(Path.Combine(fFolder, "Books")).FullName;
+            WriteBook(Path.Combine(books, "cells.vbk"), "Cells", "Ada Author", "reflowable");
+            string epub = Path.Combine(fFolder, "atlas.epub");
+            WriteBook(epub, "Atlas", "Bo Maker", "reflowable");
+            var prefs = new WViewerPrefs(Path.Combine(fFolder, "bookshelf.config")) { DefaultContentFolderPath = books };
+            new WAssetManager(prefs, Path.Combine(fFolder, "booklist.xml"), new string[0]);
+            WNavTreeItem added = WNavTreeItem.HidableSourceItems().Items.Single(i => i.IsLocallyAddedCategory);
+
+            Assert.True(added.AddItem(epub));
+            var shelf = new WBookListManager { Categories = new ArrayList { added.Items[0] } };
+            shelf.BuildResults();
+            WNavTreeItem title = shelf.BookList().Cast<WNavTreeItem>().Single();
+            Assert.Equal(new[] { "Atlas", "Bo Maker" }, new[] { title.Title, title.Author });
+        }
+
+        [Fact]
         public void ABookshelfSearchListsTheBooksThatHaveTheWordsAndTheBookShowsWhereTheyAre()
         {
             string books = Directory.CreateDirectory(Path.Combine(fFolder, "Books")).FullName;
@@ -95,6 +113,7 @@ namespace Bookshelf.Tests
             shelf.BuildResults();
             WNavTreeItem found = shelf.BookList().Cast<WNavTreeItem>().Single();
             Assert.Equal("/9780000000011.vbk", found.URL);
+            Assert.Equal("9780000000011", new WVSTILink(found.BaseURL).ISBN);
             Assert.Equal(1, found.SearchResults.CountResults());
             Assert.Empty(shelf.BookList());
 
