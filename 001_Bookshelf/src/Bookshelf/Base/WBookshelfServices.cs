@@ -224,11 +224,17 @@ namespace Bookshelf.Base
         {
             string services = fPrefs.GetStringValue("ServicesURL", string.Empty);
             var request = new WHttpRequest(services.Length == 0 ? string.Empty : services.TrimEnd('/') + "/" + inPath);
+            AddAccessToken(request);
+            return request;
+        }
+
+        /// <summary>Gives a request the access token, by which the services know the reader, when there is one.</summary>
+        internal void AddAccessToken(WHttpRequest inRequest)
+        {
             if (HasAccessToken())
             {
-                request.SetHeader(TokenHeader, GetAccessToken());
+                inRequest.SetHeader(TokenHeader, GetAccessToken());
             }
-            return request;
         }
 
         /// <summary>Raises the request and hands its answer (document, code, message) on once it has ended.</summary>

@@ -96,9 +96,14 @@ namespace Bookshelf.Base
         /// <summary>The open book (a viewer's, a picture book's pages) with an ISBN; null when none is open.</summary>
         public static WEPUBBook GetOpenBook(string inISBN)
         {
+            return LastOpenBook(b => b.fISBN == inISBN);
+        }
+
+        private static WEPUBBook LastOpenBook(Func<WEPUBBook, bool> inMatch)
+        {
             lock (fOpenBooks)
             {
-                return fOpenBooks.Select(w => w.Target as WEPUBBook).LastOrDefault(b => b != null && b.fISBN == inISBN);
+                return fOpenBooks.Select(w => w.Target as WEPUBBook).LastOrDefault(b => b != null && inMatch(b));
             }
         }
 
@@ -347,10 +352,7 @@ namespace Bookshelf.Base
                 return null;
             }
             string host = new Uri(inURL).Host;
-            lock (fOpenBooks)
-            {
-                return fOpenBooks.Select(w => w.Target as WEPUBBook).LastOrDefault(b => b != null && b.fHost == host);
-            }
+            return LastOpenBook(b => b.fHost == host);
         }
 
         internal string URLForPath(string inPath)

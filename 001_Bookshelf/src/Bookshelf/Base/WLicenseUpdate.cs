@@ -131,11 +131,7 @@ namespace Bookshelf.Base
             if (inPostCredentials)
             {
                 inRequest.SetPostData(fCredentials, "application/x-www-form-urlencoded");
-                string token = fAssets.Prefs.GetStringValue("AccessToken", string.Empty);
-                if (token.Length > 0)
-                {
-                    inRequest.SetHeader("X-JalreRio-Access-Token", token);
-                }
+                new WBookshelfServices(fAssets.Prefs).AddAccessToken(inRequest);
             }
 
             fRequest = inRequest;
