@@ -60,7 +60,7 @@ namespace Bookshelf.Shell.ViewModels
         private readonly WHttpRequestManager fCoverDownloadMgr;
 
         private UpdateLicenseViewModel fUpdateLicenseViewModel = null;
-        private ArrayList fCategories;
+        private ArrayList fCategories = new ArrayList();
         private bool fAdvancedSearchIsSet = false;
         private bool fIncludesDownloadCategory;
         private bool fOnlyHighlighterCategories;
