@@ -1060,6 +1060,8 @@ namespace Bookshelf.Shell.Browser
 
 		private void OnPrintFailed(object sender, PrintOperationEventArgs e)
 		{
+			fPrintJob = null;
+
 			Application.Current.Dispatcher.BeginInvoke(DispatcherPriority.Normal, (Action)(() =>
 				{
 					var brand = IoC.Get<IBrand>();
