@@ -762,7 +762,7 @@ namespace Bookshelf.Shell.Browser
             if (source != null && source.CompositionTarget != null)
             {
                 pDpiScaleX = source.CompositionTarget.TransformToDevice.M11;
-                pDpiScaleY = source.CompositionTarget.TransformFromDevice.M22;
+                pDpiScaleY = source.CompositionTarget.TransformToDevice.M22;
             }
 
             x = (int)Math.Round((pDpiScaleX * x));
