@@ -51,7 +51,7 @@ namespace Bookshelf.Shell.Controls
                     }
                 case ColorFormat.HSL:
                     {
-                        ErrorOnNonNormalizedColorData(values);
+                        ErrorOnNonHSLData(values);
                         double R = 0;
                         double G = 0;
                         double B = 0;
@@ -76,6 +76,14 @@ namespace Bookshelf.Shell.Controls
         private void ErrorOnNonByteData(object[] values)
         {
             if (values[0].GetType() != typeof(byte) || values[1].GetType() != typeof(byte) || values[2].GetType() != typeof(byte))
+            {
+                throw new System.ArgumentException("Cannot perform conversion. Input data is of unexpected type based on the specified conversion parameter.");
+            }
+        }
+
+        private void ErrorOnNonHSLData(object[] values)
+        {
+            if (!(values[0] is JalreRio.Core.HSLValue) || !(values[1] is JalreRio.Core.HSLValue) || !(values[2] is JalreRio.Core.HSLValue))
             {
                 throw new System.ArgumentException("Cannot perform conversion. Input data is of unexpected type based on the specified conversion parameter.");
             }
