@@ -30,6 +30,7 @@ namespace Bookshelf.Shell.Controls
 			// URL list and set it to a blank page
 
 			fPageURL.Clear();
+			fCurrentIndex = 0;
 			Browser.Navigate("about:blank");
 		}
 
