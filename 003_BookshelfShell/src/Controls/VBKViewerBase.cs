@@ -456,6 +456,8 @@ namespace Bookshelf.Shell.Controls
       {
         Smart = inTerms
       };
+      if (this.SearchBook == null)
+        return;
       this.SearchBook((object) this, new SearchBookEventArgs(inUrl, searchTerms));
     }
 
