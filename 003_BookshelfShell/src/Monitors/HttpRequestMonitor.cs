@@ -98,8 +98,8 @@ namespace Bookshelf.Shell.Monitors
 
                 lock (fLock)
                 {
-                    var rec = fHttpServiceCallMap[call.HttpRequest.ID];
-                    if ((rec != null) && (rec.Equals(call)))
+                    HttpServiceCall rec;
+                    if (fHttpServiceCallMap.TryGetValue(call.HttpRequest.ID, out rec) && (rec != null) && (rec.Equals(call)))
                     {
                         fHttpServiceCallMap.Remove(call.HttpRequest.ID);
                     }
