@@ -1044,7 +1044,7 @@ namespace Bookshelf.Shell.Monitors
 				if (destIndex > 0)
 				{
 					var body = href.Substring(destIndex + 5);
-					StartWithSystem(body);
+					StartStoreAddress(body);
 				}
 			}
 			else
@@ -1052,7 +1052,7 @@ namespace Bookshelf.Shell.Monitors
 				var target = link.GetSearchValue("target");
 				if (target.Equals("_blank"))
 				{
-					StartWithSystem(dest);
+					StartStoreAddress(dest);
 				}
 				else if (target.Equals("_figure"))
 				{
@@ -1060,9 +1060,18 @@ namespace Bookshelf.Shell.Monitors
 				}
 				else
 				{
-					StartWithSystem(Uri.UnescapeDataString(dest));
+					StartStoreAddress(Uri.UnescapeDataString(dest));
 				}
 			}
+		}
+
+		private void StartStoreAddress(string address)
+		{
+			Uri uri;
+			if (Uri.TryCreate(address, UriKind.Absolute, out uri) && (uri.Scheme == Uri.UriSchemeHttp || uri.Scheme == Uri.UriSchemeHttps))
+				StartWithSystem(address);
+			else
+				fLog.Warn("Store link destination is not a web address: {0}", address);
 		}
 
 		private void ShowHelp(string href, WVSTILink link)
