@@ -205,8 +205,8 @@ namespace Bookshelf.Shell.Tasks
 		/// <returns>true if its active</returns>
 		public bool IsActive(string url)
 		{
-			if (fCurrentTask == null) return false;
-			return fCurrentTask.CopyData.Equals(url);
+			if (fCurrentTask == null || !fCurrentTask.Busy) return false;
+			return fCurrentTask.CopyData.AssetUrl.Equals(url);
 		}
 
 		/// <summary>
@@ -260,8 +260,8 @@ namespace Bookshelf.Shell.Tasks
 					if (fCurrentTask.CopyData.AssetUrl.Equals(url))
 					{
 						fCurrentTask.CancelAsyncTask();
+						return;
 					}
-					return;
 				}
 				// remove it from the map, if it exists then it will stop it from being copied when its time comes around
 				if (fCopyFileMap.ContainsKey(url))
@@ -327,6 +327,7 @@ namespace Bookshelf.Shell.Tasks
 				{
 					fCopyFileMap.Remove(cd.AssetUrl);
 				}
+				else return;
 
 				// update the completed queue
 				if (fCopyFileCompletedMap.ContainsKey(cd.AssetUrl))
@@ -451,6 +452,8 @@ namespace Bookshelf.Shell.Tasks
 
 			// pop the top one because we are done with it
 			Pop();
+			if (task != null && (e.Cancelled || e.Error != null))
+				fCopyFileCompletedMap.Remove(task.CopyData.AssetUrl);
 
 			// notify we've done
 			if (task != null)
