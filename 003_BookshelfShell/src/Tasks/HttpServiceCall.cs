@@ -657,7 +657,7 @@ namespace Bookshelf.Shell.Tasks
                 }
                 catch (Exception ex)
                 {
-                    if (!AuthenticationChallenge(ex))
+                    if (indx >= MaxRetry - 1 || !AuthenticationChallenge(ex))
                     {
                         if (!IsCanceled())
                         {
@@ -830,7 +830,7 @@ namespace Bookshelf.Shell.Tasks
                         }
                     }
                 }
-                else if (fReq.HashChunkSize > 0)
+                else if (fReq.HashChunkSize > 0 && currChunkSize > 0)
                 {
                     if (ValidateHash(hashList[currChunk], buf, currChunkSize))
                     {
