@@ -345,6 +345,7 @@ namespace Bookshelf.Shell.ViewModels
 			Badge = null;
 			NotifyOfPropertyChange(() => Badge);
 			Summary = String.Format(Resources.DownloadProgress2, 0.0.ToString("f2"));
+			ErrorLabel = String.Empty;
 			InfoLabel = String.Format(Resources.DownloadStatusProgress2, 0.0.ToString("f1"));
 		}
 
