@@ -312,6 +312,7 @@ namespace Bookshelf.Shell.ViewModels
             NotifyOfPropertyChange(() => IsListView);
 
             fAssets.Clear();
+            fAssetDict.Clear();
             Progress = 0;
             HasProgress = true;
         }
