@@ -200,6 +200,12 @@ namespace Bookshelf.Shell.ViewModels
 			if (e.Error != null)
 			{
 				fLog.Error(e.Error);
+				Message = string.Format(Properties.Resources.LoadDiscError, fBrand.BrandName, fSrcLibraryFolder);
+				Summary = string.Empty;
+				IsBusy = false;
+				ProgressIndeterminate = false;
+				ActionCommand = null;
+				fReload = true;
 				return;
 			}
 
