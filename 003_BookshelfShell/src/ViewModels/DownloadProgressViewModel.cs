@@ -37,10 +37,13 @@ namespace Bookshelf.Shell.ViewModels
 
         public void Dispose()
         {
-            fWebCall.StateChanged -= OnDownloadStateChanged;
-            fWebCall.ProgressChanged -= OnDownloadProgressChanged;
+            if (fWebCall != null)
+            {
+                fWebCall.StateChanged -= OnDownloadStateChanged;
+                fWebCall.ProgressChanged -= OnDownloadProgressChanged;
 
-            fWebCall.Dispose();
+                fWebCall.Dispose();
+            }
             fEventAggregator.Unsubscribe(this);
             fDownloadManager.CancelAll();
             fDownloadManager.Dispose();
