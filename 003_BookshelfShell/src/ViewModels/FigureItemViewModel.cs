@@ -105,6 +105,7 @@ namespace Bookshelf.Shell.ViewModels
 		{
 			if(fFigure != null)
 			{
+				fFigure.Dispose();
 				fFigure = null;
 			}
 		}
