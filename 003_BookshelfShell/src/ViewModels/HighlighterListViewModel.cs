@@ -87,7 +87,7 @@ namespace Bookshelf.Shell.ViewModels
 			}
 
 			// We must have an active one some time - default to first if not done
-			if (ActiveHighlighter == null && Highlighters.Count > 0)
+			if ((ActiveHighlighter == null || !Highlighters.Contains(ActiveHighlighter)) && Highlighters.Count > 0)
 			{
 				ActiveHighlighter = Highlighters[0];
 			}
