@@ -345,6 +345,7 @@ namespace Bookshelf.Shell.ViewModels
             {
                 // done
                 Message = string.Empty;
+                fMemoryStream.Position = 0;
                 fImage = new Bitmap(fMemoryStream);
                 ActualHeight = fImage.Height;
                 ActualWidth = fImage.Width;
