@@ -133,6 +133,9 @@ namespace Bookshelf.Shell.ViewModels {
 					fHasCaption = value;
 					NotifyOfPropertyChange(() => HasCaption);
 					NotifyOfPropertyChange(() => HasToolbar);
+					NotifyOfPropertyChange(() => ShowToolbar);
+					NotifyOfPropertyChange(() => ShowCaption);
+					NotifyOfPropertyChange(() => CanToggleCaption);
 				}
 			}
 		}
