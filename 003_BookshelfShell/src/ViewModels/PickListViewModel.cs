@@ -363,6 +363,8 @@ namespace Bookshelf.Shell.ViewModels
             if (!IsBusy)
             {
                 IsBusy = true;
+                HasPickList = false;
+                PickListGroups = new ReadOnlyCollection<PickListGroupViewModel>(new List<PickListGroupViewModel>());
                 fWebGet = new HttpServiceCall(WebAddress.PickLists);
                 fWebGet.AsyncTaskEnd += OnLoadPickListEnd;
                 fWebGet.Start();
