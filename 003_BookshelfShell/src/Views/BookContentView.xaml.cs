@@ -1280,8 +1280,6 @@ namespace Bookshelf.Shell.Views
                     vm.EPUBViewModel.Browser = new AweWebBrowser(awebcontrol, fLog, fEventAggregator, fPrefs, fImageResource);
                 }
 
-                vm.EPUBViewModel.SearchBook += OnSearchBook;
-
                 fBook = vm.EPUBBook;
                 fBookViewer = vm.EPUBViewModel;
                 fTextToSpeech = vm.EPUBViewModel;
