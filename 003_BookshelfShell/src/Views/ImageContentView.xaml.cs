@@ -120,6 +120,13 @@ namespace Bookshelf.Shell.Views
         return;
       }
 
+      if (this.fBookHost != null)
+      {
+        this.fCaptionBorder.Child = null;
+        this.fBookHost.Dispose();
+        this.fBookHost = null;
+      }
+
       this.InitBookView();
 
       vm.FitHeight = this.fScrollView.ActualHeight;
@@ -168,7 +175,7 @@ namespace Bookshelf.Shell.Views
       sb.Append("<html>");
       sb.Append("<head>");
       sb.Append("<meta charset=\"UTF-8\"/>");
-      sb.Append("<base href=\"" + vm.Figure.URL + "\"/>");
+      sb.Append("<base href=\"" + System.Security.SecurityElement.Escape(vm.Figure.URL) + "\"/>");
       sb.Append("</head>");
       sb.Append("<body>");
       sb.Append("</body>");
@@ -189,7 +196,7 @@ namespace Bookshelf.Shell.Views
       }
       else
       {
-        xdoc.GetElementsByTagName("body")[0].InnerXml = vm.Figure.Caption;
+        xdoc.GetElementsByTagName("body")[0].InnerText = vm.Figure.Caption;
       }
 
       this.fBookHost.NavigateToString(xdoc.InnerXml);
