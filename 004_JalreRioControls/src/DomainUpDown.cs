@@ -95,10 +95,16 @@ namespace JalreRio.Controls
                     return;
                 }
 
+                int oldValue = fSelectedIndex;
                 fSelectedIndex = value;
                 if ( ((Items != null) && Items.Count > 0) &&
                     (fSelectedIndex >= 0 && fSelectedIndex < Items.Count))
                     ValueString = Items[fSelectedIndex];
+
+                RaiseEvent(new RoutedPropertyChangedEventArgs<int>(oldValue, value, SelectedIndexChangedEvent));
+                DomainUpDownAutomationPeer peer = UIElementAutomationPeer.FromElement(this) as DomainUpDownAutomationPeer;
+                if (peer != null)
+                    peer.RaiseSelectedIndexChangedEvent(oldValue, value);
             }
         }
 
@@ -313,12 +319,14 @@ namespace JalreRio.Controls
 
         protected virtual void OnIncrease()
         {
-            SelectedIndex += 1;
+            if (SelectedIndex < Maximum)
+                SelectedIndex += 1;
         }
 
         protected virtual void OnDecrease()
         {
-            SelectedIndex -= 1;
+            if (SelectedIndex > Minimum)
+                SelectedIndex -= 1;
         }
 
         public void SelectAll()
