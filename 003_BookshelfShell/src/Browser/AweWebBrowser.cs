@@ -1000,7 +1000,7 @@ namespace Bookshelf.Shell.Browser
 			if (source != null && source.CompositionTarget!=null)
 			{
 				m11 = source.CompositionTarget.TransformToDevice.M11;
-				m22 = source.CompositionTarget.TransformFromDevice.M22;
+				m22 = source.CompositionTarget.TransformToDevice.M22;
 			}
 
 			x = (int)Math.Round(m11 * x);
