@@ -70,6 +70,36 @@ namespace Bookshelf.Tests
         }
 
         [Fact]
+        public void ABookQueuedWhileAnotherCopiesLandsAndOneThatFailedIsCopiedWhenAskedForAgain()
+        {
+            string disc = Directory.CreateDirectory(Path.Combine(fFolder, "disc")).FullName;
+            string content = Path.Combine(fFolder, "content");
+            var first = new byte[300 * 1024];
+            new Random(7).NextBytes(first);
+            File.WriteAllBytes(Path.Combine(disc, "9780000000001.vbk"), first);
+            var events = new EventAggregator();
+            var copies = new CopyFileController(new Log(), events);
+            var listener = new CopyListener();
+            events.Subscribe(listener);
+            Func<int, bool> ended = n => SpinWait.SpinUntil(() => { lock (listener.States) { return listener.States.Count(s => s == CopyFileState.Ended) == n; } }, 10000);
+
+            copies.CopyFile("vbk:9780000000001", Path.Combine(disc, "9780000000001.vbk"), Path.Combine(content, "9780000000001.vbk"));
+            copies.CopyFile("vbk:9780000000002", Path.Combine(disc, "9780000000002.vbk"), Path.Combine(content, "9780000000002.vbk"));
+
+            Assert.True(ended(2));
+            Assert.True(SpinWait.SpinUntil(() => !copies.Busy, 5000));
+            Assert.Equal(first, File.ReadAllBytes(Path.Combine(content, "9780000000001.vbk")));
+            Assert.Contains(CopyFileState.Failed, listener.States);
+
+            File.WriteAllText(Path.Combine(disc, "9780000000002.vbk"), "a second book");
+            copies.CopyFile("vbk:9780000000002", Path.Combine(disc, "9780000000002.vbk"), Path.Combine(content, "9780000000002.vbk"));
+
+            Assert.True(ended(3));
+            Assert.Equal("a second book", File.ReadAllText(Path.Combine(content, "9780000000002.vbk")));
+            Assert.Empty(Directory.GetFiles(content, "*.tmp"));
+        }
+
+        [Fact]
         public void StartArgumentsBecomeALinkOrALocalFileToOpenAndAMissingFileNothing()
         {
             string file = Path.Combine(fFolder, "notes.epub");
