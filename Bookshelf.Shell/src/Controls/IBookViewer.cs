@@ -1,30 +1,74 @@
+using System;
+using System.Collections.Generic;
+using System.Windows;
 using Bookshelf.Base;
 using Bookshelf.Shell.Events;
+using Bookshelf.Shell.Controls;
 
-namespace Bookshelf.Shell.Controls {
-    public delegate	void	LinkEventHandler( object sender, XREFInfo xi );
-    public delegate	void	LocationChangedHandler(object sender, BookLocation bookLocation);
-    public delegate void    UpdateSectionNavigationHandler(object sender, SectionNavigationEventArgs e);
-    public delegate void    DRMStateChangedHandler(bool inExceeded);
-    public delegate void ToolTipEventHandler(object sender, WToolTip tt);
+namespace Bookshelf.Shell.Controls
+{
+	public enum SearchMode
+	{
+		Instant,
+		Delayed
+	}
 
-    public enum ViewerModeType
-    {
-        None,
-        BrowserMode,
-        ColumnMode,
-        ReadingMode,
-        ContinuousMode,
-        SinglePageMode,
-        FacingPageMode
-    }
+	public interface IBookViewer : IDisposable
+	{
+        event EventHandler<SearchBookEventArgs> SearchBook;
+		event RoutedEventHandler Loaded;
 
-    public enum ColorFormat
-    {
-        RGB_BYTE,
-        BGR_BYTE,
-        RGB_NORMALIZED,
-        BGR_NORMALIZED,
-        HSL
-    }
+        event EventHandler ViewModeChanged;
+        event LocationChangedHandler ViewerLocationChanged;
+        event RoutedEventHandler VisualChildrenChanged;
+        event DRMStateChangedHandler CopyDRMStateChanged;
+        event UpdateSectionNavigationHandler UpdateSectionNavigation;
+        event LinkEventHandler ActivateLink;
+        event ToolTipEventHandler ToolTipChanged;
+        BookLocation GetCurrentBookLocation();
+		void	GoToBookLocation( BookLocation location );
+        void GoToBookLocation( BookLocation location, bool addToNavHistory );
+		bool	CanNavBackward();
+		bool	CanNavForward();
+		void	NavBackward();
+		void	NavForward();
+		
+		void	SaveState( WViewerPrefs inPrefs, PersistState persistState );
+		void	RestoreState( WViewerPrefs inPrefs, PersistState persistState );
+
+        void CopySelection();
+		void	SelectAll();
+		void	ClearSelection();
+		bool	HasSelection();
+
+        bool AllowHighlights();
+		void	MakeHighlight();
+		void	MakeHighlightWithNote();
+        
+        void SetSearchResults(SearchResults results);
+        void ClearSearchResults();
+		
+		IEnumerable<UIElement>	Children { get; }
+		UIElement				ContentElement { get; }
+
+		ViewerModeType	ViewerMode { get; set; }
+
+		void			Print();
+
+		void	SaveBookmark();
+		bool	GoToBookmark();
+		void	GoToBookmark( WUserBookmark inBookmark );
+
+		void	MakeBookmark();
+
+		void	GoToBookHome();
+		
+		bool	HasNextSection	{ get; }
+		bool	HasPreviousSection	{ get; }
+
+		void	SetViewerSize( double inWidth, double inHeight );
+
+		bool	Focus();
+		void	Invalidate();
+	}
 }
