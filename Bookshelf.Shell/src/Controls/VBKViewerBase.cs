@@ -151,7 +151,7 @@ namespace Bookshelf.Shell.Controls
           this.fBackLocations.Push(currentBookLocation);
       }
       this.DoGoToBookLocation(location);
-      this.OnUpdateSectionNavigation((object) this, new SectionNavigationEventArgs(this.fPreviousSectionText, this.fNextSectionText));
+      this.OnUpdateSectionNavigation(this, new SectionNavigationEventArgs(this.fPreviousSectionText, this.fNextSectionText));
     }
 
     public void SetViewerSize(double inWidth, double inHeight)
@@ -161,29 +161,29 @@ namespace Bookshelf.Shell.Controls
       this.UpdateLayout();
       double scaleX = 1.0;
       double scaleY = 1.0;
-      PresentationSource source = PresentationSource.FromVisual((Visual) this);
+      PresentationSource source = PresentationSource.FromVisual(this);
       if (source != null && source.CompositionTarget != null)
       {
         Matrix transformToDevice = source.CompositionTarget.TransformToDevice;
         scaleX = transformToDevice.M11;
         scaleY = transformToDevice.M22;
       }
-      int num1 = (int) ((double) this.fPresenter.ActualWidth * scaleX);
-      int num2 = (int) ((double) this.fPresenter.ActualHeight * scaleY);
-      if (num1 > 0 && num2 > 0)
+      int scaledWidth = (int) (this.fPresenter.ActualWidth * scaleX);
+      int scaledHeight = (int) (this.fPresenter.ActualHeight * scaleY);
+      if (scaledWidth > 0 && scaledHeight > 0)
       {
-        if (this.fBitmap == null || num1 != this.fBitmap.PixelWidth || num2 != this.fBitmap.PixelHeight)
+        if (this.fBitmap == null || scaledWidth != this.fBitmap.PixelWidth || scaledHeight != this.fBitmap.PixelHeight)
         {
-          this.fBitmap = new WriteableBitmap(num1, num2, 96.0 * scaleX, 96.0 * scaleY, PixelFormats.Pbgra32, (BitmapPalette) null);
-          this.fBookImage.Source = (BitmapSource) this.fBitmap;
+          this.fBitmap = new WriteableBitmap(scaledWidth, scaledHeight, 96.0 * scaleX, 96.0 * scaleY, PixelFormats.Pbgra32, null);
+          this.fBookImage.Source = this.fBitmap;
         }
-        this.DoSetViewerSize(num1, num2, scaleX, scaleY);
+        this.DoSetViewerSize(scaledWidth, scaledHeight, scaleX, scaleY);
       }
       else
         this.fLog.Warn("VBKViewerBase::SetViewerSize illegal size width = {0}, height = {1}", new object[2]
         {
-          (object) num1,
-          (object) num2
+          scaledWidth,
+          scaledHeight
         });
     }
 
@@ -217,12 +217,11 @@ namespace Bookshelf.Shell.Controls
 
     public virtual void Invalidate()
     {
-      Int32Rect rectEmpty = Int32Rect.Empty;
       this.fDirtyRect.X = 0;
       this.fDirtyRect.Y = 0;
       this.fDirtyRect.Width = (int)this.GetViewerWidth();
       this.fDirtyRect.Height = (int)this.GetViewerHeight();
-      this.OnRedraw(rectEmpty);
+      this.OnRedraw(Int32Rect.Empty);
     }
 
     protected override System.Windows.Automation.Peers.AutomationPeer OnCreateAutomationPeer()
@@ -239,14 +238,14 @@ namespace Bookshelf.Shell.Controls
       this.fBookImage.OnSetVPos -= new BookScroller.SetPosHandler(this.OnVScrollChanged);
       this.fBookImage.ClearChildren();
       this.fBookImage.Dispose();
-      this.fBookImage = (BookScroller)null;
+      this.fBookImage = null;
       if (this.fRedrawTimer != null)
         this.fRedrawTimer.Tick -= new EventHandler(this.OnDeferredRedraw);
       this.fSurfacePtr = IntPtr.Zero;
-      this.fBitmap = (WriteableBitmap)null;
+      this.fBitmap = null;
       this.fTextToSpeech.IsSpeakingChanged -= new EventHandler(this.OnIsSpeakingChanged);
       this.fTextToSpeech.Dispose();
-      this.fTextToSpeech = (WTextToSpeech)null;
+      this.fTextToSpeech = null;
     }
 
     public virtual void PlayPauseSpeak()
@@ -347,14 +346,14 @@ namespace Bookshelf.Shell.Controls
     {
       if (this.ViewerLocationChanged == null)
         return;
-      this.ViewerLocationChanged((object) this, loc);
+      this.ViewerLocationChanged(this, loc);
     }
 
     protected void OnViewModeChanged()
     {
       if (this.ViewModeChanged == null)
         return;
-      this.ViewModeChanged((object) this, EventArgs.Empty);
+      this.ViewModeChanged(this, EventArgs.Empty);
     }
 
     protected void OnScrollInfoChanged(ScrollInfo info)
@@ -385,7 +384,7 @@ namespace Bookshelf.Shell.Controls
     private void OnMouseDown(object sender, MouseButtonEventArgs e)
     {
       if (e.LeftButton == MouseButtonState.Pressed)
-        Mouse.Capture((IInputElement) this.fBookImage);
+        Mouse.Capture(this.fBookImage);
       if (e.MiddleButton == MouseButtonState.Pressed)
       {
         if (this.fBookImage.HasVScrollBar && this.fBookImage.HasHScrollBar)
@@ -405,7 +404,7 @@ namespace Bookshelf.Shell.Controls
 
     private void OnMouseMove(object sender, MouseEventArgs args)
     {
-      this.fCurrentMousePoint = args.GetPosition((IInputElement) this.fBookImage);
+      this.fCurrentMousePoint = args.GetPosition(this.fBookImage);
       if (Mouse.LeftButton == MouseButtonState.Pressed)
         return;
       this.SetCursorForPoint(this.fCurrentMousePoint);
@@ -415,7 +414,7 @@ namespace Bookshelf.Shell.Controls
     {
       if (e.LeftButton != MouseButtonState.Released)
         return;
-      Mouse.Capture((IInputElement) null);
+      Mouse.Capture(null);
     }
 
     protected void OnHScrollChanged(float inPos)
@@ -437,10 +436,10 @@ namespace Bookshelf.Shell.Controls
       try
       {
         DataObject data = new DataObject();
-        data.SetData(DataFormats.Text, (object) inText);
+        data.SetData(DataFormats.Text, inText);
         if (!string.IsNullOrEmpty(inRtf))
-          data.SetData(DataFormats.Rtf, (object) inRtf);
-        Clipboard.SetDataObject((object) data, true);
+          data.SetData(DataFormats.Rtf, inRtf);
+        Clipboard.SetDataObject(data, true);
       }
       catch (Exception ex)
       {
@@ -458,7 +457,7 @@ namespace Bookshelf.Shell.Controls
       };
       if (this.SearchBook == null)
         return;
-      this.SearchBook((object) this, new SearchBookEventArgs(inUrl, searchTerms));
+      this.SearchBook(this, new SearchBookEventArgs(inUrl, searchTerms));
     }
 
     protected void OnDragSelection(string inText, string inRtf)
@@ -466,10 +465,10 @@ namespace Bookshelf.Shell.Controls
       try
       {
         DataObject data = new DataObject();
-        data.SetData(DataFormats.Text, (object) inText);
+        data.SetData(DataFormats.Text, inText);
         if (inRtf.Length > 0)
-          data.SetData(DataFormats.Rtf, (object) inRtf);
-        DragDrop.DoDragDrop((DependencyObject) this, (object) data, DragDropEffects.Copy);
+          data.SetData(DataFormats.Rtf, inRtf);
+        DragDrop.DoDragDrop(this, data, DragDropEffects.Copy);
       }
       catch (Exception ex)
       {
@@ -479,13 +478,13 @@ namespace Bookshelf.Shell.Controls
 
     protected void OnContextMenuOpening(object sender, ContextMenuEventArgs args)
     {
-      WMenuItem pointForPoint = this.GetContextualMenuForPoint(new Point() { X = args.CursorLeft, Y = args.CursorTop });
+      WMenuItem menuForPoint = this.GetContextualMenuForPoint(new Point() { X = args.CursorLeft, Y = args.CursorTop });
       var controlList = new List<Control>();
-      this.AddItemsToContextMenu(pointForPoint.Children, (ICollection<Control>) controlList);
+      this.AddItemsToContextMenu(menuForPoint.Children, controlList);
       ContextMenu contextMenu = new ContextMenu();
       this.fBookImage.ContextMenu = contextMenu;
       foreach (Control control in controlList)
-        contextMenu.Items.Add((object) control);
+        contextMenu.Items.Add(control);
       contextMenu.Opened += new RoutedEventHandler(this.ContextMenuOpened);
       contextMenu.Loaded += new RoutedEventHandler(this.ContextMenuLoaded);
       contextMenu.Placement = System.Windows.Controls.Primitives.PlacementMode.Mouse;
@@ -494,34 +493,34 @@ namespace Bookshelf.Shell.Controls
 
     private void AddItemsToContextMenu(IEnumerable<WMenuItem> items, ICollection<Control> menu)
     {
-      bool flag = false;
+      bool canAddSeparator = false;
       foreach (WMenuItem wmenuItem in items)
       {
         if (wmenuItem.IsSeparator)
         {
-          if (flag)
+          if (canAddSeparator)
           {
-            menu.Add((Control) new Separator());
-            flag = false;
+            menu.Add(new Separator());
+            canAddSeparator = false;
           }
         }
         else if (wmenuItem.Children.Count > 0)
         {
           MenuItem menuItem = new MenuItem()
           {
-            Header = (object) wmenuItem.Label
+            Header = wmenuItem.Label
           };
           List<Control> controlList = new List<Control>();
-          this.AddItemsToContextMenu(wmenuItem.Children, (ICollection<Control>) controlList);
+          this.AddItemsToContextMenu(wmenuItem.Children, controlList);
           foreach (Control control in controlList)
-            menuItem.Items.Add((object) control);
-          menu.Add((Control) menuItem);
+            menuItem.Items.Add(control);
+          menu.Add(menuItem);
         }
         else
         {
           MenuItem menuItem = new MenuItem()
           {
-            Header = (object) wmenuItem.Label,
+            Header = wmenuItem.Label,
             Command = new MenuItemCommand(wmenuItem),
             IsChecked = wmenuItem.IsChecked
           };
@@ -530,12 +529,12 @@ namespace Bookshelf.Shell.Controls
           {
             Image image = new Image()
             {
-              Source = (ImageSource) bitmapSource
+              Source = bitmapSource
             };
-            menuItem.Icon = (object) image;
+            menuItem.Icon = image;
           }
-          menu.Add((Control) menuItem);
-          flag = true;
+          menu.Add(menuItem);
+          canAddSeparator = true;
         }
       }
     }
@@ -547,7 +546,7 @@ namespace Bookshelf.Shell.Controls
       MenuItem element = this.fBookImage.ContextMenu.Items[0] as MenuItem;
       if (element == null)
         return;
-      FocusManager.SetFocusedElement((DependencyObject) this.fBookImage.ContextMenu, (IInputElement) element);
+      FocusManager.SetFocusedElement(this.fBookImage.ContextMenu, element);
     }
 
     private void ContextMenuLoaded(object sender, RoutedEventArgs e)
@@ -566,14 +565,14 @@ namespace Bookshelf.Shell.Controls
     {
       if (this.ActivateLink == null)
         return;
-      this.ActivateLink((object) this, xi);
+      this.ActivateLink(this, xi);
     }
 
     protected void OnToolTipChanged(WToolTip tt)
     {
       if (this.ToolTipChanged == null)
         return;
-      this.ToolTipChanged((object) this, tt);
+      this.ToolTipChanged(this, tt);
     }
 
     protected virtual void OnLayoutChanged()
@@ -582,7 +581,7 @@ namespace Bookshelf.Shell.Controls
 
     protected void OnShowNoteDeleteWarning(WAnnotation inAnnotation)
     {
-      Application.Current.Dispatcher.BeginInvoke(DispatcherPriority.Normal, (Delegate) new Action(() =>
+      Application.Current.Dispatcher.BeginInvoke(DispatcherPriority.Normal, new Action(() =>
       {
         MessageViewModel instance = IoC.Get<MessageViewModel>();
         instance.DisplayName = Bookshelf.Shell.Properties.Resources.DeleteHighlightTitle;
@@ -592,10 +591,7 @@ namespace Bookshelf.Shell.Controls
         instance.CancelText = Bookshelf.Shell.Properties.Resources.Cancel;
         instance.Image = this.fImageResource.SystemIconsQuestion;
         instance.ImageAltText = Bookshelf.Shell.Properties.Resources.QuestionIcon;
-        bool? nullable = IoC.Get<IWindowManager>().ShowDialog((object) instance, (object) null, (IDictionary<string, object>) null);
-        bool? flag = nullable.HasValue ? new bool?(nullable.GetValueOrDefault()) : new bool?();
-        bool flag2 = true;
-        if (!(flag.GetValueOrDefault() == flag2 & flag.HasValue))
+        if (IoC.Get<IWindowManager>().ShowDialog(instance, null, null) != true)
           return;
         inAnnotation.Delete();
         }));
@@ -603,7 +599,7 @@ namespace Bookshelf.Shell.Controls
 
     protected void OnViewEditNote(WAnnotation inAnnotation)
     {
-      this.fEventAggregator.Publish((object) new ShowNoteEvent(inAnnotation));
+      this.fEventAggregator.Publish(new ShowNoteEvent(inAnnotation));
     }
 
     protected void OnCopyDRMStateChanged(bool inExceeded)
@@ -623,7 +619,7 @@ namespace Bookshelf.Shell.Controls
     protected VBKViewerBase(ILogEx inLog, IEventAggregator inEventAggregator, ImageResource imageResource)
     {
       this.fBookImage = new BookScroller(this);
-      this.fBitmap = (WriteableBitmap) null;
+      this.fBitmap = null;
       this.fLog = inLog;
       this.fEventAggregator = inEventAggregator;
       this.fSurfacePtr = IntPtr.Zero;
@@ -637,7 +633,7 @@ namespace Bookshelf.Shell.Controls
       this.SetValue(KeyboardNavigation.IsTabStopProperty, true);
       this.VerticalScrollBarVisibility = ScrollBarVisibility.Visible;
       this.HorizontalScrollBarVisibility = ScrollBarVisibility.Auto;
-      this.Content = (object) this.fBookImage;
+      this.Content = this.fBookImage;
       this.CanContentScroll = true;
       this.fBookImage.MouseDown += new MouseButtonEventHandler(this.OnMouseDown);
       this.fBookImage.MouseMove += new MouseEventHandler(this.OnMouseMove);
@@ -734,18 +730,18 @@ namespace Bookshelf.Shell.Controls
         return;
       if (this.fBitmap.Dispatcher.CheckAccess())
       {
-        Int32Rect rect1 = (Int32Rect) ClassExtensions.Int32RectExt.Intersection(dirtyRect, new Int32Rect(0, 0, this.fBitmap.PixelWidth, this.fBitmap.PixelHeight));
-        if (rect1.IsEmpty)
+        Int32Rect clippedRect = (Int32Rect) ClassExtensions.Int32RectExt.Intersection(dirtyRect, new Int32Rect(0, 0, this.fBitmap.PixelWidth, this.fBitmap.PixelHeight));
+        if (clippedRect.IsEmpty)
           return;
-        this.Update(rect1);
+        this.Update(clippedRect);
         if (this.fSurfacePtr == IntPtr.Zero)
           return;
         int stride = this.fSurfaceSize / this.fBitmap.PixelHeight;
-        this.fBitmap.WritePixels(rect1, this.fSurfacePtr, this.fSurfaceSize, stride, rect1.X, rect1.Y);
+        this.fBitmap.WritePixels(clippedRect, this.fSurfacePtr, this.fSurfaceSize, stride, clippedRect.X, clippedRect.Y);
         this.ReleaseSurface();
       }
       else
-        this.fBitmap.Dispatcher.Invoke(DispatcherPriority.Normal, (Delegate) new Action(() => this.Render(dirtyRect)));
+        this.fBitmap.Dispatcher.Invoke(DispatcherPriority.Normal, new Action(() => this.Render(dirtyRect)));
     }
 
     protected virtual bool ReadyToRender()
