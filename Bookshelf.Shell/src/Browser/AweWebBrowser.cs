@@ -163,13 +163,13 @@ namespace Bookshelf.Shell.Browser
 				Dispatcher.CurrentDispatcher.BeginInvoke(DispatcherPriority.Normal,
 				  (ThreadStart)(() =>
 				  {
-					  Execute.OnUIThread((Action)(() =>
+					  Execute.OnUIThread(() =>
 					  {
 						  if (PrintRequest != null)
 						  {
 							  PrintRequest(this, EventArgs.Empty);
 						  }
-					  }));
+					  });
 				  }));
 
 				e.Handled = true;
@@ -180,13 +180,13 @@ namespace Bookshelf.Shell.Browser
 				Dispatcher.CurrentDispatcher.BeginInvoke(DispatcherPriority.Normal,
 				  (ThreadStart)(() =>
 				  {
-					  Execute.OnUIThread((Action)(() =>
+					  Execute.OnUIThread(() =>
 					  {
 						  if (AcceleratorRequest != null)
 						  {
 							  AcceleratorRequest(this, e);
 						  }
-					  }));
+					  });
 				  }));
 
 				e.Handled = true;
@@ -194,13 +194,13 @@ namespace Bookshelf.Shell.Browser
 
 			if (e.Key == Key.F5)
 			{
-				Execute.OnUIThread((Action)(() =>
+				Execute.OnUIThread(() =>
 				{
 					if (AcceleratorRequest != null)
 					{
 						AcceleratorRequest(this, e);
 					}
-				}));
+				});
 
 				e.Handled = true;
 			}
@@ -1170,7 +1170,7 @@ namespace Bookshelf.Shell.Browser
 
 				if (fBrowser.Source != null && WEPUBBook.IsFixedLayoutURL(fBrowser.Source.ToString()))
 				{
-					// Fixed layout content: Get awesomedium zoom from js, call js directly
+					// Fixed layout content: Get Awesomium zoom from js, call js directly
 					this.EvalScript("fixed_zoom(" + (fZoom * dpiScaleFactor / 100.0).ToString(CultureInfo.InvariantCulture) + ");");
 				}
 				else

@@ -35,17 +35,17 @@ namespace Bookshelf.Shell.Controls
 
         private static void OnTitleChanged(DependencyObject obj, DependencyPropertyChangedEventArgs args)
         {
-            FigureView figureItemView = obj as FigureView;
-            if (figureItemView != null)
+            FigureView figureView = obj as FigureView;
+            if (figureView != null)
             {
-                figureItemView.fTitle.Inlines.Clear();
-                if (figureItemView.Title != null)
+                figureView.fTitle.Inlines.Clear();
+                if (figureView.Title != null)
                 {
-                    figureItemView.Title.HighlightWeight = FontWeights.Bold;
-                    JalreRio.Core.HighlightedText.HighlightedTextIterator iterator = figureItemView.Title.GetIterator();
+                    figureView.Title.HighlightWeight = FontWeights.Bold;
+                    JalreRio.Core.HighlightedText.HighlightedTextIterator iterator = figureView.Title.GetIterator();
                     while (iterator.MoveNext())
                     {
-                        figureItemView.fTitle.Inlines.Add(iterator.CurrentText);
+                        figureView.fTitle.Inlines.Add(iterator.CurrentText);
                     }
                 }
             }

@@ -22,7 +22,7 @@ namespace Bookshelf.Shell.Controls
 
 		public override int Compare(object x, object y)
 		{
-			int num = 0;
+			int result = 0;
 			try
       {
         ActivityItemViewModel info1 = x as ActivityItemViewModel;
@@ -32,17 +32,17 @@ namespace Bookshelf.Shell.Controls
           return 0;
 
 
-        num = info1.CompareTo(info2, this.SortField);
-        //if we are reverse sorting let's just reverse "num"
+        result = info1.CompareTo(info2, this.SortField);
+        //if we are reverse sorting let's just reverse "result"
         if (this.SortDirection == System.ComponentModel.ListSortDirection.Descending)
         {
-					num *= -1;
+					result *= -1;
 				}
 			}
 			catch (Exception)
 			{
 			}
-			return num;
+			return result;
 		}
 	}
 }

@@ -21,8 +21,8 @@ namespace Bookshelf.Shell.Controls
                 return 0;
             }
 
-            int num = item1.CompareTo(item2, SortField);
-            return SortDirection == ListSortDirection.Descending ? -num : num;
+            int result = item1.CompareTo(item2, SortField);
+            return SortDirection == ListSortDirection.Descending ? -result : result;
         }
     }
 }

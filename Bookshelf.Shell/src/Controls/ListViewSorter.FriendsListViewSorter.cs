@@ -20,8 +20,8 @@ namespace Bookshelf.Shell.Controls
                 return 0;
             }
 
-            int num = friend1.CompareTo(friend2, SortField);
-            return SortDirection == ListSortDirection.Descending ? -num : num;
+            int result = friend1.CompareTo(friend2, SortField);
+            return SortDirection == ListSortDirection.Descending ? -result : result;
         }
     }
 }

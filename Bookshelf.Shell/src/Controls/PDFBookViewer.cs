@@ -357,7 +357,7 @@ namespace Bookshelf.Shell.Controls
 
         public override void RestoreState(WViewerPrefs inPrefs, PersistState inState)
         {
-            int iViewMode = inState.GetIntValue("savedpagelayout", 5);
+            int iViewMode = inState.GetIntValue("savedpagelayout", (int)ViewerModeType.SinglePageMode);
             ViewerMode = (ViewerModeType)iViewMode;
             SetFastHighlightMode(inState.GetBooleanValue("FastHighlights", false));
 

@@ -709,11 +709,11 @@ namespace Bookshelf.Shell.Views
             }
             else
             {
-                DependencyObject obj = (FocusManager.GetFocusedElement(fNavView) as ListViewItem);
-                while (obj != null && !(obj is ListView))
-                    obj = System.Windows.Media.VisualTreeHelper.GetParent(obj);
+                DependencyObject element = (FocusManager.GetFocusedElement(fNavView) as ListViewItem);
+                while (element != null && !(element is ListView))
+                    element = System.Windows.Media.VisualTreeHelper.GetParent(element);
 
-                ListView parent = obj as ListView;
+                ListView parent = element as ListView;
                 if (parent != null)
                 {
                     parent.SelectAll();
@@ -1567,11 +1567,11 @@ namespace Bookshelf.Shell.Views
             ps.SetValue("ShowNav", vm.ShowNavigation);
             ps.SetValue("ShowToolbar", vm.ShowToolbar);
 
-            int inDex = (int)fNavColumn.Width.Value;
-            if (inDex <= 0)
-                inDex = (int)fCurrentValue.Value;
+            int navWidth = (int)fNavColumn.Width.Value;
+            if (navWidth <= 0)
+                navWidth = (int)fCurrentValue.Value;
 
-            ps.SetValue("Split1", inDex);
+            ps.SetValue("Split1", navWidth);
             ps.SetValue("ShowPageNumbers", vm.TableOfContentsViewModel.ShowPageNumbers);
             ps.SetValue("ShowOutline", vm.TableOfContentsViewModel.ShowOutline);
 
@@ -1600,8 +1600,6 @@ namespace Bookshelf.Shell.Views
 
             vm.TableOfContentsViewModel.ShowPageNumbers = ps.GetBooleanValue("ShowPageNumbers", vm.TableOfContentsViewModel.ShowPageNumbers);
             vm.TableOfContentsViewModel.ShowOutline = ps.GetBooleanValue("ShowOutline", vm.TableOfContentsViewModel.ShowOutline);
-          
-            string pageLayout = ps.GetStringValue("savedpagelayout", String.Empty);
 
             if (fBookViewer != null)
             {

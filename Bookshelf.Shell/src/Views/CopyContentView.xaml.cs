@@ -54,28 +54,28 @@ namespace Bookshelf.Shell.Views
 
             // If this is not our custom text file - we want to hand it to the eventaggregator for furthe rprocesssing
             // It could be either one of the bookswith commands (like home:blah ) or link://url or http://url 
-            bool bCancel = false;
+            bool allowNavigation = false;
 
             // If URI is null - that's ok
             if (e.Uri == null)
             {
-                bCancel = true;
+                allowNavigation = true;
             }
 
             // if this is a file - that's ok
             else if (e.Uri.AbsoluteUri.Equals(dataContext.CustomTextFile))
             {
-                bCancel = true;
+                allowNavigation = true;
             }
 
             // if this is about:blank, that's ok - we can't modify the content anyway
             else if (e.Uri.AbsoluteUri.Equals("about:blank"))
             {
-                bCancel = true;
+                allowNavigation = true;
             }
 
             // If we refuse this navigation - we want to take care ourselves
-            if (!bCancel)
+            if (!allowNavigation)
             {
                 // Prevent navigation
                 e.Cancel = true;

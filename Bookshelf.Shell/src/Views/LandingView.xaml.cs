@@ -94,25 +94,24 @@ namespace Bookshelf.Shell.Views
             }
         }
 
-        // AB-5375, AB-5160
         private void OnBrowserNavigate( object sender, System.Windows.Navigation.NavigatingCancelEventArgs e )
         {
             var vm = DataContext as WebViewModel;
-            var cancelNavigation = true;
+            var navigateInBrowser = true;
             if ( e.Uri != null && e.Uri.AbsoluteUri.StartsWith( "vbk://" ) )
             {
                 // Allow the javascript in the welcome page to trigger external links, etc.
-                cancelNavigation = false;
+                navigateInBrowser = false;
             }
-            var landingListentUri = new Uri( new Uri( vm.StartUrl ).GetLeftPart( UriPartial.Path ) );
+            var landingPathUri = new Uri( new Uri( vm.StartUrl ).GetLeftPart( UriPartial.Path ) );
             var navigateUri = new Uri( e.Uri.AbsoluteUri.Replace( "/#/", "/" ) );
-            if ( e.Uri != null && !vm.RequiresRedirect && !( e.Uri.AbsoluteUri.Equals( vm.StartUrl ) ) && !landingListentUri.IsBaseOf( navigateUri ) )
+            if ( e.Uri != null && !vm.RequiresRedirect && !( e.Uri.AbsoluteUri.Equals( vm.StartUrl ) ) && !landingPathUri.IsBaseOf( navigateUri ) )
             {
                 // Disallow any navigation after the first landing page had finished navigating to a landing path.
-                cancelNavigation = false;
+                navigateInBrowser = false;
             }
             var log = IoC.Get<ILogEx>();
-            if ( !cancelNavigation )
+            if ( !navigateInBrowser )
             {
                 if ( log != null )
                 {

@@ -63,12 +63,12 @@ namespace Bookshelf.Shell.Views
     {
       TextBlock textBlock = new TextBlock();
       MatchCollection mc = Regex.Matches(originalString, "{[0-9]+}");
-      string[] sms = Regex.Split(originalString, "{[0-9]+}");
+      string[] segments = Regex.Split(originalString, "{[0-9]+}");
       var count = 0;
       var index = mc[0].Index;
       var linkiter = links.GetEnumerator();
       var matchiter = mc.GetEnumerator();
-      var stringiter = sms.GetEnumerator();
+      var stringiter = segments.GetEnumerator();
       var notdone = stringiter.MoveNext();
       var matchmore = matchiter.MoveNext();
       var linkmore = linkiter.MoveNext();

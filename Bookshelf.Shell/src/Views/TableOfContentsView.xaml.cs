@@ -48,11 +48,11 @@ namespace Bookshelf.Shell.Views
 					OnPerformDragForPictureBook(vm);
 				}
 
-				var vm2 = fDragDropMgr.ItemToDrag as TableOfContentsSearchItemViewModel;
+				var searchItem = fDragDropMgr.ItemToDrag as TableOfContentsSearchItemViewModel;
 				
-				if (vm2 != null)
+				if (searchItem != null)
 				{
-					OnPerformDragForSearchItem(vm2);
+					OnPerformDragForSearchItem(searchItem);
 				}
 			}
 			catch (Exception ex)
@@ -74,16 +74,16 @@ namespace Bookshelf.Shell.Views
 			DataObject dobj = new DataObject();
 
 			// Gets the text from picture book data
-			string format1 = vm.Data.GetOutlineText();
+			string outlineText = vm.Data.GetOutlineText();
 
 			// Gets the URL from picture book data
-			string format2 = vm.Data.GetURL();
+			string url = vm.Data.GetURL();
 			
 			// Sets the data in the format of text
-			dobj.SetData( DataFormats.Text, format1, true );
+			dobj.SetData( DataFormats.Text, outlineText, true );
 			
 			// Sets the data in the format of URL
-			dobj.SetData( "UniformResourceLocator", format2 );
+			dobj.SetData( "UniformResourceLocator", url );
 
 			// Do the drag and drop
 			DragDrop.DoDragDrop( fTOCView, dobj, DragDropEffects.Copy | DragDropEffects.Link );
