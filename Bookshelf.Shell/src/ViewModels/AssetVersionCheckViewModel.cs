@@ -279,8 +279,8 @@ namespace Bookshelf.Shell.ViewModels {
                         if (childNode.Name.Equals("file_header") && childNode.HasChildNodes) {
                             XmlNode csNode = childNode.FirstChild;
                             if (csNode.Attributes != null) {
-                                XmlAttribute idAttr = csNode.Attributes["built"];
-                                fServerDateTime = idAttr.Value;
+                                XmlAttribute builtAttr = csNode.Attributes["built"];
+                                fServerDateTime = builtAttr.Value;
                                 check = true;
                             }
                         } else if (childNode.Name.Equals("file_header_placeholder")) {//Can't access server content

@@ -143,9 +143,7 @@ namespace Bookshelf.Shell.ViewModels
         {
             var items = WNavTreeItem.HidableSourceItems().Items
                 .Cast<WNavTreeItem>().Where(child => !child.IsSeparator)
-                .Select(child => new { child, key = "collection_visibility." + child.Title })
-                .Select(a => new { a, img = fImageResource.GetImage(a.child.IconType, IconSize.Small) })
-                .Select(a => new OptionViewModel<string>(a.a.child.Title, a.img, a.a.key)).ToList();
+                .Select(child => new OptionViewModel<string>(child.Title, fImageResource.GetImage(child.IconType, IconSize.Small), "collection_visibility." + child.Title)).ToList();
 
             fCollections = new ReadOnlyCollection<OptionViewModel<string>>(items);
         }

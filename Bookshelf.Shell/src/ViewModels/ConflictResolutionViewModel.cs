@@ -300,14 +300,14 @@ namespace Bookshelf.Shell.ViewModels
             else
             {
                 ActionText = Res.Continue;
-                int num = fConflicts.Remaining - 1;
-                if (num == 1)
+                int othersRemaining = fConflicts.Remaining - 1;
+                if (othersRemaining == 1)
                 {
                     ApplyToRemainingText = Res.ConflictResolutionRemainingB;
                 }
                 else
                 {
-                    ApplyToRemainingText = string.Format(Res.ConflictResolutionRemainingA, num);
+                    ApplyToRemainingText = string.Format(Res.ConflictResolutionRemainingA, othersRemaining);
                 }
                 HasMoreConflicts = true;
             }

@@ -64,17 +64,17 @@ namespace Bookshelf.Shell.ViewModels
 		{
 			get
 			{
-				string msg = string.Empty;
+				string appBuild = string.Empty;
 				try
 				{
-					msg = Assembly.GetExecutingAssembly().GetName().Version.Build.ToString();
+					appBuild = Assembly.GetExecutingAssembly().GetName().Version.Build.ToString();
 				}
 				catch (Exception e)
 				{
-					ILogEx fLog = IoC.Get<ILogEx>();
-					fLog.Error(e);
+					ILogEx log = IoC.Get<ILogEx>();
+					log.Error(e);
 				}
-				return string.Format("{0} ({1})", "7.6.5", msg);
+				return string.Format("{0} ({1})", "7.6.5", appBuild);
 			}
 		}
 		//----------------------------------

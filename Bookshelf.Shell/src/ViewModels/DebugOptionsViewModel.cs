@@ -318,11 +318,11 @@ namespace Bookshelf.Shell.ViewModels
 
 		private void Initialize()
 		{
-			var sb = WebAddress.ServerSelection;
+			var serverSelection = WebAddress.ServerSelection;
 			
 			foreach(var op in ServiceBaseOptions)
 			{
-				if(sb.Equals(op.GetValue()))
+				if(serverSelection.Equals(op.GetValue()))
 				{
 					ServiceBaseSelection = op;
 				}

@@ -901,7 +901,7 @@ namespace Bookshelf.Shell.ViewModels
 			}
 
 			if ((origWidth > 0) || (otherOrigWidth > 0))
-				zoom = (int)(((double)viewerWidth * 100) / (origWidth + otherOrigWidth));
+				zoom = (int)((viewerWidth * 100) / (origWidth + otherOrigWidth));
 
 			Browser.Zoom = zoom;
 		}
@@ -1201,10 +1201,10 @@ namespace Bookshelf.Shell.ViewModels
 			if (string.IsNullOrWhiteSpace(page))
 				return;
 
-			var chapter = Book.URLForPrintedPageNumber(page);
+			var url = Book.URLForPrintedPageNumber(page);
 
-			if (Browser != null && !string.IsNullOrEmpty(chapter))
-				Browser.Navigate(chapter);
+			if (Browser != null && !string.IsNullOrEmpty(url))
+				Browser.Navigate(url);
 		}
 		/// -------------------------------------------------------------------------------------------
 		/// <summary>
@@ -1979,8 +1979,8 @@ namespace Bookshelf.Shell.ViewModels
 			{
 				if (!string.IsNullOrWhiteSpace(m.Guid))
 				{
-					var outOfTheBox = m.Guid.Equals(highlight.Marker.Guid);
-					Bitmap bmp = m.GetColorBox(16, 0, 0, outOfTheBox) as Bitmap;
+					var isCurrentMarker = m.Guid.Equals(highlight.Marker.Guid);
+					Bitmap bmp = m.GetColorBox(16, 0, 0, isCurrentMarker) as Bitmap;
 					if (bmp != null)
 					{
 						var source = ImageConvert.BitmapToBitmapSource(bmp);
@@ -2049,7 +2049,7 @@ namespace Bookshelf.Shell.ViewModels
 				foreach (WReferenceInfo reference in references)
 				{
 					var name = reference.Title;
-					var kind = new Image
+					var icon = new Image
 						{
 							Source = fImageResource.GetIconForKind(reference.Kind, IconSize.Small),
 							Width = 16,
@@ -2059,7 +2059,7 @@ namespace Bookshelf.Shell.ViewModels
 					parent.Items.Add(new MenuItem
 					{
 						Header = name,
-						Icon = kind,
+						Icon = icon,
 						Command = command,
 						CommandParameter = evtArgs
 					});

@@ -426,9 +426,7 @@ namespace Bookshelf.Shell.ViewModels
 		{
 			Book = book;
 
-			WPrintInfo printInfo = null;
-			EPUBScriptBridge epubScriptBridge = bookScriptBridgeList[0];
-			printInfo = epubScriptBridge.GetPrintInfo();
+			WPrintInfo printInfo = bookScriptBridgeList[0].GetPrintInfo();
 
 			if (printInfo == null)
 			{

@@ -37,7 +37,7 @@ namespace Bookshelf.Shell.ViewModels
 		public void Init(WEPUBBook inBook)
 		{
 			fISBN = inBook.ISBN;
-			fMgr = new WEPUBFigureManager((WEPUBBook)inBook);
+			fMgr = new WEPUBFigureManager(inBook);
 			fMgr.FigureListUpdated += OnListUpdated;
 			LoadList();
 		}
@@ -273,8 +273,8 @@ namespace Bookshelf.Shell.ViewModels
 				return;
 			}
 			var scope = fMgr.GetScope();
-			var temp = scope.Keys.Select(key => new OptionViewModel<int>(scope[key], key)).ToList();
-			fScopeList = new ReadOnlyCollection<OptionViewModel<int>>(temp);
+			var options = scope.Keys.Select(key => new OptionViewModel<int>(scope[key], key)).ToList();
+			fScopeList = new ReadOnlyCollection<OptionViewModel<int>>(options);
 			if (fScopeList.Count > 0)
 			{
 				fCurrentScope = fScopeList[0];

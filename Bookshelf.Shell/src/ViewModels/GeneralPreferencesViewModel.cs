@@ -144,20 +144,20 @@ namespace Bookshelf.Shell.ViewModels
 
     private void CreateBibliographicFormats()
     {
-      var contentLocations = new List<OptionViewModel<WBibliographicFormatEnum>>()
+      var formats = new List<OptionViewModel<WBibliographicFormatEnum>>()
                                 {
                                   new OptionViewModel<WBibliographicFormatEnum>(Shell.Properties.Resources.BibligraphicFormatMLA, WBibliographicFormatEnum.MLA),
                                   new OptionViewModel<WBibliographicFormatEnum>(Shell.Properties.Resources.BibliographicFormatAPA, WBibliographicFormatEnum.APA)
                                 };
 
-      foreach (var item in contentLocations)
+      foreach (var item in formats)
       {
         if (fBibliographicFormat != null && item.GetValue() == fBibliographicFormat.GetValue())
           item.IsSelected = true;
       }
 
-      contentLocations.Sort();
-      fBibliographicFormats = new ReadOnlyCollection<OptionViewModel<WBibliographicFormatEnum>>(contentLocations);
+      formats.Sort();
+      fBibliographicFormats = new ReadOnlyCollection<OptionViewModel<WBibliographicFormatEnum>>(formats);
     }
 
     private void OnContentLocationChanged(object sender, PropertyChangedEventArgs args)

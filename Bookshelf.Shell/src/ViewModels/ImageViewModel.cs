@@ -200,10 +200,10 @@ namespace Bookshelf.Shell.ViewModels
             get { return fMessage; }
             set
             {
-                bool hasMessage = string.IsNullOrEmpty(fMessage);
+                bool hadNoMessage = string.IsNullOrEmpty(fMessage);
                 fMessage = value;
                 NotifyOfPropertyChange(() => Message);
-                if (string.IsNullOrEmpty(fMessage) != hasMessage)
+                if (string.IsNullOrEmpty(fMessage) != hadNoMessage)
                     NotifyOfPropertyChange(() => HasMessage);
             }
         }

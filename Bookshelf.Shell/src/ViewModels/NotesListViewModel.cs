@@ -556,15 +556,15 @@ namespace Bookshelf.Shell.ViewModels {
 
 				// remove highlights and notes.
 
-				string string1;
+				string removeLabel;
 				if (selectionIsMultiple) {
-					string1 = Properties.Resources.RemoveSelectedHighlights;
+					removeLabel = Properties.Resources.RemoveSelectedHighlights;
 				} else if (CurrentItem.Annotation.NoteText.Length > 0) {
-					string1 = Properties.Resources.RemoveHighlightAndNote;
+					removeLabel = Properties.Resources.RemoveHighlightAndNote;
 				} else {
-					string1 = Properties.Resources.RemoveHighlight;
+					removeLabel = Properties.Resources.RemoveHighlight;
 				}
-				list.Add(new MenuItemViewModel (string1, delegate(object param) {
+				list.Add(new MenuItemViewModel (removeLabel, delegate(object param) {
 					RemoveSelectedHighlights();
 				}));
 			}

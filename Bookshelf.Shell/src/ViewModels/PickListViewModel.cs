@@ -13,7 +13,7 @@ using Bookshelf.Shell.Tasks;
 
 using Caliburn.Micro;
 
-using C = Bookshelf.Shell.Properties.Resources;
+using Res = Bookshelf.Shell.Properties.Resources;
 
 namespace Bookshelf.Shell.ViewModels
 {
@@ -302,7 +302,7 @@ namespace Bookshelf.Shell.ViewModels
             catch (Exception ex)
             {
                 fLog.Error(ex);
-                ErrorMessage = C.PickListException;
+                ErrorMessage = Res.PickListException;
             }
         }
 

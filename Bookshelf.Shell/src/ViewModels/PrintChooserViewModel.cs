@@ -96,15 +96,15 @@ namespace Bookshelf.Shell.ViewModels
             {
                 if (value == null) return;
 
-                var value2 = value.Trim();
+                var trimmed = value.Trim();
 
-                if (Chooser.FromPage.Equals(value2) && !HasError) return;
+                if (Chooser.FromPage.Equals(trimmed) && !HasError) return;
 
                 String message;
 
-                if (Chooser.ValidatePageLabel(value2, out message))
+                if (Chooser.ValidatePageLabel(trimmed, out message))
                 {
-                    Chooser.FromPage = value2;
+                    Chooser.FromPage = trimmed;
                     SyncFields();
                 }
                 else
@@ -126,15 +126,15 @@ namespace Bookshelf.Shell.ViewModels
             {
                 if (value == null) return;
 
-                var value2 = value.Trim();
+                var trimmed = value.Trim();
 
-                if (Chooser.ToPage.Equals(value2) && !HasError) return;
+                if (Chooser.ToPage.Equals(trimmed) && !HasError) return;
 
                 String message;
 
-                if (Chooser.ValidatePageLabel(value2, out message))
+                if (Chooser.ValidatePageLabel(trimmed, out message))
                 {
-                    Chooser.ToPage = value2;
+                    Chooser.ToPage = trimmed;
                     SyncFields();
                 }
                 else
@@ -156,11 +156,11 @@ namespace Bookshelf.Shell.ViewModels
             { 
                 if(value == Chooser.NumberOfPages) return;
 
-                var value2 = value.ToString();
+                var numberOfPages = value.ToString();
 
                 String message;
 
-                if (Chooser.ValidateNumberOfPages(value2, out message))
+                if (Chooser.ValidateNumberOfPages(numberOfPages, out message))
                 {
                     Chooser.NumberOfPages = value;
                     SyncFields();
@@ -290,13 +290,13 @@ namespace Bookshelf.Shell.ViewModels
 
         public bool ValidateToPage(String value)
         {
-            var value2 = value.Trim();
+            var trimmed = value.Trim();
 
-            if (!Chooser.ToPage.Equals(value2))
+            if (!Chooser.ToPage.Equals(trimmed))
             {
                 String message;
 
-                if (!Chooser.ValidatePageLabel(value2, out message))
+                if (!Chooser.ValidatePageLabel(trimmed, out message))
                 {
                     this.ErrorMessage = message;
                     return true;
@@ -308,13 +308,13 @@ namespace Bookshelf.Shell.ViewModels
 
         public bool ValidateFromPage(String value)
         {
-            var value2 = value.Trim();
+            var trimmed = value.Trim();
 
-            if (!Chooser.FromPage.Equals(value2))
+            if (!Chooser.FromPage.Equals(trimmed))
             {
                 String message;
 
-                if (!Chooser.ValidatePageLabel(value2, out message))
+                if (!Chooser.ValidatePageLabel(trimmed, out message))
                 {
                     this.ErrorMessage = message;
                     return true;
@@ -377,11 +377,11 @@ namespace Bookshelf.Shell.ViewModels
 
             foreach(String text in Chooser.VisiblePageList)
             {
-                int index2 = index++;
+                int pageIndex = index++;
 
-                if (fGetPrintDataTask.PageUrls.Count <= index2) return;
+                if (fGetPrintDataTask.PageUrls.Count <= pageIndex) return;
 
-                VisiblePages.Add(new PreviewPageViewModel(index2, text, fGetPrintDataTask.PageUrls[index2]));
+                VisiblePages.Add(new PreviewPageViewModel(pageIndex, text, fGetPrintDataTask.PageUrls[pageIndex]));
             }
         }
     }

@@ -3,7 +3,7 @@ using System.Linq;
 
 using Bookshelf.Base;
 
-using C = Bookshelf.Shell.Properties.Resources;
+using Res = Bookshelf.Shell.Properties.Resources;
 
 namespace Bookshelf.Shell.ViewModels
 {
@@ -40,23 +40,15 @@ namespace Bookshelf.Shell.ViewModels
             this.fImageResource = imageResource;
 
             this.Image = this.fImageResource.References32;
-            Label      = C.References;
+            Label      = Res.References;
         }
 
         #region Private Methods
 
         private void CreateDictionaryItems()
         {
-            var tmp = WTermsManager.GetDefinedDictionaries().Cast<WReferenceInfo>().Select(child => new
-                                                                                                    {
-                                                                                                        child,
-                                                                                                        key = "reference_visibility." + child.Title
-                                                                                                    }).Select(a => new
-                                                                                                                   {
-                                                                                                                       a,
-                                                                                                                       img = fImageResource.GetIconForKind(a.child.Kind, IconSize.Small)
-                                                                                                                   }).Select(a => new OptionViewModel<string>(a.a.child.Title, a.img,
-                                                                                                                                                              a.a.key)).ToList();
+            var tmp = WTermsManager.GetDefinedDictionaries().Cast<WReferenceInfo>().Select(child => new OptionViewModel<string>(child.Title,
+                fImageResource.GetIconForKind(child.Kind, IconSize.Small), "reference_visibility." + child.Title)).ToList();
 
             fDictionaries = new ReadOnlyCollection<OptionViewModel<string>>(tmp);
         }

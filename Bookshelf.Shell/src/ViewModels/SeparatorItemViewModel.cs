@@ -1,6 +1,6 @@
 using Bookshelf.Core.Interfaces;
 
-using Book = Bookshelf.Shell.Properties.Resources;
+using Res = Bookshelf.Shell.Properties.Resources;
 
 namespace Bookshelf.Shell.ViewModels
 {
@@ -16,7 +16,7 @@ namespace Bookshelf.Shell.ViewModels
         {
             get
             {
-                return Book.Separator;
+                return Res.Separator;
             }
             set
             {

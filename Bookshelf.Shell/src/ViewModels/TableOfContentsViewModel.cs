@@ -768,7 +768,7 @@ namespace Bookshelf.Shell.ViewModels
                 return false;
             }
 
-            BookLocation secURL = GetTableOfContentsLocation(CurrentItem);
+            BookLocation currentItemLocation = GetTableOfContentsLocation(CurrentItem);
 
             BookLocation loc = section.GetValue();
 
@@ -776,13 +776,13 @@ namespace Bookshelf.Shell.ViewModels
             {
                 int index = fSectionList.IndexOf(section);
                 BookLocation nextLoc = fSectionList[index + 1].GetValue();
-                if (secURL >= loc && secURL < nextLoc)
+                if (currentItemLocation >= loc && currentItemLocation < nextLoc)
                 {
                     // The current cfi is inside a chapter and will not change the selected chapter
                     return false;
                 }
             }
-            else if (secURL >= loc)
+            else if (currentItemLocation >= loc)
             {
                 return false; // already in last chapter
             }

@@ -215,11 +215,11 @@ namespace Bookshelf.Shell.ViewModels
                     }
                     if (titles.Count > 0)
                     {
-                        var of = new WOFileRef(vbkPath);
-                        var path = of.VolumeName;
+                        var fileRef = new WOFileRef(vbkPath);
+                        var path = fileRef.VolumeName;
                         if (path == string.Empty)
                         {
-                            path = of.FullPath.Substring(0, of.FullPath.LastIndexOf("\\") + 0);
+                            path = fileRef.FullPath.Substring(0, fileRef.FullPath.LastIndexOf("\\") + 0);
                         }
                         Message = String.Format(Resources.BookOnDrive, path);
                         fTitleList = titles;
