@@ -6,6 +6,7 @@ using System.Linq;
 using System.Runtime.Remoting.Messaging;
 using System.Runtime.Remoting.Proxies;
 using System.Threading;
+using System.Threading.Tasks;
 using Bookshelf.Base;
 using Bookshelf.Core.Interfaces;
 using Bookshelf.Shell;
@@ -83,8 +84,12 @@ namespace Bookshelf.Tests
             events.Subscribe(listener);
             Func<int, bool> ended = n => SpinWait.SpinUntil(() => { lock (listener.States) { return listener.States.Count(s => s == CopyFileState.Ended) == n; } }, 10000);
 
-            copies.CopyFile("vbk:9780000000001", Path.Combine(disc, "9780000000001.vbk"), Path.Combine(content, "9780000000001.vbk"));
-            copies.CopyFile("vbk:9780000000002", Path.Combine(disc, "9780000000002.vbk"), Path.Combine(content, "9780000000002.vbk"));
+            // the copies run from the thread pool, so their ends do not wait for this test's own synchronization context
+            Task.Run(() =>
+            {
+                copies.CopyFile("vbk:9780000000001", Path.Combine(disc, "9780000000001.vbk"), Path.Combine(content, "9780000000001.vbk"));
+                copies.CopyFile("vbk:9780000000002", Path.Combine(disc, "9780000000002.vbk"), Path.Combine(content, "9780000000002.vbk"));
+            }).Wait();
 
             Assert.True(ended(2));
             Assert.True(SpinWait.SpinUntil(() => !copies.Busy, 5000));
@@ -92,7 +97,7 @@ namespace Bookshelf.Tests
             Assert.Contains(CopyFileState.Failed, listener.States);
 
             File.WriteAllText(Path.Combine(disc, "9780000000002.vbk"), "a second book");
-            copies.CopyFile("vbk:9780000000002", Path.Combine(disc, "9780000000002.vbk"), Path.Combine(content, "9780000000002.vbk"));
+            Task.Run(() => copies.CopyFile("vbk:9780000000002", Path.Combine(disc, "9780000000002.vbk"), Path.Combine(content, "9780000000002.vbk"))).Wait();
 
             Assert.True(ended(3));
             Assert.Equal("a second book", File.ReadAllText(Path.Combine(content, "9780000000002.vbk")));
