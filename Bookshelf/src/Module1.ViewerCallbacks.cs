@@ -4,73 +4,73 @@ using System.Runtime.InteropServices;
 internal partial class Module1 {
     internal static unsafe void RaiseCopyDrmStateChanged([MarshalAs(UnmanagedType.U1)] bool inExceeded, boost.coj* inRef) {
         GCHandle handle = (GCHandle)new IntPtr(*(int*)mmk(inRef));
-        Bookshelf.Base.WDashViewer obj = (Bookshelf.Base.WDashViewer)handle.Target;
-        if (obj != null) {
-            obj.DoSendCopyDRMStateChanged(inExceeded);
+        Bookshelf.Base.WDashViewer viewer = (Bookshelf.Base.WDashViewer)handle.Target;
+        if (viewer != null) {
+            viewer.DoSendCopyDRMStateChanged(inExceeded);
         }
     }
 
     internal static unsafe void RaiseCopyText(dorrezo.ustring16* inText, std.w* inRTF, boost.coj* inRef) {
         GCHandle handle = (GCHandle)new IntPtr(*(int*)mmk(inRef));
-        Bookshelf.Base.WDashViewer obj = (Bookshelf.Base.WDashViewer)handle.Target;
-        if (obj != null) {
-            obj.DoCopyText(inText, inRTF);
+        Bookshelf.Base.WDashViewer viewer = (Bookshelf.Base.WDashViewer)handle.Target;
+        if (viewer != null) {
+            viewer.DoCopyText(inText, inRTF);
         }
     }
 
     internal static unsafe void RaiseCopyFigureToClipboard(Figure* inFig, boost.coj* inRef) {
         GCHandle handle = (GCHandle)new IntPtr(*(int*)mmk(inRef));
-        Bookshelf.Base.WDashViewer obj = (Bookshelf.Base.WDashViewer)handle.Target;
-        if (obj != null) {
-            obj.DoCopyFigureToClipboard(inFig);
+        Bookshelf.Base.WDashViewer viewer = (Bookshelf.Base.WDashViewer)handle.Target;
+        if (viewer != null) {
+            viewer.DoCopyFigureToClipboard(inFig);
         }
     }
 
     internal static unsafe void RaiseDragSelection(dorrezo.ustring16* inText, std.w* inRTF, boost.coj* inRef) {
         GCHandle handle = (GCHandle)new IntPtr(*(int*)mmk(inRef));
-        Bookshelf.Base.WDashViewer obj = (Bookshelf.Base.WDashViewer)handle.Target;
-        if (obj != null) {
-            obj.DoDragSelection(inText, inRTF);
+        Bookshelf.Base.WDashViewer viewer = (Bookshelf.Base.WDashViewer)handle.Target;
+        if (viewer != null) {
+            viewer.DoDragSelection(inText, inRTF);
         }
     }
 
     internal static unsafe void RaiseDragFigure(boost.aok* book, Figure* inFig, boost.coj* inRef) {
         GCHandle handle = (GCHandle)new IntPtr(*(int*)mmk(inRef));
-        Bookshelf.Base.WDashViewer obj = (Bookshelf.Base.WDashViewer)handle.Target;
-        if (obj != null) {
-            obj.DoDragFigure(book, inFig);
+        Bookshelf.Base.WDashViewer viewer = (Bookshelf.Base.WDashViewer)handle.Target;
+        if (viewer != null) {
+            viewer.DoDragFigure(book, inFig);
         }
     }
 
     internal static unsafe void RaiseViewLayoutChanged(boost.coj* inRef) {
         GCHandle handle = (GCHandle)new IntPtr(*(int*)mmk(inRef));
-        Bookshelf.Base.WDashViewer obj = (Bookshelf.Base.WDashViewer)handle.Target;
-        if (obj != null) {
-            obj.DoSendViewLayoutChanged();
+        Bookshelf.Base.WDashViewer viewer = (Bookshelf.Base.WDashViewer)handle.Target;
+        if (viewer != null) {
+            viewer.DoSendViewLayoutChanged();
         }
     }
 
     internal static unsafe void RaiseUpdateToolTip(boost.pg* inTooltip, boost.coj* inRef) {
         GCHandle handle = (GCHandle)new IntPtr(*(int*)mmk(inRef));
-        Bookshelf.Base.WDashViewer obj = (Bookshelf.Base.WDashViewer)handle.Target;
-        if (obj != null) {
-            obj.DoUpdateToolTip(inTooltip);
+        Bookshelf.Base.WDashViewer viewer = (Bookshelf.Base.WDashViewer)handle.Target;
+        if (viewer != null) {
+            viewer.DoUpdateToolTip(inTooltip);
         }
     }
 
     internal static unsafe void RaiseShowFigure(Figure* inFigure, boost.coj* inRef) {
         GCHandle handle = (GCHandle)new IntPtr(*(int*)mmk(inRef));
-        Bookshelf.Base.WDashViewer obj = (Bookshelf.Base.WDashViewer)handle.Target;
-        if (obj != null) {
-            obj.DoShowFigure(inFigure);
+        Bookshelf.Base.WDashViewer viewer = (Bookshelf.Base.WDashViewer)handle.Target;
+        if (viewer != null) {
+            viewer.DoShowFigure(inFigure);
         }
     }
 
     internal static unsafe void RaiseActivateLink(XMLElement* xref, boost.coj* inRef) {
         GCHandle handle = (GCHandle)new IntPtr(*(int*)mmk(inRef));
-        Bookshelf.Base.WDashViewer obj = (Bookshelf.Base.WDashViewer)handle.Target;
-        if (obj != null) {
-            obj.DoActivateLink(xref);
+        Bookshelf.Base.WDashViewer viewer = (Bookshelf.Base.WDashViewer)handle.Target;
+        if (viewer != null) {
+            viewer.DoActivateLink(xref);
         }
     }
 
@@ -86,33 +86,33 @@ internal partial class Module1 {
 
     internal static unsafe void RaiseExportHighlight(dorrezo.Highlight* inHighlight, boost.coj* inRef) {
         GCHandle handle = (GCHandle)new IntPtr(*(int*)mmk(inRef));
-        Bookshelf.Base.WDashViewer obj = (Bookshelf.Base.WDashViewer)handle.Target;
-        if (obj != null) {
-            obj.DoExportHighlight(inHighlight);
+        Bookshelf.Base.WDashViewer viewer = (Bookshelf.Base.WDashViewer)handle.Target;
+        if (viewer != null) {
+            viewer.DoExportHighlight(inHighlight);
         }
     }
 
     internal static unsafe void RaiseCloseMedia(dorrezo.ustring16* inURL, boost.coj* inRef) {
         GCHandle handle = (GCHandle)new IntPtr(*(int*)mmk(inRef));
-        Bookshelf.Base.WDashViewer obj = (Bookshelf.Base.WDashViewer)handle.Target;
-        if (obj != null) {
-            obj.DoCloseMedia(inURL);
+        Bookshelf.Base.WDashViewer viewer = (Bookshelf.Base.WDashViewer)handle.Target;
+        if (viewer != null) {
+            viewer.DoCloseMedia(inURL);
         }
     }
 
     internal static unsafe void RaiseFocusMedia(dorrezo.ustring16* inURL, boost.coj* inRef) {
         GCHandle handle = (GCHandle)new IntPtr(*(int*)mmk(inRef));
-        Bookshelf.Base.WDashViewer obj = (Bookshelf.Base.WDashViewer)handle.Target;
-        if (obj != null) {
-            obj.DoFocusMedia(inURL);
+        Bookshelf.Base.WDashViewer viewer = (Bookshelf.Base.WDashViewer)handle.Target;
+        if (viewer != null) {
+            viewer.DoFocusMedia(inURL);
         }
     }
 
     internal static unsafe void RaiseMediaRect(dorrezo.ustring16* inURL, ORectangle* inRect, boost.coj* inRef) {
         GCHandle handle = (GCHandle)new IntPtr(*(int*)mmk(inRef));
-        Bookshelf.Base.WDashViewer obj = (Bookshelf.Base.WDashViewer)handle.Target;
-        if (obj != null) {
-            obj.DoMediaRect(inURL, inRect);
+        Bookshelf.Base.WDashViewer viewer = (Bookshelf.Base.WDashViewer)handle.Target;
+        if (viewer != null) {
+            viewer.DoMediaRect(inURL, inRect);
         }
     }
 
@@ -367,25 +367,25 @@ internal partial class Module1 {
     internal static unsafe void* DeleteSharedCountAlpha(boost.SharedHandle* holder, uint flags) {
         jwo((boost.detail.shared_count*)((byte*)holder + 4));
         if ((flags & 1u) != 0u) {
-            delete((void*)holder);
+            delete(holder);
         }
-        return (void*)holder;
+        return holder;
     }
 
     internal static unsafe void* DeleteU(boost.u* holder, uint flags) {
-        mkm((boost.u*)holder);
+        mkm(holder);
         if ((flags & 1u) != 0u) {
-            delete((void*)holder);
+            delete(holder);
         }
-        return (void*)holder;
+        return holder;
     }
 
     internal static unsafe void* DeleteCoh(boost.coh* holder, uint flags) {
         jwo((boost.detail.shared_count*)((byte*)holder + 4));
         if ((flags & 1u) != 0u) {
-            delete((void*)holder);
+            delete(holder);
         }
-        return (void*)holder;
+        return holder;
     }
 
     internal static unsafe void* HandleToPointer(GCHandle inHandle) {
@@ -409,137 +409,137 @@ internal partial class Module1 {
     internal static unsafe void* DeleteSharedHdc(dorrezo.USSharedHDC* holder, uint flags) {
         mkl(holder);
         if ((flags & 1u) != 0u) {
-            delete((void*)holder);
+            delete(holder);
         }
-        return (void*)holder;
+        return holder;
     }
 
     internal static unsafe void* DeleteViewerHandle(dorrezo.cpg* holder, uint flags) {
         jmx(holder);
         if ((flags & 1u) != 0u) {
-            delete((void*)holder);
+            delete(holder);
         }
-        return (void*)holder;
+        return holder;
     }
 
     internal static unsafe void* DeleteCok(boost._bi.cok* holder, uint flags) {
         jwo((boost.detail.shared_count*)((byte*)holder + 8));
         if ((flags & 1u) != 0u) {
-            delete((void*)holder);
+            delete(holder);
         }
-        return (void*)holder;
+        return holder;
     }
 
     internal static unsafe void* DeleteCol(boost._bi.col* holder, uint flags) {
         jwo((boost.detail.shared_count*)((byte*)holder + 8));
         if ((flags & 1u) != 0u) {
-            delete((void*)holder);
+            delete(holder);
         }
-        return (void*)holder;
+        return holder;
     }
 
     internal static unsafe void* DeleteCom(boost._bi.com* holder, uint flags) {
         jwo((boost.detail.shared_count*)((byte*)holder + 8));
         if ((flags & 1u) != 0u) {
-            delete((void*)holder);
+            delete(holder);
         }
-        return (void*)holder;
+        return holder;
     }
 
     internal static unsafe void* DeleteCon(boost._bi.con* holder, uint flags) {
         jwo((boost.detail.shared_count*)((byte*)holder + 8));
         if ((flags & 1u) != 0u) {
-            delete((void*)holder);
+            delete(holder);
         }
-        return (void*)holder;
+        return holder;
     }
 
     internal static unsafe void* DeleteCoo(boost._bi.coo* holder, uint flags) {
         jwo((boost.detail.shared_count*)((byte*)holder + 8));
         if ((flags & 1u) != 0u) {
-            delete((void*)holder);
+            delete(holder);
         }
-        return (void*)holder;
+        return holder;
     }
 
     internal static unsafe void* DeleteCop(boost._bi.cop* holder, uint flags) {
         jwo((boost.detail.shared_count*)((byte*)holder + 8));
         if ((flags & 1u) != 0u) {
-            delete((void*)holder);
+            delete(holder);
         }
-        return (void*)holder;
+        return holder;
     }
 
     internal static unsafe void* DeleteCoq(boost._bi.coq* holder, uint flags) {
         jwo((boost.detail.shared_count*)((byte*)holder + 8));
         if ((flags & 1u) != 0u) {
-            delete((void*)holder);
+            delete(holder);
         }
-        return (void*)holder;
+        return holder;
     }
 
     internal static unsafe void* DeleteCor(boost._bi.cor* holder, uint flags) {
         jwo((boost.detail.shared_count*)((byte*)holder + 8));
         if ((flags & 1u) != 0u) {
-            delete((void*)holder);
+            delete(holder);
         }
-        return (void*)holder;
+        return holder;
     }
 
     internal static unsafe void* DeleteCos(boost._bi.cos* holder, uint flags) {
         jwo((boost.detail.shared_count*)((byte*)holder + 8));
         if ((flags & 1u) != 0u) {
-            delete((void*)holder);
+            delete(holder);
         }
-        return (void*)holder;
+        return holder;
     }
 
     internal static unsafe void* DeleteCot(boost._bi.cot* holder, uint flags) {
         jwo((boost.detail.shared_count*)((byte*)holder + 8));
         if ((flags & 1u) != 0u) {
-            delete((void*)holder);
+            delete(holder);
         }
-        return (void*)holder;
+        return holder;
     }
 
     internal static unsafe void* DeleteCou(boost._bi.cou* holder, uint flags) {
         jwo((boost.detail.shared_count*)((byte*)holder + 8));
         if ((flags & 1u) != 0u) {
-            delete((void*)holder);
+            delete(holder);
         }
-        return (void*)holder;
+        return holder;
     }
 
     internal static unsafe void* DeleteCov(boost._bi.cov* holder, uint flags) {
         jwo((boost.detail.shared_count*)((byte*)holder + 8));
         if ((flags & 1u) != 0u) {
-            delete((void*)holder);
+            delete(holder);
         }
-        return (void*)holder;
+        return holder;
     }
 
     internal static unsafe void* DeleteCow(boost._bi.cow* holder, uint flags) {
         jwo((boost.detail.shared_count*)((byte*)holder + 8));
         if ((flags & 1u) != 0u) {
-            delete((void*)holder);
+            delete(holder);
         }
-        return (void*)holder;
+        return holder;
     }
 
     internal static unsafe void* DeleteCox(boost._bi.cox* holder, uint flags) {
         jwo((boost.detail.shared_count*)((byte*)holder + 8));
         if ((flags & 1u) != 0u) {
-            delete((void*)holder);
+            delete(holder);
         }
-        return (void*)holder;
+        return holder;
     }
 
     internal static unsafe void* DeleteCoy(boost._bi.coy* holder, uint flags) {
         jwo((boost.detail.shared_count*)((byte*)holder + 8));
         if ((flags & 1u) != 0u) {
-            delete((void*)holder);
+            delete(holder);
         }
-        return (void*)holder;
+        return holder;
     }
 
     internal static unsafe void ReleaseSharedCountCtp(boost.ctp* holder) {
@@ -569,9 +569,9 @@ internal partial class Module1 {
     internal static unsafe void* DeleteEpubBookNavigation(dorrezo.EPUBBookNavigation* holder, uint flags) {
         muv(holder);
         if ((flags & 1u) != 0u) {
-            delete((void*)holder);
+            delete(holder);
         }
-        return (void*)holder;
+        return holder;
     }
 
     internal static unsafe void ReleaseCountedBaseCtz(boost.detail.ctz* holder) {
@@ -579,27 +579,27 @@ internal partial class Module1 {
     }
 
     internal static unsafe void* DeleteEpubSpineNode(dorrezo.EPUBSpineNode* holder, uint flags) {
-        jon((dorrezo.EPUBSpineNode*)holder);
+        jon(holder);
         if ((flags & 1u) != 0u) {
-            delete((void*)holder);
+            delete(holder);
         }
-        return (void*)holder;
+        return holder;
     }
 
     internal static unsafe void* DeleteEpubFixedLayoutPrintHtml(dorrezo.EPUBFixedLayoutPrintHTML* holder, uint flags) {
         joq(holder);
         if ((flags & 1u) != 0u) {
-            delete((void*)holder);
+            delete(holder);
         }
-        return (void*)holder;
+        return holder;
     }
 
     internal static unsafe void* DeletePl(boost.pl* holder, uint flags) {
-        ldn((boost.pl*)holder);
+        ldn(holder);
         if ((flags & 1u) != 0u) {
-            delete((void*)holder);
+            delete(holder);
         }
-        return (void*)holder;
+        return holder;
     }
 
     internal static unsafe dorrezo.Highlight* GetHighlightFromInfo(dorrezo.BookshelfHighlightInfo* holder) {

@@ -192,9 +192,9 @@ internal partial class Module1
         jcu(view);
         if ((flags & 1u) != 0u)
         {
-            delete((void*)view);
+            delete(view);
         }
-        return (void*)view;
+        return view;
     }
 
     internal static unsafe void* DeleteCdjHolder(boost._bi.cdj* holder, uint flags)
@@ -203,9 +203,9 @@ internal partial class Module1
         jwo((boost.detail.shared_count*)((byte*)bound + 4));
         if ((flags & 1u) != 0u)
         {
-            delete((void*)holder);
+            delete(holder);
         }
-        return (void*)holder;
+        return holder;
     }
 
     internal static unsafe void* DeleteCdkHolder(boost._bi.cdk* holder, uint flags)
@@ -214,9 +214,9 @@ internal partial class Module1
         jwo((boost.detail.shared_count*)((byte*)bound + 4));
         if ((flags & 1u) != 0u)
         {
-            delete((void*)holder);
+            delete(holder);
         }
-        return (void*)holder;
+        return holder;
     }
 
     internal static unsafe void* DeleteCdlHolder(boost._bi.cdl* holder, uint flags)
@@ -225,9 +225,9 @@ internal partial class Module1
         jwo((boost.detail.shared_count*)((byte*)bound + 4));
         if ((flags & 1u) != 0u)
         {
-            delete((void*)holder);
+            delete(holder);
         }
-        return (void*)holder;
+        return holder;
     }
 
     internal static unsafe void* DeleteCdmHolder(boost._bi.cdm* holder, uint flags)
@@ -236,9 +236,9 @@ internal partial class Module1
         jwo((boost.detail.shared_count*)((byte*)bound + 4));
         if ((flags & 1u) != 0u)
         {
-            delete((void*)holder);
+            delete(holder);
         }
-        return (void*)holder;
+        return holder;
     }
 
     internal static unsafe void* DeleteCdnHolder(boost._bi.cdn* holder, uint flags)
@@ -247,9 +247,9 @@ internal partial class Module1
         ReleasePiCount((boost.pi*)bound);
         if ((flags & 1u) != 0u)
         {
-            delete((void*)holder);
+            delete(holder);
         }
-        return (void*)holder;
+        return holder;
     }
 
     internal static unsafe void* DeleteCdoHolder(boost._bi.cdo* holder, uint flags)
@@ -258,9 +258,9 @@ internal partial class Module1
         jwo((boost.detail.shared_count*)((byte*)bound + 4));
         if ((flags & 1u) != 0u)
         {
-            delete((void*)holder);
+            delete(holder);
         }
-        return (void*)holder;
+        return holder;
     }
 
     internal static unsafe void* DeleteCdpHolder(boost._bi.cdp* holder, uint flags)
@@ -269,9 +269,9 @@ internal partial class Module1
         jwo((boost.detail.shared_count*)((byte*)bound + 4));
         if ((flags & 1u) != 0u)
         {
-            delete((void*)holder);
+            delete(holder);
         }
-        return (void*)holder;
+        return holder;
     }
 
     internal static unsafe void* DeleteCdqHolder(boost._bi.cdq* holder, uint flags)
@@ -280,9 +280,9 @@ internal partial class Module1
         jwo((boost.detail.shared_count*)((byte*)bound + 4));
         if ((flags & 1u) != 0u)
         {
-            delete((void*)holder);
+            delete(holder);
         }
-        return (void*)holder;
+        return holder;
     }
 
     internal static unsafe void ReleaseCgzCount(boost.cgz* holder)
@@ -307,9 +307,9 @@ internal partial class Module1
         lzs(loader);
         if ((flags & 1u) != 0u)
         {
-            delete((void*)loader);
+            delete(loader);
         }
-        return (void*)loader;
+        return loader;
     }
 
     internal static unsafe void* DeleteMovieViewerInfo(Bookshelf.Base.MovieViewer_Info* info, uint flags)
@@ -317,9 +317,9 @@ internal partial class Module1
         jdx(info);
         if ((flags & 1u) != 0u)
         {
-            delete((void*)info);
+            delete(info);
         }
-        return (void*)info;
+        return info;
     }
 
     internal static unsafe void ReleaseChcBase(boost.detail.chc* counted)
@@ -342,9 +342,9 @@ internal partial class Module1
         lzq(dataRef);
         if ((flags & 1u) != 0u)
         {
-            delete((void*)dataRef);
+            delete(dataRef);
         }
-        return (void*)dataRef;
+        return dataRef;
     }
 
     internal static unsafe void ReleaseChnCount(boost.chn* holder)
@@ -451,9 +451,9 @@ internal partial class Module1
         jwo((boost.detail.shared_count*)((byte*)holder + 4));
         if ((flags & 1u) != 0u)
         {
-            delete((void*)holder);
+            delete(holder);
         }
-        return (void*)holder;
+        return holder;
     }
 
     internal static unsafe void* HandleToVoidPointerQuick(GCHandle inHandle)
@@ -478,9 +478,9 @@ internal partial class Module1
         jfn(lookup);
         if ((flags & 1u) != 0u)
         {
-            delete((void*)lookup);
+            delete(lookup);
         }
-        return (void*)lookup;
+        return lookup;
     }
 
     internal static unsafe void* DeleteChoHolder(boost._bi.cho* holder, uint flags)
@@ -489,9 +489,9 @@ internal partial class Module1
         jwo((boost.detail.shared_count*)((byte*)bound + 4));
         if ((flags & 1u) != 0u)
         {
-            delete((void*)holder);
+            delete(holder);
         }
-        return (void*)holder;
+        return holder;
     }
 
     internal static unsafe void* DeleteChpHolder(boost._bi.chp* holder, uint flags)
@@ -500,9 +500,9 @@ internal partial class Module1
         jwo((boost.detail.shared_count*)((byte*)bound + 4));
         if ((flags & 1u) != 0u)
         {
-            delete((void*)holder);
+            delete(holder);
         }
-        return (void*)holder;
+        return holder;
     }
 
     internal static unsafe LormeFen.SearchResults* CopyAssignSearchResults(LormeFen.SearchResults* target, LormeFen.SearchResults* source)
@@ -598,9 +598,9 @@ internal partial class Module1
         jgr(job);
         if ((flags & 1u) != 0u)
         {
-            delete((void*)job);
+            delete(job);
         }
-        return (void*)job;
+        return job;
     }
 
     internal static unsafe void* DeleteCjzHolder(boost._bi.cjz* holder, uint flags)
@@ -609,9 +609,9 @@ internal partial class Module1
         jwo((boost.detail.shared_count*)((byte*)bound + 4));
         if ((flags & 1u) != 0u)
         {
-            delete((void*)holder);
+            delete(holder);
         }
-        return (void*)holder;
+        return holder;
     }
 
     internal static unsafe void ReleaseRqCount(boost.rq* holder)
@@ -654,9 +654,9 @@ internal partial class Module1
         jhh(accessibility);
         if ((flags & 1u) != 0u)
         {
-            delete((void*)accessibility);
+            delete(accessibility);
         }
-        return (void*)accessibility;
+        return accessibility;
     }
 
     internal static unsafe void* DeleteViewAccess(dorrezo.ViewAccess* access, uint flags)
@@ -664,9 +664,9 @@ internal partial class Module1
         mfh(access);
         if ((flags & 1u) != 0u)
         {
-            delete((void*)access);
+            delete(access);
         }
-        return (void*)access;
+        return access;
     }
 
     internal static unsafe void* DeleteClpHolder(std.clp* holder, uint flags)
@@ -674,9 +674,9 @@ internal partial class Module1
         lzu((boost.bco*)holder);
         if ((flags & 1u) != 0u)
         {
-            delete((void*)holder);
+            delete(holder);
         }
-        return (void*)holder;
+        return holder;
     }
 
     internal static unsafe void DisposeClpHolder(std.clp* holder)
@@ -699,9 +699,9 @@ internal partial class Module1
         jhp(info);
         if ((flags & 1u) != 0u)
         {
-            delete((void*)info);
+            delete(info);
         }
-        return (void*)info;
+        return info;
     }
 
     internal static unsafe void NotifySpeakingChanged(boost.cmn* inRef)
@@ -800,9 +800,9 @@ internal partial class Module1
         jir(speech);
         if ((flags & 1u) != 0u)
         {
-            delete((void*)speech);
+            delete(speech);
         }
-        return (void*)speech;
+        return speech;
     }
 
     internal static unsafe void* DeleteCmoHolder(boost._bi.cmo* holder, uint flags)
@@ -811,9 +811,9 @@ internal partial class Module1
         jwo((boost.detail.shared_count*)((byte*)bound + 4));
         if ((flags & 1u) != 0u)
         {
-            delete((void*)holder);
+            delete(holder);
         }
-        return (void*)holder;
+        return holder;
     }
 
     internal static unsafe void* DeleteVBKLinkConstructor(dorrezo.VBKLinkConstructor* constructor, uint flags)
@@ -821,9 +821,9 @@ internal partial class Module1
         jxe((std.w*)constructor);
         if ((flags & 1u) != 0u)
         {
-            delete((void*)constructor);
+            delete(constructor);
         }
-        return (void*)constructor;
+        return constructor;
     }
 
     internal static unsafe void DisposeColorVisitor(ColorVisitor* visitor)
@@ -836,9 +836,9 @@ internal partial class Module1
         mkg(reader);
         if ((flags & 1u) != 0u)
         {
-            delete((void*)reader);
+            delete(reader);
         }
-        return (void*)reader;
+        return reader;
     }
 
     internal static unsafe void NotifyScrollInfoChanged(boost.coj* inRef)

@@ -16,7 +16,7 @@ namespace Base {
 
 		private void ReleaseResources()
 		{
-			npk();
+			ReleaseNative();
 		}
 
 		[SpecialName]
@@ -43,7 +43,7 @@ namespace Base {
 				if ( oldptr != null )
 				{
 					Module1.kgj( oldptr );
-					Module1.delete( (void*)oldptr );
+					Module1.delete( oldptr );
 				}
 			}
 		}
@@ -56,7 +56,7 @@ namespace Base {
 		[HandleProcessCorruptedStateExceptions]
 		protected virtual void Dispose( bool disposing )
 		{
-			npk();
+			ReleaseNative();
 		}
 
 		public void Dispose()

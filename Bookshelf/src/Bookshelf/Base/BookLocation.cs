@@ -215,14 +215,14 @@ namespace Bookshelf.Base
       return _retVal;
     }
 
-    public static BookLocation FromOutline(IBook inBook, string val)
+    public static BookLocation FromOutline(IBook inBook, string inOutline)
     {
       SectionInfo _si;
       var _vb = inBook as WVitalBook;
 
       if (_vb != null)
       {
-        _si = _vb.GetSectionForOutline(val);
+        _si = _vb.GetSectionForOutline(inOutline);
       }
       else
       {

@@ -45,7 +45,7 @@ namespace Bookshelf.Base
         [HandleProcessCorruptedStateExceptions]
         protected virtual void Dispose(bool disposing)
         {
-            nss();
+            ReleaseNative();
         }
 
         public void Dispose()

@@ -15,17 +15,17 @@ namespace Bookshelf.Base {
 		}
 
 		public unsafe Highlight* GetRef() {
-			Highlight* e = fPtr;
-			if (e != null) {
-				return e;
+			Highlight* result = fPtr;
+			if (result != null) {
+				return result;
 			}
 			throw new ObjectDisposedException(string.Empty);
 		}
 
 		public unsafe Highlight* Release() {
-			Highlight* e = fPtr;
+			Highlight* result = fPtr;
 			fPtr = null;
-			return e;
+			return result;
 		}
 
 		[HandleProcessCorruptedStateExceptions()]
@@ -48,9 +48,9 @@ namespace Bookshelf.Base {
 
 		[SpecialName]
 		public static unsafe Highlight* op_MemberSelection(HighlightHandle inst) {
-			Highlight* e = inst.fPtr;
-			if (e != null) {
-				return e;
+			Highlight* result = inst.fPtr;
+			if (result != null) {
+				return result;
 			}
 			throw new ObjectDisposedException(string.Empty);
 		}

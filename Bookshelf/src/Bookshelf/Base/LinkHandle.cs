@@ -9,9 +9,9 @@ namespace Bookshelf.Base {
 		private unsafe VSTILink* fPtr;
 
 		public unsafe VSTILink* Release() {
-			VSTILink* e = fPtr;
+			VSTILink* result = fPtr;
 			fPtr = null;
-			return e;
+			return result;
 		}
 
 		[HandleProcessCorruptedStateExceptions()]
@@ -34,9 +34,9 @@ namespace Bookshelf.Base {
 
 		[SpecialName]
 		public static unsafe VSTILink* op_MemberSelection(LinkHandle inst) {
-			VSTILink* e = inst.fPtr;
-			if (e != null) {
-				return e;
+			VSTILink* result = inst.fPtr;
+			if (result != null) {
+				return result;
 			}
 			throw new ObjectDisposedException(string.Empty);
 		}

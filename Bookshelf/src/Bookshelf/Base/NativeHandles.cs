@@ -20,7 +20,7 @@ namespace Bookshelf.Base
             }
         }
 
-        private void nss()
+        private void ReleaseNative()
         {
             Reset();
         }
@@ -141,7 +141,7 @@ namespace Bookshelf.Base
 
     internal partial class NativeRefHandle
     {
-        private void nsp()
+        private void ReleaseNative()
         {
             Reset();
         }
@@ -149,7 +149,7 @@ namespace Bookshelf.Base
 
     internal partial class ScopedNativePointer
     {
-        private void nww()
+        private void ReleaseNative()
         {
             Reset();
         }
@@ -157,7 +157,7 @@ namespace Bookshelf.Base
 
     internal partial class HighlightRtfHandle
     {
-        private void npk()
+        private void ReleaseNative()
         {
             Reset();
         }

@@ -19,7 +19,7 @@ namespace Bookshelf.Base
         [HandleProcessCorruptedStateExceptions]
         protected virtual void Dispose(bool disposing)
         {
-            nsp();
+            ReleaseNative();
         }
 
         public void Dispose()
@@ -51,14 +51,14 @@ namespace Bookshelf.Base
 
         public unsafe void Reset(boost.rf* ptr)
         {
-            boost.rf* ptr2 = fPtr;
-            if (ptr != ptr2)
+            boost.rf* old = fPtr;
+            if (ptr != old)
             {
                 fPtr = ptr;
-                if (0L != (long)ptr2)
+                if (0L != (long)old)
                 {
-                    Module1.ReleaseRfCount(ptr2);
-                    Module1.delete(ptr2);
+                    Module1.ReleaseRfCount(old);
+                    Module1.delete(old);
                 }
             }
         }

@@ -8,7 +8,7 @@ namespace Bookshelf.Base
     {
         private unsafe void FinalizeTarget()
         {
-            nww();
+            ReleaseNative();
         }
 
         public unsafe ScopedNativePointer()
@@ -23,31 +23,31 @@ namespace Bookshelf.Base
 
         public unsafe NativeResource* GetRef()
         {
-            NativeResource* fPtr = this.fPtr;
-            if (null == fPtr)
+            NativeResource* result = this.fPtr;
+            if (null == result)
             {
                 throw new ObjectDisposedException(string.Empty);
             }
-            return fPtr;
+            return result;
         }
 
         public unsafe NativeResource* Release()
         {
-            NativeResource* fPtr = this.fPtr;
+            NativeResource* result = this.fPtr;
             this.fPtr = null;
-            return fPtr;
+            return result;
         }
 
         public unsafe void Reset(NativeResource* ptr)
         {
             if (ptr != this.fPtr)
             {
-                NativeResource* fPtr = this.fPtr;
+                NativeResource* old = this.fPtr;
                 this.fPtr = ptr;
-                if (null != fPtr)
+                if (null != old)
                 {
-                    Module1.jwo(&(fPtr->fPi));
-                    Module1.delete(fPtr);
+                    Module1.jwo(&(old->fPi));
+                    Module1.delete(old);
                 }
             }
         }
@@ -60,7 +60,7 @@ namespace Bookshelf.Base
         [HandleProcessCorruptedStateExceptions]
         protected virtual void Dispose([MarshalAs(UnmanagedType.U1)] bool disposing)
         {
-            this.nww();
+            this.ReleaseNative();
         }
 
         public void Dispose()

@@ -77,12 +77,12 @@ namespace msclr.interop
 	{
 		private unsafe void OnDispose()
 		{
-			Module1.freeImpl((void*)this._ptr);
+			Module1.freeImpl(this._ptr);
 		}
 
 		private unsafe void OnFinalize()
 		{
-			Module1.freeImpl((void*)this._ptr);
+			Module1.freeImpl(this._ptr);
 		}
 
 		[HandleProcessCorruptedStateExceptions]
@@ -90,7 +90,7 @@ namespace msclr.interop
 		{
 			if (disposing)
 			{
-				Module1.freeImpl((void*)this._ptr);
+				Module1.freeImpl(this._ptr);
 			}
 			else
 			{
@@ -111,8 +111,7 @@ namespace msclr.interop
 	{
 		public unsafe NativeWideString(char** _to_object, string _from_object)
 		{
-			System.IntPtr intPtr = System.Runtime.InteropServices.Marshal.StringToHGlobalUni(_from_object);
-			this._ip = intPtr;
+			this._ip = System.Runtime.InteropServices.Marshal.StringToHGlobalUni(_from_object);
 			*_to_object = (char*)this._ip.ToPointer();
 		}
 

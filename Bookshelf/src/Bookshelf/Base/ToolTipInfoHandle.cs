@@ -11,9 +11,9 @@ namespace Bookshelf.Base {
 		private unsafe ToolTip_Info* fPtr;
 
 		public unsafe ToolTip_Info* Release() {
-			ToolTip_Info* e = fPtr;
+			ToolTip_Info* result = fPtr;
 			fPtr = null;
-			return e;
+			return result;
 		}
 
 		[HandleProcessCorruptedStateExceptions()]
@@ -36,9 +36,9 @@ namespace Bookshelf.Base {
 
 		[SpecialName]
 		public static unsafe ToolTip_Info* op_MemberSelection(ToolTipInfoHandle inst) {
-			ToolTip_Info* e = inst.fPtr;
-			if (e != null) {
-				return e;
+			ToolTip_Info* result = inst.fPtr;
+			if (result != null) {
+				return result;
 			}
 			throw new ObjectDisposedException(string.Empty);
 		}
@@ -49,15 +49,12 @@ namespace Bookshelf.Base {
 		}
 
 		public unsafe void Reset(ToolTip_Info* ptr) {
-			ToolTip_Info* e;
-			ToolTip_Info* s = fPtr;
-			if (ptr != s) {
-				e = s;
+			ToolTip_Info* old = fPtr;
+			if (ptr != old) {
 				fPtr = ptr;
-				if (e != null) {
-					ToolTip_Info* t = e;
-					Module1.jwo((shared_count*)((byte*)e + 4));
-					Module1.delete(t);
+				if (old != null) {
+					Module1.jwo((shared_count*)((byte*)old + 4));
+					Module1.delete(old);
 				}
 			}
 		}

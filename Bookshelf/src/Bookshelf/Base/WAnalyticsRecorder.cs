@@ -110,15 +110,14 @@ namespace Bookshelf.Base
 
         public unsafe void Reset(boost.SharedRef* ptr)
         {
-            boost.SharedRef* ptr2 = this.fPtr;
-            if (ptr != ptr2)
+            boost.SharedRef* old = this.fPtr;
+            if (ptr != old)
             {
-                boost.SharedRef* ptr3 = ptr2;
                 this.fPtr = ptr;
-                if (ptr3 != null)
+                if (old != null)
                 {
-                    Module1.DestroySharedCount((boost.detail.shared_count*)((byte*)ptr3 + 4));
-                    Module1.delete((void*)ptr3);
+                    Module1.DestroySharedCount((boost.detail.shared_count*)((byte*)old + 4));
+                    Module1.delete(old);
                 }
             }
         }
@@ -198,15 +197,14 @@ namespace Bookshelf.Base
 
         public unsafe void Reset(boost.WeakRef* ptr)
         {
-            boost.WeakRef* ptr2 = fPtr;
-            if (ptr != ptr2)
+            boost.WeakRef* old = fPtr;
+            if (ptr != old)
             {
-                boost.WeakRef* ptr3 = ptr2;
                 fPtr = ptr;
-                if (ptr3 != null)
+                if (old != null)
                 {
-                    Module1.DestroyWeakCount((boost.detail.weak_count*)((byte*)ptr3 + 4));
-                    Module1.delete((void*)ptr3);
+                    Module1.DestroyWeakCount((boost.detail.weak_count*)((byte*)old + 4));
+                    Module1.delete(old);
                 }
             }
         }

@@ -190,7 +190,7 @@ namespace Bookshelf.Base
                     }
                     return row.Annotation.MarkerValid ? row.Annotation.Marker.GetColorBox(16, 16, 1) : null;
                 case BookItemType.HeadingLevel1:
-                    return WIcons.GetImage(0x63686170) as Bitmap;
+                    return WIcons.GetImage(WContentSearchResults.kChapterIcon) as Bitmap;
                 case BookItemType.Figure:
                     return WIcons.GetImage(row.IsTable ? 0x7374626c : 0x73666967) as Bitmap;
                 default:

@@ -24,12 +24,12 @@ namespace Bookshelf.Base
 
         public static void SetPageIcon(byte[] inBuffer, int inBufferSize)
         {
-            SetIcon(0x70616765, inBuffer, inBufferSize);
+            SetIcon(WContentSearchResults.kPageIcon, inBuffer, inBufferSize);
         }
 
         public static void SetChapterIcon(byte[] inBuffer, int inBufferSize)
         {
-            SetIcon(0x63686170, inBuffer, inBufferSize);
+            SetIcon(WContentSearchResults.kChapterIcon, inBuffer, inBufferSize);
         }
 
         public static void SetFigureIcon(byte[] inBuffer, int inBufferSize)

@@ -70,14 +70,14 @@ namespace Bookshelf.Base
 
         public unsafe void SetWinnerLocal()
         {
-            int _fPos = *(int*)Module1.llg(fConflicts, (uint)fPos);
-            Module1.lmx(_fPos, Module1.lmz(_fPos));
+            int conflictIndex = *(int*)Module1.llg(fConflicts, (uint)fPos);
+            Module1.lmx(conflictIndex, Module1.lmz(conflictIndex));
         }
 
         public unsafe void SetWinnerServer()
         {
-            int _fPos = *(int*)Module1.llg(fConflicts, (uint)fPos);
-            Module1.lmx(_fPos, Module1.lmy(_fPos));
+            int conflictIndex = *(int*)Module1.llg(fConflicts, (uint)fPos);
+            Module1.lmx(conflictIndex, Module1.lmy(conflictIndex));
         }
     }
 

@@ -18,10 +18,10 @@ namespace Bookshelf.Base
             fEnd = inEnd;
         }
 
-        public WTextRange(WTextRange val)
+        public WTextRange(WTextRange inOther)
         {
-            fStart = val.fStart;
-            fEnd = val.fEnd;
+            fStart = inOther.fStart;
+            fEnd = inOther.fEnd;
         }
 
         public WTextRange()
@@ -30,9 +30,9 @@ namespace Bookshelf.Base
             fEnd = 0;
         }
 
-        internal unsafe WTextRange(OTextRange* val)
+        internal unsafe WTextRange(OTextRange* inRange)
         {
-            var range = (int*)val;
+            var range = (int*)inRange;
             fStart = range[0];
             fEnd = range[1];
         }
@@ -90,8 +90,7 @@ namespace Bookshelf.Base
 
         public void Collapse()
         {
-            var start = fStart;
-            fEnd = start;
+            fEnd = fStart;
         }
 
         public void NormalizeAndCollapse()
@@ -104,8 +103,7 @@ namespace Bookshelf.Base
                 fStart = end;
             }
 
-            var end2 = fStart;
-            fEnd = end2;
+            fEnd = fStart;
         }
     }
 
@@ -123,46 +121,45 @@ namespace Bookshelf.Base
 
         public static aur* op_MemberSelection(SharedNativeRef inst)
         {
-            var fPtr = inst.fPtr;
-            if (null == fPtr)
+            var result = inst.fPtr;
+            if (null == result)
             {
                 throw new ObjectDisposedException(String.Empty);
             }
 
-            return fPtr;
+            return result;
         }
 
         private aur* fPtr;
 
         public aur* GetRef()
         {
-            var fPtr = this.fPtr;
-            if (null == fPtr)
+            var result = this.fPtr;
+            if (null == result)
             {
                 throw new ObjectDisposedException(String.Empty);
             }
 
-            return fPtr;
+            return result;
         }
 
         public aur* Release()
         {
-            var fPtr = this.fPtr;
+            var result = this.fPtr;
             this.fPtr = null;
-            return fPtr;
+            return result;
         }
 
         public void Reset(aur* ptr)
         {
-            var fPtr = this.fPtr;
-            if (ptr != fPtr)
+            var old = this.fPtr;
+            if (ptr != old)
             {
-                var fPtr2 = fPtr;
                 this.fPtr = ptr;
-                if (!(null == fPtr2))
+                if (!(null == old))
                 {
-                    Module1.jwo((boost.detail.shared_count*)((byte*)fPtr2 + 4));
-                    Module1.delete(fPtr2);
+                    Module1.jwo((boost.detail.shared_count*)((byte*)old + 4));
+                    Module1.delete(old);
                 }
             }
         }
@@ -231,36 +228,26 @@ namespace Bookshelf.Base
 
         public SharedPointerData* GetRef()
         {
-            var fPtr = this.fPtr;
-            if (null == fPtr)
+            var result = this.fPtr;
+            if (null == result)
             {
                 throw new ObjectDisposedException(String.Empty);
             }
 
-            return fPtr;
+            return result;
         }
 
         public SharedPointerData* Release()
         {
-            var fPtr = this.fPtr;
+            var result = this.fPtr;
             this.fPtr = null;
-            return fPtr;
+            return result;
         }
 
         [return: MarshalAs(UnmanagedType.U1)]
         public bool HasRef()
         {
-            int hasValue;
-            if (null == (fPtr))
-            {
-                hasValue = 0;
-            }
-            else
-            {
-                hasValue = 1;
-            }
-
-            return hasValue != 0;
+            return fPtr != null;
         }
 
         [HandleProcessCorruptedStateExceptions]
@@ -287,26 +274,25 @@ namespace Bookshelf.Base
 
         public static SharedPointerData* op_MemberSelection(NativeRefHolder inst)
         {
-            var fPtr = inst.fPtr;
-            if (null == fPtr)
+            var result = inst.fPtr;
+            if (null == result)
             {
                 throw new ObjectDisposedException(String.Empty);
             }
 
-            return fPtr;
+            return result;
         }
 
         public void Reset(SharedPointerData* ptr)
         {
-            var fPtr = this.fPtr;
-            if (ptr != fPtr)
+            var old = this.fPtr;
+            if (ptr != old)
             {
-                var fPtr2 = fPtr;
                 this.fPtr = ptr;
-                if (!(null == fPtr2))
+                if (!(null == old))
                 {
-                    Module1.jwo((boost.detail.shared_count*)((byte*)fPtr2 + 4));
-                    Module1.delete(fPtr2);
+                    Module1.jwo((boost.detail.shared_count*)((byte*)old + 4));
+                    Module1.delete(old);
                 }
             }
         }
@@ -329,14 +315,14 @@ namespace boost
     [StructLayout(LayoutKind.Sequential, Size = 8)]
     internal unsafe struct SharedPointerData
     {
-        public static void CopyCount(SharedPointerData* _Get, SharedPointerData* _Right)
+        public static void CopyCount(SharedPointerData* target, SharedPointerData* source)
         {
-            Module1.klc(_Get, _Right);
+            Module1.klc(target, source);
         }
 
-        public static void ReleaseCount(SharedPointerData* _Right)
+        public static void ReleaseCount(SharedPointerData* instance)
         {
-            Module1.jwo((detail.shared_count*)((byte*)_Right + 4));
+            Module1.jwo((detail.shared_count*)((byte*)instance + 4));
         }
     }
 }
@@ -359,49 +345,38 @@ namespace Bookshelf.Base
 
         public static BookItemsManager* op_MemberSelection(BookItemsManagerHolder inst)
         {
-            var fPtr = inst.fPtr;
-            if (null == fPtr)
+            var result = inst.fPtr;
+            if (null == result)
             {
                 throw new ObjectDisposedException(String.Empty);
             }
 
-            return fPtr;
+            return result;
         }
 
         public BookItemsManager* Release()
         {
-            var fPtr = this.fPtr;
+            var result = this.fPtr;
             this.fPtr = null;
-            return fPtr;
+            return result;
         }
 
         [return: MarshalAs(UnmanagedType.U1)]
         public bool HasRef()
         {
-            int hasValue;
-            if (null == (fPtr))
-            {
-                hasValue = 0;
-            }
-            else
-            {
-                hasValue = 1;
-            }
-
-            return hasValue != 0;
+            return fPtr != null;
         }
 
         public void Reset(BookItemsManager* ptr)
         {
-            var fPtr = this.fPtr;
-            if (ptr != fPtr)
+            var old = this.fPtr;
+            if (ptr != old)
             {
-                var fPtr2 = fPtr;
                 this.fPtr = ptr;
-                if (!(null == fPtr2))
+                if (!(null == old))
                 {
-                    Module1.kln(fPtr2);
-                    Module1.delete(fPtr2);
+                    Module1.kln(old);
+                    Module1.delete(old);
                 }
             }
         }
@@ -456,13 +431,13 @@ namespace Bookshelf.Base
 
         public static avu* op_MemberSelection(SharedNativeHolder inst)
         {
-            var fPtr = inst.fPtr;
-            if (null == fPtr)
+            var result = inst.fPtr;
+            if (null == result)
             {
                 throw new ObjectDisposedException(String.Empty);
             }
 
-            return fPtr;
+            return result;
         }
 
         private avu* fPtr;
@@ -474,36 +449,26 @@ namespace Bookshelf.Base
 
         public avu* GetRef()
         {
-            var fPtr = this.fPtr;
-            if (null == fPtr)
+            var result = this.fPtr;
+            if (null == result)
             {
                 throw new ObjectDisposedException(String.Empty);
             }
 
-            return fPtr;
+            return result;
         }
 
         public avu* Release()
         {
-            var fPtr = this.fPtr;
+            var result = this.fPtr;
             this.fPtr = null;
-            return fPtr;
+            return result;
         }
 
         [return: MarshalAs(UnmanagedType.U1)]
         public bool HasRef()
         {
-            int hasValue;
-            if (null == (fPtr))
-            {
-                hasValue = 0;
-            }
-            else
-            {
-                hasValue = 1;
-            }
-
-            return hasValue != 0;
+            return fPtr != null;
         }
 
         [HandleProcessCorruptedStateExceptions]
@@ -525,15 +490,14 @@ namespace Bookshelf.Base
 
         public void Reset(avu* ptr)
         {
-            var fPtr = this.fPtr;
-            if (ptr != fPtr)
+            var old = this.fPtr;
+            if (ptr != old)
             {
-                var fPtr2 = fPtr;
                 this.fPtr = ptr;
-                if (!(null == fPtr2))
+                if (!(null == old))
                 {
-                    Module1.jwo((boost.detail.shared_count*)((byte*)fPtr2 + 4));
-                    Module1.delete(fPtr2);
+                    Module1.jwo((boost.detail.shared_count*)((byte*)old + 4));
+                    Module1.delete(old);
                 }
             }
         }
