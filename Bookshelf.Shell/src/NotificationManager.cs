@@ -61,38 +61,38 @@ namespace Bookshelf.Shell
                 fWindowRects.AddFirst(windowRect);
             else
             {
-                LinkedListNode<Rect> node;
-                for (LinkedListNode<Rect> last = fWindowRects.First; last != null; last = node)
+                LinkedListNode<Rect> next;
+                for (LinkedListNode<Rect> current = fWindowRects.First; current != null; current = next)
                 {
-                    node = last.Next;
-                    if (windowRect.IntersectsWith(last.Value))
+                    next = current.Next;
+                    if (windowRect.IntersectsWith(current.Value))
                     {
-                        top = last.Value.Top - window.ActualHeight - 4;
+                        top = current.Value.Top - window.ActualHeight - 4;
                         if (top <= 0)
                         {
                             top = SystemParameters.WorkArea.Height - window.ActualHeight - 4;
-                            left = last.Value.Left - window.ActualWidth - 4;
+                            left = current.Value.Left - window.ActualWidth - 4;
                         }
                         windowRect = new Rect(left, top, window.ActualWidth, window.ActualHeight);
                     }
-                    else if ((node != null) && windowRect.IntersectsWith(node.Value))
+                    else if ((next != null) && windowRect.IntersectsWith(next.Value))
                     {
-                        top = node.Value.Top - window.ActualHeight - 4;
+                        top = next.Value.Top - window.ActualHeight - 4;
                         if (top <= 0)
                         {
                             top = SystemParameters.WorkArea.Height - window.ActualHeight - 4;
-                            left = node.Value.Left - window.ActualWidth - 4;
+                            left = next.Value.Left - window.ActualWidth - 4;
                         }
                         windowRect = new Rect(left, top, window.ActualWidth, window.ActualHeight);
                     }
                     else
-                        node = null;
-                    if (node == null)
+                        next = null;
+                    if (next == null)
                     {
-                        if (windowRect.Top < last.Value.Top || windowRect.Left != last.Value.Left)
-                            fWindowRects.AddAfter(last, windowRect);
+                        if (windowRect.Top < current.Value.Top || windowRect.Left != current.Value.Left)
+                            fWindowRects.AddAfter(current, windowRect);
                         else
-                            fWindowRects.AddBefore(last, windowRect);
+                            fWindowRects.AddBefore(current, windowRect);
                     }
                 }
             }

@@ -74,7 +74,7 @@ namespace JalreRio.Controls
 
         public DomainUpDown()
         {
-            // We never want our MotherElement to get the focus
+            // We never want the control itself to get the focus
             IsTabStop = false;
         }
 
@@ -369,11 +369,11 @@ namespace JalreRio.Controls
 
         private static void OnMouseLeftButtonDown(object sender, MouseButtonEventArgs e)
         {
-            DomainUpDown MotherElement = (DomainUpDown)sender;
+            DomainUpDown control = (DomainUpDown)sender;
 
-            if (!MotherElement.IsKeyboardFocusWithin)
+            if (!control.IsKeyboardFocusWithin)
             {
-                e.Handled = MotherElement.Focus() || e.Handled;
+                e.Handled = control.Focus() || e.Handled;
             }
         }
 
@@ -403,12 +403,12 @@ namespace JalreRio.Controls
         {
             base.OnApplyTemplate();
 
-            object template   = Template.FindName(PART_EditableTextBox, this);
+            object part   = Template.FindName(PART_EditableTextBox, this);
             
             DetachTextBoxEvents();
-            if (template is TextBox)
+            if (part is TextBox)
             {
-                fTextBox = (TextBox)template;
+                fTextBox = (TextBox)part;
                 AttachTextBoxEvents();
             }
             else

@@ -26,7 +26,7 @@ namespace Bookshelf.Shell.Monitors
 			fMarkersObserver.HighlightAdded += OnHighlightAdded;
 			fMarkersObserver.HighlightRemoved += OnHighlightRemoved;
 			fMarkersObserver.HighlightChanged += OnHighlightChanged;
-			WAnnotation.StatsNotifier = (IHighlightNotify)this;
+			WAnnotation.StatsNotifier = this;
 		}
 
 		public void Publish(HighlightStatsEvent e)

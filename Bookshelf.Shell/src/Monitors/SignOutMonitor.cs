@@ -32,11 +32,11 @@ namespace Bookshelf.Shell.Monitors
             LicenseService licenseService = IoC.Get<LicenseService>();
             string lToken = assetMgr.UserAuthToken;
 
-            Guid lGuid = Guid.Empty;
+            Guid lUserId = Guid.Empty;
 
             if (fServices.HasAccessToken())
             {
-                lGuid = new Guid(fServices.GetAccessToken());
+                lUserId = new Guid(fServices.GetAccessToken());
             }
 
             foreach (Window window in Application.Current.Windows)
@@ -68,7 +68,7 @@ namespace Bookshelf.Shell.Monitors
             WEPUBBookScore.SignOut();
             WAnalyticsRecorder.SetEnabled(false);
 
-            WCollectionsDatabase.ArchiveCollectionsDatabase(lGuid);
+            WCollectionsDatabase.ArchiveCollectionsDatabase(lUserId);
 
             fServices.DeleteDeviceComplete += OnDeactivationComplete;
             fServices.DeleteDeviceAsync(licenseService.MachineCode, lToken);

@@ -210,7 +210,7 @@ namespace Bookshelf.Shell.Monitors
 						vm.Instruction = msg;
 						vm.Image = fImageResource.WarningIcon32;
 						vm.ImageAltText = Bookshelf.Shell.Properties.Resources.WarningIcon;
-						var result = IoC.Get<IWindowManager>().ShowDialog(vm);
+						IoC.Get<IWindowManager>().ShowDialog(vm);
 					}));
 		}
 
@@ -333,7 +333,7 @@ namespace Bookshelf.Shell.Monitors
 				message.Description = ex.Message;
 				message.AcceptText = fRes.GetString("OK");
 				message.CancelText = string.Empty;
-				var result1 = IoC.Get<IWindowManager>().ShowDialog(message);
+				IoC.Get<IWindowManager>().ShowDialog(message);
 				fLog.Error("Failed to execute: {0}", path);
 				fLog.Error(ex);
 			}
@@ -848,12 +848,12 @@ namespace Bookshelf.Shell.Monitors
 
 					Application.Current.Dispatcher.BeginInvoke(System.Windows.Threading.DispatcherPriority.Normal,
 						new Action<object, string>(
-							(p1, p2) =>
+							(dialog, assetUrl) =>
 							{
-								var result = fWindowManager.ShowDialog(p1);
+								var result = fWindowManager.ShowDialog(dialog);
 								if (result == true)
 								{
-									using (var activateLink = new WVSTILink(p2))
+									using (var activateLink = new WVSTILink(assetUrl))
 									{
 										StartWithSystem(WebAddress.StoreBase + "show/" + activateLink.ISBN);
 									}
@@ -901,12 +901,12 @@ namespace Bookshelf.Shell.Monitors
 
 					Application.Current.Dispatcher.BeginInvoke(System.Windows.Threading.DispatcherPriority.Normal,
 						new Action<object, string>(
-							(p1, p2) =>
+							(dialog, assetUrl) =>
 							{
-								var result = fWindowManager.ShowDialog(p1);
+								var result = fWindowManager.ShowDialog(dialog);
 								if (result == true)
 								{
-									using (var activateLink = new WVSTILink(p2))
+									using (var activateLink = new WVSTILink(assetUrl))
 									{
 										StartWithSystem(WebAddress.StoreBase + "show/" + activateLink.ISBN);
 									}
@@ -940,18 +940,18 @@ namespace Bookshelf.Shell.Monitors
 		}
 		private void HandleBookCorrupted(string url, string message)
 		{
-			var aviewModel = IoC.Get<MessageViewModel>();
-			aviewModel.DisplayName = Bookshelf.Shell.Properties.Resources.ErrorOpeningBook;
-			aviewModel.Instruction = Bookshelf.Shell.Properties.Resources.ErrorTryDownloadAgain;
-			aviewModel.Description = Bookshelf.Shell.Properties.Resources.CorruptedBookError;
+			var dialog = IoC.Get<MessageViewModel>();
+			dialog.DisplayName = Bookshelf.Shell.Properties.Resources.ErrorOpeningBook;
+			dialog.Instruction = Bookshelf.Shell.Properties.Resources.ErrorTryDownloadAgain;
+			dialog.Description = Bookshelf.Shell.Properties.Resources.CorruptedBookError;
 			if (message.Length > 0)
-				aviewModel.Description += " " + string.Format(Bookshelf.Shell.Properties.Resources.CouldNotOpenBookError, message);
-			aviewModel.AcceptText = Bookshelf.Shell.Properties.Resources.Download;
-			aviewModel.CancelText = Bookshelf.Shell.Properties.Resources.Cancel;
-			aviewModel.Image = fImageResource.SystemIconsQuestion;
-			aviewModel.ImageAltText = Bookshelf.Shell.Properties.Resources.QuestionIcon;
+				dialog.Description += " " + string.Format(Bookshelf.Shell.Properties.Resources.CouldNotOpenBookError, message);
+			dialog.AcceptText = Bookshelf.Shell.Properties.Resources.Download;
+			dialog.CancelText = Bookshelf.Shell.Properties.Resources.Cancel;
+			dialog.Image = fImageResource.SystemIconsQuestion;
+			dialog.ImageAltText = Bookshelf.Shell.Properties.Resources.QuestionIcon;
 
-			var result = fWindowManager.ShowDialog(aviewModel);
+			var result = fWindowManager.ShowDialog(dialog);
 			if (result == true)
 			{
 				DownloadAsset(url);
@@ -998,7 +998,7 @@ namespace Bookshelf.Shell.Monitors
 
 		private void ShowUpdate(string url, string inPath)
 		{
-			var bdPassEvent = new DownloadUpdateEvent(url, inPath);
+			var downloadEvent = new DownloadUpdateEvent(url, inPath);
 
 			Application.Current.Dispatcher.BeginInvoke(System.Windows.Threading.DispatcherPriority.Normal,
 				new Action<DownloadUpdateEvent>(
@@ -1022,15 +1022,15 @@ namespace Bookshelf.Shell.Monitors
 						}
 					fEventAggregator.Publish(param);
 					}
-					), bdPassEvent);
+					), downloadEvent);
 		}
 
 		private void OnUpdateStarted(object sender, DownloadActivationEventArgs args)
 		{
-			var dupm = sender as DownloadProgressViewModel;
-			if (dupm != null)
+			var downloadProgress = sender as DownloadProgressViewModel;
+			if (downloadProgress != null)
 			{
-				StartWithSystem(dupm.DownloadLocation);
+				StartWithSystem(downloadProgress.DownloadLocation);
 				Application.Current.Shutdown();
 			}
 		}
@@ -1249,8 +1249,8 @@ namespace Bookshelf.Shell.Monitors
 				message.Instruction = String.Format(Bookshelf.Shell.Properties.Resources.ReplaceAssetMessage, name);
 				message.AcceptText = Bookshelf.Shell.Properties.Resources.Yes;
 				message.CancelText = Bookshelf.Shell.Properties.Resources.No;
-				var result1 = IoC.Get<IWindowManager>().ShowDialog(message);
-				if (result1 != true)
+				var result = IoC.Get<IWindowManager>().ShowDialog(message);
+				if (result != true)
 				{
 					return;
 				}

@@ -46,13 +46,13 @@ namespace Bookshelf.Shell.Tasks
 			TotalFileSize += fLargestFileSize;
 
 			// see if its enough space for it
-			var fRef = new WOFileRef(fDestLibraryFolder);
-			DISKINFO di = Win32Func.GetDiskFreeSpace(fRef.RootFolderName);
+			var destFolder = new WOFileRef(fDestLibraryFolder);
+			DISKINFO di = Win32Func.GetDiskFreeSpace(destFolder.RootFolderName);
 			FreeBytesAvailiable = (long)di.ulFreeBytesAvailable;
-			string str = FormatSizeString(TotalFileSize);
-			LibraryInfoText = string.Format(Resources.CopyFileInfo, CopyList.Count, str);
+			string total = FormatSizeString(TotalFileSize);
+			LibraryInfoText = string.Format(Resources.CopyFileInfo, CopyList.Count, total);
 			string free = FormatSizeString(FreeBytesAvailiable);
-			LocalDiskText = string.Format(FreeBytesAvailiable > TotalFileSize ? Resources.CopyFileSufficientSpace : Resources.CopyFileInsufficientSpace, fRef.RootFolderName, free);
+			LocalDiskText = string.Format(FreeBytesAvailiable > TotalFileSize ? Resources.CopyFileSufficientSpace : Resources.CopyFileInsufficientSpace, destFolder.RootFolderName, free);
 		}
 
 		private void LoadFolder(string path)

@@ -429,7 +429,7 @@ namespace Bookshelf.Shell.Tasks
                     {
                         webReq.Headers = headers;
 
-                        if ((int) fLog.Level >= (int) LogLevel.Verbose)
+                        if (fLog.Level >= LogLevel.Verbose)
                         {
                             var buf = new StringBuilder();
 
@@ -945,17 +945,17 @@ namespace Bookshelf.Shell.Tasks
 
             fResponseString = buf.ToString();
 
-            if ((int) fLog.Level >= (int) LogLevel.Verbose)
+            if (fLog.Level >= LogLevel.Verbose)
             {
                 if (fResponseString.StartsWith("<?xml"))
                 {
                     var doc = new XmlDocument { XmlResolver = null };
                     doc.LoadXml(fResponseString);
-                    var stringWriter = new MemoryStream();
-                    var xmlTextWriter = new XmlTextWriter(stringWriter, Encoding.UTF8) { Formatting = Formatting.Indented };
+                    var xmlStream = new MemoryStream();
+                    var xmlTextWriter = new XmlTextWriter(xmlStream, Encoding.UTF8) { Formatting = Formatting.Indented };
                     doc.Save(xmlTextWriter);
-                    stringWriter.Position = 0;
-                    var xmlAsText = new StreamReader(stringWriter).ReadToEnd();
+                    xmlStream.Position = 0;
+                    var xmlAsText = new StreamReader(xmlStream).ReadToEnd();
                     fLog.Verbose("\n{0}", xmlAsText);
                 }
                 else
