@@ -1,4 +1,4 @@
-// Stand-in for Awesomium 1.7 (Awesomium.Core; not served by any registry): the members this product calls, written from its callers.
+// Stand-in for Awesomium 1.7 (Awesomium.Core): the members this product calls.
 using System;
 
 namespace Awesomium.Core

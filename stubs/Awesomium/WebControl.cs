@@ -1,4 +1,4 @@
-// Stand-in for Awesomium 1.7 (Awesomium.Windows.Controls; not served by any registry): the members this product calls, written from its callers.
+// Stand-in for Awesomium 1.7 (Awesomium.Windows.Controls): the members this product calls.
 using System;
 using System.Collections.Generic;
 using System.Windows.Controls;

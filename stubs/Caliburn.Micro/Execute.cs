@@ -1,4 +1,4 @@
-// Stand-in for Caliburn.Micro 1.x (not served by any registry): the members this product calls, written from its callers.
+// Stand-in for Caliburn.Micro 1.x: the members this product calls.
 using System.Windows.Threading;
 
 namespace Caliburn.Micro

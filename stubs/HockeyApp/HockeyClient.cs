@@ -1,4 +1,4 @@
-// Stand-in for HockeySDK.WPF 2.2 (HockeyApp; not served by any registry): the members this product calls, written from its callers.
+// Stand-in for HockeySDK.WPF 2.2 (HockeyApp): the members this product calls.
 using System;
 using System.IO;
 using System.Linq;

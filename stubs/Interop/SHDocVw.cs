@@ -1,4 +1,4 @@
-// Stand-in for the SHDocVw interop types (Microsoft Internet Controls; not served by any registry) that the product does not declare itself: written from its callers.
+// Stand-in for the SHDocVw interop types (Microsoft Internet Controls) that the product does not declare itself.
 namespace SHDocVw
 {
     public delegate void DWebBrowserEvents2_NewWindow2EventHandler(ref object ppDisp, ref bool Cancel);

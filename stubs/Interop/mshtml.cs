@@ -1,4 +1,4 @@
-// Stand-in for the mshtml interop interfaces (Microsoft.mshtml; not served by any registry): the members this product calls, written from its callers.
+// Stand-in for the mshtml interop interfaces (Microsoft.mshtml): the members this product calls.
 namespace mshtml
 {
     public interface IHTMLDocument

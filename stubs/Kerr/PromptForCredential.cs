@@ -1,4 +1,4 @@
-// Stand-in for Kenny Kerr's credential library (Kerr; not served by any registry): the members this product calls, written from its callers.
+// Stand-in for Kenny Kerr's credential library (Kerr): the members this product calls.
 using System;
 using System.Security;
 using System.Windows.Forms;

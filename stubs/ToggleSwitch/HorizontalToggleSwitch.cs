@@ -1,4 +1,4 @@
-// Stand-in for ToggleSwitch (not served by any registry): the members this product calls, written from its callers.
+// Stand-in for ToggleSwitch: the members this product calls.
 using System.Windows.Controls.Primitives;
 
 namespace ToggleSwitch

@@ -117,14 +117,14 @@ internal partial class Module1
 		fAnalyticsPaused = false;
 	}
 
-	internal static unsafe void SetAnalyticsEnabled(void* a0, bool a1)
+	internal static unsafe void SetAnalyticsEnabled(void* a0, bool inEnabled)
 	{
-		fAnalyticsEnabled = a1;
+		fAnalyticsEnabled = inEnabled;
 	}
 
-	internal static unsafe void SetBrand(void* a0, dorrezo.BrandInfo.BrandT a1)
+	internal static unsafe void SetBrand(void* a0, dorrezo.BrandInfo.BrandT inBrand)
 	{
-		fBrand = a1;
+		fBrand = inBrand;
 	}
 
 	internal static unsafe void ShutdownAnalytics(void* a0)
@@ -149,9 +149,9 @@ internal partial class Module1
 	{
 	}
 
-	internal static unsafe string ike(sbyte* a0, uint a1)
+	internal static unsafe string ike(sbyte* inText, uint inLength)
 	{
-		return new string(a0, 0, (int)a1, Encoding.Default);
+		return new string(inText, 0, (int)inLength, Encoding.Default);
 	}
 
 	internal static unsafe void ioq(dorrezo.awq* a0)
@@ -314,7 +314,7 @@ internal partial class Module1
 
 	internal static unsafe void* kct(std.x* a0)
 	{
-		return (void*)a0;
+		return a0;
 	}
 
 	internal static unsafe int kcu(std.x* a0)
@@ -324,7 +324,7 @@ internal partial class Module1
 
 	internal static unsafe void* kcv(aqx* a0)
 	{
-		return (void*)a0;
+		return a0;
 	}
 
 	internal static unsafe int kcw(aqx* a0)
@@ -334,7 +334,7 @@ internal partial class Module1
 
 	internal static unsafe void* kcx(dorrezo.qp* a0)
 	{
-		return (void*)a0;
+		return a0;
 	}
 
 	internal static unsafe int kcy(dorrezo.qp* a0)
@@ -451,29 +451,29 @@ internal partial class Module1
 	{
 	}
 
-	internal static unsafe int llf(boost.ConflictList* a0)
+	internal static unsafe int llf(boost.ConflictList* inList)
 	{
-		return a0 == null ? 0 : *(int*)a0;
+		return inList == null ? 0 : *(int*)inList;
 	}
 
-	internal static unsafe void* llg(boost.ConflictList* a0, uint a1)
+	internal static unsafe void* llg(boost.ConflictList* inList, uint inIndex)
 	{
-		return (int*)a0 + 1 + a1;
+		return (int*)inList + 1 + inIndex;
 	}
 
-	internal static unsafe void lmx(int a0, void* a1)
+	internal static unsafe void lmx(int inSlot, void* inWinner)
 	{
-		fConflictWinner(HeldObject(lmz(a0)), HeldObject(a1));
+		fConflictWinner(HeldObject(lmz(inSlot)), HeldObject(inWinner));
 	}
 
-	internal static unsafe void* lmy(int a0)
+	internal static unsafe void* lmy(int inSlot)
 	{
-		return (void*)GCHandle.ToIntPtr(fConflictHandles[2 * a0 + 1]);
+		return (void*)GCHandle.ToIntPtr(fConflictHandles[2 * inSlot + 1]);
 	}
 
-	internal static unsafe void* lmz(int a0)
+	internal static unsafe void* lmz(int inSlot)
 	{
-		return (void*)GCHandle.ToIntPtr(fConflictHandles[2 * a0]);
+		return (void*)GCHandle.ToIntPtr(fConflictHandles[2 * inSlot]);
 	}
 
 	internal static unsafe void lvy(boost.cdi* a0, boost.cdi* a1)
@@ -525,9 +525,9 @@ internal partial class Module1
 		return null;
 	}
 
-	internal static unsafe void mev(void* a0, int a1)
+	internal static unsafe void mev(void* a0, int inAssetID)
 	{
-		fSearchTermsAssetID = a1;
+		fSearchTermsAssetID = inAssetID;
 	}
 
 	internal static unsafe void mew()
@@ -623,18 +623,18 @@ internal partial class Module1
 	{
 	}
 
-	internal static unsafe uint MultiByteToWideChar(uint a0, uint a1, sbyte* a2, int a3, char* a4, int a5)
+	internal static unsafe uint MultiByteToWideChar(uint inCodePage, uint inFlags, sbyte* inBytes, int inByteCount, char* inChars, int inCharCount)
 	{
-		Encoding encoding = a0 == 3u ? Encoding.Default : Encoding.GetEncoding((int)a0);
-		int count = encoding.GetCharCount((byte*)a2, a3);
-		if (a4 == null || a5 == 0)
+		Encoding encoding = inCodePage == 3u ? Encoding.Default : Encoding.GetEncoding((int)inCodePage);
+		int count = encoding.GetCharCount((byte*)inBytes, inByteCount);
+		if (inChars == null || inCharCount == 0)
 		{
 			return (uint)count;
 		}
-		if (count > a5)
+		if (count > inCharCount)
 		{
 			return 0u;
 		}
-		return (uint)encoding.GetChars((byte*)a2, a3, a4, a5);
+		return (uint)encoding.GetChars((byte*)inBytes, inByteCount, inChars, inCharCount);
 	}
 }
