@@ -37,6 +37,9 @@ namespace Bookshelf.Tests
 
             Assert.True(page3 < page7);
             Assert.False(page7 < page3);
+            Assert.True(page7 > page3);
+            Assert.True(page7 >= page3);
+            Assert.False(page3 > page7);
             Assert.Equal(BookLocation.FromPDFLocation(new WPDFLocation(3)), page3);
         }
 

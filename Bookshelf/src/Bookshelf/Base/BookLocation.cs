@@ -317,9 +317,14 @@ namespace Bookshelf.Base
 
     public static bool operator >(BookLocation left, BookLocation right)
     {
-      if (Object.Equals(left.fSectionInfo, right.fSectionInfo))
+      if (Object.Equals(left.fSectionInfo, right.fSectionInfo) &&
+        Object.Equals(left.fPDFLocation, right.fPDFLocation))
       {
         return WCFIUtilities.CompareCFIStrings(left.fSyncAdjustedCFI, right.fSyncAdjustedCFI) > 0;
+      }
+      if (Object.Equals(left.fSectionInfo, right.fSectionInfo))
+      {
+        return left.fPDFLocation > right.fPDFLocation;
       }
       return left.fSectionInfo > right.fSectionInfo;
     }
